@@ -1,0 +1,15 @@
+namespace Amazon.CalmeNix.LogUploader;
+
+using System.Net;
+
+/// <summary>
+/// Abstraction over the diagnostic file publisher for testability.
+/// </summary>
+internal interface IDiagnosticPublisher : IDisposable
+{
+    /// <summary>
+    /// The optional logTypeOverride replaces the default log type for one call.
+    /// </summary>
+    Task<HttpStatusCode> PublishFileAsync(string filePath, CancellationToken cancellationToken, string? logTypeOverride = null);
+    void ResetEndpoint();
+}

@@ -1,0 +1,7 @@
+namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.FirstRunExperience.Migration
+{
+    public interface IRegistrationListMigrator
+    {
+        Task MigrateIfNeededAsync();
+    }
+}

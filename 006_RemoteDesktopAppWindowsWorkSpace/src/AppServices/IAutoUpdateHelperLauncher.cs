@@ -1,0 +1,13 @@
+using Amazon.CalmeNix;
+using EUCRemoteDesktopAppUILib.Utils;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Core;
+namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices
+{
+    public interface IAutoUpdateHelperLauncher
+    {
+        /// <summary>
+        /// Does nothing unless the install is per-user.
+        /// </summary>
+        void LaunchIfPerUserInstall();
+    }
+}

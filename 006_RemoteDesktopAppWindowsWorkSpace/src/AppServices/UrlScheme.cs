@@ -1,0 +1,12 @@
+namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices
+{
+    public enum UrlScheme
+    {
+        /// <summary>
+        /// Passed to IUrlLauncherService.TryOpenUrl to restrict which schemes open.
+        /// </summary>
+        Https,
+        Http,
+        Mailto,
+    }
+}

@@ -1,0 +1,12 @@
+namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure;
+
+/// <summary>
+/// Kind of authentication page that is shown.
+/// </summary>
+public enum AuthPageType
+{
+    WarpDrive,
+    UnifiedSignIn,
+    SoftBlock,
+    HardBlock
+}

@@ -1,0 +1,117 @@
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.WorkflowEngine;
+using EUCRemoteDesktopLib.Models.Errors;
+
+namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows;
+
+/// <summary>Domain-level error category carried in the workflow context.</summary>
+public enum WorkflowErrorCategory
+{
+    /// <summary>
+    /// Generic is the fallback for null and for any code that no switch arm names.
+    /// </summary>
+    Generic,
+    InvalidRegistrationCode,
+    AuthenticationFailed,
+    AuthorizationFailed,
+    WorkspaceUnavailable,
+    UnresponsiveWorkspace,
+    WorkspaceMaintenance,
+    PlatformNotAuthorized,
+    /// <summary>
+    /// Connectivity covers exactly the codes IsNetworkError accepts; the two lists must be changed
+    /// together to stay aligned.
+    /// </summary>
+    Connectivity,
+    VersionMismatch,
+    UnsupportedProtocol,
+    /// <summary>
+    /// ServiceUnavailable is reached from several unrelated codes, so the broker code stored beside
+    /// it is what tells them apart.
+    /// </summary>
+    ServiceUnavailable
+}
+
+/// <summary>Typed error payload stored in the workflow context.</summary>
+public sealed record WorkflowError(
+    WorkflowErrorCategory Category,
+    string? BrokerErrorCode,
+    string? Message);
+
+/// <summary>Helpers for looking up workflow errors in the context.</summary>
+public static class WorkflowErrors
+{
+    /// <summary>Writes a broker error as a <see cref="WorkflowError"/> into the context.</summary>
+    public static void WriteForBrokerFailure(IWorkflowContext context, ErrorCode? errorCode, string? errorMessage)
+    {
+        var category = ClassifyErrorCode(errorCode);
+        // A null code classifies as Generic, and the stored broker code is then null as well; each
+        // write replaces any earlier "WorkflowError" entry.
+        context.Set("WorkflowError", new WorkflowError(category, errorCode?.ToString(), errorMessage));
+    }
+
+    /// <summary>Writes a network-related error only.</summary>
+    public static void WriteIfNetworkError(IWorkflowContext context, ErrorCode? errorCode, string? errorMessage)
+    {
+        // Non-network codes leave the context untouched, so an error written earlier survives.
+        if (!IsNetworkError(errorCode))
+        {
+            // Null also returns here, because a null code matches none of the network cases.
+            return;
+        }
+
+        // The category is fixed to Connectivity, which matches what ClassifyErrorCode returns for
+        // the same six codes.
+        context.Set("WorkflowError", new WorkflowError(WorkflowErrorCategory.Connectivity, errorCode?.ToString(), errorMessage));
+    }
+
+    /// <summary>Maps an <see cref="ErrorCode"/> to a <see cref="WorkflowErrorCategory"/>.</summary>
+    public static WorkflowErrorCategory ClassifyErrorCode(ErrorCode? code) => code switch
+    {
+        ErrorCode.NetworkUnreachable or ErrorCode.CertificateValidationFailed or ErrorCode.NotConnected
+            or ErrorCode.TimedOut or ErrorCode.HttpError or ErrorCode.ConnectionFailed => WorkflowErrorCategory.Connectivity,
+
+        ErrorCode.InvalidRegistrationCode or ErrorCode.RegistrationCodeExpired or ErrorCode.RegistrationCodeRequired
+            or ErrorCode.RegistrationCodeInvalid
+            or ErrorCode.MainSessionIsAlreadyKnown => WorkflowErrorCategory.InvalidRegistrationCode,
+
+        ErrorCode.PlatformNotAllowed => WorkflowErrorCategory.PlatformNotAuthorized,
+        (ErrorCode)1005 => WorkflowErrorCategory.ServiceUnavailable,
+        ErrorCode.CloudCredentialsExpiredNoRetry => WorkflowErrorCategory.AuthenticationFailed,
+
+        (ErrorCode)6004 or (ErrorCode)6012 => WorkflowErrorCategory.AuthorizationFailed,
+
+        (ErrorCode)6002 or (ErrorCode)6007 or (ErrorCode)6008
+            or (ErrorCode)6009 or (ErrorCode)6010 => WorkflowErrorCategory.AuthorizationFailed,
+
+        (ErrorCode)6003 => WorkflowErrorCategory.ServiceUnavailable,
+
+        ErrorCode.WorkspaceUnavailable or ErrorCode.WorkspaceStopped or ErrorCode.WorkspaceRestoreFailed =>
+            WorkflowErrorCategory.WorkspaceUnavailable,
+
+        (ErrorCode)7004 => WorkflowErrorCategory.UnresponsiveWorkspace,
+
+        ErrorCode.ClampConnectionTimedout or ErrorCode.GtwTimedOut => WorkflowErrorCategory.WorkspaceMaintenance,
+
+        ErrorCode.ConnectionToWorkspaceTimedout => WorkflowErrorCategory.WorkspaceMaintenance,
+
+        ErrorCode.AdapterNotSupported => WorkflowErrorCategory.UnsupportedProtocol,
+
+        ErrorCode.IncompatibleContractVersions or
+        ErrorCode.UnsupportedClientVersion or
+        ErrorCode.DeprecatedClientVersion => WorkflowErrorCategory.VersionMismatch,
+
+        ErrorCode.LimitExceeded or ErrorCode.ServiceIsNotPresent => WorkflowErrorCategory.ServiceUnavailable,
+
+        _ =>
+            WorkflowErrorCategory.Generic
+    };
+
+    /// <summary>Returns true when an ErrorCode refers to a network level error.</summary>
+    public static bool IsNetworkError(ErrorCode? code) => code is
+        ErrorCode.NetworkUnreachable
+        or ErrorCode.CertificateValidationFailed
+        or ErrorCode.NotConnected
+        or ErrorCode.TimedOut
+        or ErrorCode.HttpError
+        or ErrorCode.ConnectionFailed;
+}

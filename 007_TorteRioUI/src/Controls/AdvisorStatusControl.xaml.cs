@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using EUCRemoteDesktopApp.Core.Advisor.ViewModels;
+
+namespace TorteRio.UI.Controls
+{
+    public partial class AdvisorStatusControl : UserControl
+    {
+        /// <summary>
+        /// Has no code-behind logic; the status summary is defined entirely in XAML.
+        /// </summary>
+        public AdvisorStatusControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
