@@ -12,4 +12,9 @@ internal interface IDiagnosticPublisher : IDisposable
     /// </summary>
     Task<HttpStatusCode> PublishFileAsync(string filePath, CancellationToken cancellationToken, string? logTypeOverride = null);
     void ResetEndpoint();
+    /// <summary>
+    /// The diagnostics endpoint URL the last presigned-URL round was answered by; null until one
+    /// answers and after ResetEndpoint.
+    /// </summary>
+    string? CurrentEndpoint { get; }
 }

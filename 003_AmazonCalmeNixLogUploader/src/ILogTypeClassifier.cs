@@ -8,5 +8,5 @@ public interface ILogTypeClassifier
     /// <summary>
     /// The log type is chosen from the file name alone.
     /// </summary>
-    string Classify(string fileName);
+    string? Classify(string fileName);
 }

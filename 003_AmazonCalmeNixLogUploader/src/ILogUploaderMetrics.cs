@@ -10,8 +10,14 @@ namespace Amazon.CalmeNix.LogUploader;
 /// Receives structured telemetry from the running LogUploader.
 /// Consumers supply an implementation that maps these data carriers into their own
 /// native telemetry writer.
+/// Abstraction for metrics emission. Implement to plug in your metrics system (e.g. MetricsManager).
+/// All methods are fire-and-forget — callers should not await or depend on metric delivery.
+/// Implementations MUST be thread-safe; methods can be called concurrently from multiple
+/// upload threads without coordination.
+/// These calls run on upload threads and must return quickly without throwing, because callers
+/// do not wait on delivery.
 /// </summary>
-public interface ILogUploaderMetrics : ILogUploaderErrorReporter
+public interface ILogUploaderMetrics
 {
     /// <summary>
     /// Reports the outcome of one upload cycle. Emitted once after each cycle, on every exit

@@ -1,5 +1,7 @@
 namespace Amazon.CalmeNix.LogUploader.OnDemand;
 
+using System.IO;
+
 /// <summary>
 /// Abstraction over the on-demand upload HTTP calls, enabling unit testing without a real
 /// HTTP client or network.
