@@ -59,8 +59,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry
                     {
                         Url = e.Item1,
                         Type = e.Item2 == EndpointAddressType.DualStackIpv6
-                            ? EndpointType.DualStack
-                            : EndpointType.DedicatedIpv4,
+                            ? EndpointType.Ipv6DualStack
+                            : EndpointType.Ipv4,
                     })
                     .ToList();
             }
