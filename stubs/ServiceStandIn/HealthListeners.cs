@@ -1,0 +1,86 @@
+// Stand-in for the service's TCP and UDP health endpoints the client's health check probes: a TCP
+// listener that sends "healthy" to each connection, and a UDP responder that answers "ping" with
+// "healthy". Both bind to 127.0.0.1 on the ports given (--tcp-port, --udp-port; 0 picks a free one).
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+
+namespace ServiceStandIn;
+
+internal sealed class HealthListeners : IDisposable
+{
+    private static readonly byte[] Healthy = Encoding.ASCII.GetBytes("healthy");
+    private readonly TcpListener _tcp;
+    private readonly UdpClient _udp;
+    private readonly CancellationTokenSource _stop = new();
+
+    public int TcpPort { get; }
+    public int UdpPort { get; }
+
+    public HealthListeners(int tcpPort, int udpPort)
+    {
+        _tcp = new TcpListener(IPAddress.Loopback, tcpPort);
+        _tcp.Start();
+        TcpPort = ((IPEndPoint)_tcp.LocalEndpoint).Port;
+        _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, udpPort));
+        UdpPort = ((IPEndPoint)_udp.Client.LocalEndPoint!).Port;
+        _ = Task.Run(AcceptLoop);
+        _ = Task.Run(ReceiveLoop);
+    }
+
+    private async Task AcceptLoop()
+    {
+        while (!_stop.IsCancellationRequested)
+        {
+            try
+            {
+                var client = await _tcp.AcceptTcpClientAsync(_stop.Token);
+                _ = Task.Run(async () =>
+                {
+                    using (client)
+                    {
+                        try
+                        {
+                            await client.GetStream().WriteAsync(Healthy, _stop.Token);
+                            // Keeps the connection briefly so the client reads before it closes.
+                            await Task.Delay(200, _stop.Token);
+                        }
+                        catch (Exception e) when (e is IOException or SocketException or OperationCanceledException)
+                        {
+                        }
+                    }
+                });
+            }
+            catch (Exception e) when (e is SocketException or OperationCanceledException or ObjectDisposedException)
+            {
+                if (_stop.IsCancellationRequested) return;
+            }
+        }
+    }
+
+    private async Task ReceiveLoop()
+    {
+        while (!_stop.IsCancellationRequested)
+        {
+            try
+            {
+                var datagram = await _udp.ReceiveAsync(_stop.Token);
+                if (Encoding.UTF8.GetString(datagram.Buffer).Contains("ping"))
+                {
+                    await _udp.SendAsync(Healthy, datagram.RemoteEndPoint, _stop.Token);
+                }
+            }
+            catch (Exception e) when (e is SocketException or OperationCanceledException or ObjectDisposedException)
+            {
+                if (_stop.IsCancellationRequested) return;
+            }
+        }
+    }
+
+    public void Dispose()
+    {
+        _stop.Cancel();
+        _tcp.Stop();
+        _udp.Dispose();
+    }
+}
