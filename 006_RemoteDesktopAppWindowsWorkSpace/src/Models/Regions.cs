@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using Amazon.WorkSpacesWindows.Core;
 
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
 
