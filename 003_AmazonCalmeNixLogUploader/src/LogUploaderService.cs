@@ -90,24 +90,27 @@ internal sealed class LogUploaderService : ILogUploaderService
 
     public void Stop()
     {
-        Timer? timer;
+        Timer timer;
+        CancellationTokenSource cts;
         lock (_lock)
         {
             if (!_isRunning)
                 return;
             _isRunning = false;
-            timer = _timer;
+            timer = _timer!;
+            cts = _cts!;
             _timer = null;
-            _cts?.Cancel();
+            _cts = null;
+            cts.Cancel();
         }
 
         try
         {
             // Waits for a running cycle; the cancelled token ends its uploads early.
             using var callbacksDone = new ManualResetEvent(false);
-            if (timer!.Dispose(callbacksDone))
+            if (timer.Dispose(callbacksDone))
                 callbacksDone.WaitOne();
-            _cts?.Dispose();
+            cts.Dispose();
             _logger.Info("Log uploader stopped.");
         }
         catch (Exception ex)
