@@ -90,6 +90,8 @@ app.MapPost("/standin/fail", async (HttpRequest request) =>
 });
 
 TelemetryEndpoints.Map(app, state);
+Broker.Map(app, state);
+SignInEndpoints.Map(app, state);
 
 app.Run();
 
@@ -118,7 +120,7 @@ internal static class Wire
         }
     }
 
-    /// <summary>Follows a path of property names (case-insensitive) and returns the string found.</summary>
+    /// <summary>Follows a path of property names (case-insensitive) or array indexes and returns the string found.</summary>
     public static string? Str(JsonNode? node, params string[] path)
     {
         var value = Walk(node, path);
@@ -137,7 +139,12 @@ internal static class Wire
     {
         foreach (var name in path)
         {
-            node = node is JsonObject obj && obj.TryGetPropertyValue(name, out var child) ? child : null;
+            node = node switch
+            {
+                JsonObject obj => obj.TryGetPropertyValue(name, out var child) ? child : null,
+                JsonArray array => int.TryParse(name, out var i) && i >= 0 && i < array.Count ? array[i] : null,
+                _ => null,
+            };
         }
         return node;
     }

@@ -20,6 +20,7 @@ internal sealed class SeedData
     public int TransitionSeconds { get; set; } = 2;
     public int TokenLifetimeSeconds { get; set; } = 3600;
     public int HeartbeatIntervalSeconds { get; set; } = 2;
+    public int PollingIntervalSeconds { get; set; } = 5;
     public List<FeedbackTemplateRecord> FeedbackTemplates { get; set; } = new();
 }
 
@@ -58,6 +59,7 @@ internal sealed class DesktopRecord
     public string? OperatingSystemName { get; set; }
     public string? CreationTime { get; set; }
     public List<string> Actions { get; set; } = new();
+    public List<string> Protocols { get; set; } = new();
 
     /// <summary>While set, the desktop is in a passing state (STARTING, REBOOTING, ...) until then.</summary>
     public DateTimeOffset? BusyUntil { get; set; }
@@ -85,6 +87,7 @@ internal sealed class BrokerSession
     public string? AuthToken { get; set; }
     public DateTimeOffset TokenExpiry { get; set; }
     public string? AuthProvider { get; set; }
+    public bool DeviceVerified { get; set; }
 }
 
 /// <summary>A one-use code handed out by the login page or the SSO page.</summary>
