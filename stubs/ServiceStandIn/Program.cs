@@ -92,6 +92,8 @@ app.MapPost("/standin/fail", async (HttpRequest request) =>
 TelemetryEndpoints.Map(app, state);
 Broker.Map(app, state);
 SignInEndpoints.Map(app, state);
+FeedbackEndpoints.Map(app, state);
+Portal.Map(app, state);
 
 app.Run();
 

@@ -22,6 +22,7 @@ internal sealed class SeedData
     public int HeartbeatIntervalSeconds { get; set; } = 2;
     public int PollingIntervalSeconds { get; set; } = 5;
     public List<FeedbackTemplateRecord> FeedbackTemplates { get; set; } = new();
+    public List<PortalStackRecord> PortalStacks { get; set; } = new();
 }
 
 internal sealed class OrgRecord
@@ -75,6 +76,66 @@ internal sealed class FeedbackTemplateRecord
     public JsonObject Template { get; set; } = new();
 }
 
+internal sealed class PortalStackRecord
+{
+    public string Ref { get; set; } = "";
+    public string StackName { get; set; } = "";
+    public string OrgName { get; set; } = "";
+    public string StackArn { get; set; } = "";
+    public string DirectoryArn { get; set; } = "";
+    public string UserPoolId { get; set; } = "";
+    public string ClientId { get; set; } = "";
+    public string Region { get; set; } = "";
+    public string AccountId { get; set; } = "";
+    public string ImageBuilder { get; set; } = "";
+    public List<PortalFleetRecord> Fleets { get; set; } = new();
+    public List<StorageConnectorRecord> StorageConnectors { get; set; } = new();
+}
+
+internal sealed class PortalFleetRecord
+{
+    public string FleetName { get; set; } = "";
+    public string FleetType { get; set; } = "";
+    public bool DesktopViewEnabled { get; set; }
+    public List<PortalAppRecord> Applications { get; set; } = new();
+}
+
+internal sealed class PortalAppRecord
+{
+    public string Name { get; set; } = "";
+    public string DisplayName { get; set; } = "";
+    public string ExecutablePath { get; set; } = "";
+}
+
+internal sealed class StorageConnectorRecord
+{
+    public string Type { get; set; } = "";
+    public List<string> Domains { get; set; } = new();
+}
+
+/// <summary>A portal sign-in: its cookie, CSRF token, chosen stack, streaming sessions and settings.</summary>
+internal sealed class PortalSession
+{
+    public string Cookie { get; set; } = "";
+    public string CsrfToken { get; set; } = "";
+    public UserRecord User { get; set; } = null!;
+    public PortalStackRecord? Stack { get; set; }
+    public List<PortalUserSession> Sessions { get; } = new();
+    public JsonArray RegionalSettings { get; set; } = new();
+}
+
+internal sealed class PortalUserSession
+{
+    public string SessionId { get; set; } = "";
+    /// <summary>A fleet name, or the image builder's name.</summary>
+    public string Target { get; set; } = "";
+    public bool IsFleet { get; set; }
+    public string FleetType { get; set; } = "";
+    public DateTimeOffset ReadyAt { get; set; }
+    public DateTimeOffset EndsAt { get; set; }
+    public string DcvToken { get; set; } = "";
+}
+
 /// <summary>A broker sign-in session: made by GetAuthInfo, signed in by Authenticate.</summary>
 internal sealed class BrokerSession
 {
@@ -108,6 +169,8 @@ internal sealed class StandInState
     public Dictionary<string, DesktopRecord> Desktops { get; } = new(StringComparer.OrdinalIgnoreCase);
     public Dictionary<string, BrokerSession> Sessions { get; } = new();
     public Dictionary<string, IssuedCode> IssuedCodes { get; } = new();
+    /// <summary>Portal sign-ins by their session cookie value.</summary>
+    public Dictionary<string, PortalSession> PortalSessions { get; } = new();
     /// <summary>SSO heartbeat sessions: heartbeat session id -> current session token.</summary>
     public Dictionary<string, string> HeartbeatTokens { get; } = new();
     /// <summary>Issued presigned upload ids -> the get-log-upload-url request that asked for them.</summary>
@@ -153,6 +216,7 @@ internal sealed class StandInState
             }
             Sessions.Clear();
             IssuedCodes.Clear();
+            PortalSessions.Clear();
             HeartbeatTokens.Clear();
             PendingUploads.Clear();
             Faults.Clear();
