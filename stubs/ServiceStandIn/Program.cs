@@ -9,6 +9,8 @@
 //   POST /standin/reset     forget all of it and reload the data file
 //   POST /standin/fail      {"Path": "/get-log-upload-url", "Status": 403, "Count": 1}: the next Count
 //                           requests whose path starts with Path answer Status
+//   POST /standin/device-certificate  {"Pfx": base64}: a device certificate (no password) issued by the
+//                           root that DEVICE sign-in trusts
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using ServiceStandIn;

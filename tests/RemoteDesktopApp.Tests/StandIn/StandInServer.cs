@@ -8,6 +8,8 @@
 //   GET  {BaseUrl}/standin/received  -> Metrics, Uploads, CrashReports, Feedback, Heartbeats, Actions, PortalRequests
 //   POST {BaseUrl}/standin/reset     -> back to the seed data, nothing received
 //   POST {BaseUrl}/standin/fail      {"Path","Status","Count"} -> the next Count requests under Path answer Status
+//   POST {BaseUrl}/standin/device-certificate -> {"Pfx"}: a device certificate chained to the DEVICE sign-in root
+// The data it serves (registration codes, users, desktops, ...) is stubs/ServiceStandIn/standin-data.json.
 using System.Diagnostics;
 using System.Net;
 using System.Net.Http;
