@@ -8,6 +8,8 @@
 //   GET  {BaseUrl}/standin/received  -> Metrics, Uploads, CrashReports, Feedback, Heartbeats, Actions, PortalRequests
 //   POST {BaseUrl}/standin/reset     -> back to the seed data, nothing received
 //   POST {BaseUrl}/standin/fail      {"Path","Status","Count"} -> the next Count requests under Path answer Status
+//   POST {BaseUrl}/standin/device-certificate -> {"Pfx"}: a device certificate chained to the DEVICE sign-in root
+// The data it serves (registration codes, users, desktops, ...) is stubs/ServiceStandIn/standin-data.json.
 using System.Diagnostics;
 using System.Net;
 using System.Net.Http;
@@ -42,7 +44,7 @@ public sealed class StandInServer : IDisposable
         BaseUrl = $"http://127.0.0.1:{HttpPort}";
         Client = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(10) };
 
-        var start = new ProcessStartInfo("dotnet")
+        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
         {
             UseShellExecute = false,
             RedirectStandardOutput = true,
