@@ -23,4 +23,9 @@ public static class WorkspacePalette
         "#986F0B",
         "#6B6B6B"
     };
+
+    /// <summary>
+    /// The colour for slot <paramref name="index"/>; indexes past the end wrap around the palette.
+    /// </summary>
+    public static string Pick(int index) => Colors[index % Colors.Count];
 }

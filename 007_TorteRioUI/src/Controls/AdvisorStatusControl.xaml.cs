@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using EUCRemoteDesktopApp.Core.Advisor.ViewModels;
 
 namespace TorteRio.UI.Controls
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
-using EUCRemoteDesktopApp.Core.Advisor.ViewModels;
 
 namespace TorteRio.UI.Controls
 {

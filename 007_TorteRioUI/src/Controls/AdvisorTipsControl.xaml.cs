@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using EUCRemoteDesktopApp.Core.Advisor.ViewModels;
 
 namespace TorteRio.UI.Controls
 {

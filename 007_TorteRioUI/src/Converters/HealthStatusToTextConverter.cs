@@ -20,7 +20,7 @@ public sealed class HealthStatusToTextConverter : IValueConverter
                 AdvisorHealthStatus.Good => "Good",
                 AdvisorHealthStatus.Degraded => "Degraded",
                 AdvisorHealthStatus.Failed => "Critical",
-                AdvisorHealthStatus.Checking => "Checking",
+                AdvisorHealthStatus.Pending => "Checking",
                 _ => "Checking"
             }
             : "Checking";
