@@ -8,5 +8,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices
         Https,
         Http,
         Mailto,
+        /// <summary>Any scheme the URL carries.</summary>
+        Any,
     }
 }
