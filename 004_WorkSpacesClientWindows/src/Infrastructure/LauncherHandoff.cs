@@ -85,7 +85,7 @@ namespace WorkSpacesClient.Windows.Infrastructure
                 if (newAppPath is null)
                 {
                     RoutingLog("UseNewUI=true but WorkSpacesPersonal.exe was not found at the bundled or per-user path. Continuing as classic.");
-                    RoutingMetrics.EmitLaunchFailed("new", userPreferenceSet: true);
+                    RoutingMetrics.EmitLaunchFailed("new", fallbackUsed: true);
                     FinishRouting("classic", routingStopwatch);
                     return false;
                 }
@@ -184,7 +184,7 @@ namespace WorkSpacesClient.Windows.Infrastructure
                     return true;
                 }
                 RoutingLog("UseNewUI=true but WorkSpacesPersonal.exe was not found. Continuing as classic for SSO callback.");
-                RoutingMetrics.EmitLaunchFailed("new", userPreferenceSet: true);
+                RoutingMetrics.EmitLaunchFailed("new", fallbackUsed: true);
             }
 
             FinishRouting("sso_classic", stopwatch);

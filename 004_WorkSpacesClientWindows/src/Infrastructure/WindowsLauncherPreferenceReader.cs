@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Amazon.WorkSpaces.Client.Launcher;
 using Newtonsoft.Json.Linq;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.UseCases.ClientExperiencePolicyUseCase;

@@ -1,5 +1,4 @@
 using System;
-using WorkSpacesClient.Common.UseCases.InSessionUseCase.Entity;
 using WorkSpacesClient.Windows.InSession;
 using System.Runtime.InteropServices;
 namespace InSession.WSE {

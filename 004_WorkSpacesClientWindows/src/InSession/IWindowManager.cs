@@ -1,0 +1,9 @@
+using System;
+
+namespace WorkSpacesClient.Common.InSession
+{
+    public interface IWindowManager
+    {
+        void ExecuteOnMainThread(Action action);
+    }
+}

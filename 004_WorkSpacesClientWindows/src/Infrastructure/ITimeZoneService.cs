@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.Infrastructure
+{
+    public interface ITimeZoneService
+    {
+        string GetWindowsEquivalentTimeZoneId();
+    }
+}
