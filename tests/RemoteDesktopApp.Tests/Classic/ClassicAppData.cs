@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using WorkSpacesClient.Windows.Infrastructure;
 
 namespace RemoteDesktopApp.Tests.Classic;
 
@@ -23,6 +24,11 @@ public abstract class ClassicAppData : IDisposable
 
     public void Dispose()
     {
+        // A hand-off posts its metrics on a thread of its own and logs once done; wait for that
+        // line, so that the thread writes nothing after this test.
+        var routerLog = Path.Combine(LocalAppData, "Amazon Web Services", "Amazon WorkSpaces", "Logs", LauncherHandoff.RoutingLogFileName);
+        for (var i = 0; i < 100 && File.Exists(routerLog) && !File.ReadAllText(routerLog).Contains("Routing metrics:"); i++)
+            Thread.Sleep(100);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previous);
         Directory.Delete(LocalAppData, recursive: true);
     }
