@@ -23,5 +23,9 @@ public enum WorkspaceState
     [Display(Description = "MAINTENANCE")] WORKSPACE_STATE_MAINTENANCE ,
     [Display(Description = "REBUILDING")] WORKSPACE_STATE_REBUILDING ,
     [Display(Description = "REBOOTING")] WORKSPACE_STATE_REBOOTING ,
-    [Display(Description = "UPDATING")] WORKSPACE_STATE_UPDATING
+    [Display(Description = "UPDATING")] WORKSPACE_STATE_UPDATING ,
+    [Display(Description = "STARTING")] WORKSPACE_STATE_STARTING ,
+    [Display(Description = "STOPPED")] WORKSPACE_STATE_STOPPED ,
+    [Display(Description = "TERMINATING")] WORKSPACE_STATE_TERMINATING ,
+    [Display(Description = "AVAILABLE")] WORKSPACE_STATE_AVAILABLE
 }

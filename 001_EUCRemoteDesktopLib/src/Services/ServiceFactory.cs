@@ -150,3 +150,25 @@ public class ServiceFactory : IServiceFactory
         return gateway;
     }
 }
+
+/// <summary>
+/// Returns the result of signing a nonce with the device certificate, 
+/// along with the PEM-encoded certificate chain.
+/// </summary>
+public class DeviceCertSignResult
+{
+    public string SignedNonce { get; set; } = string.Empty;
+    public List<string> CertificateChainPem { get; set; } = new();
+}
+
+/// <summary>
+/// A session history entry for the workspace self-service API.
+/// </summary>
+public class SessionHistoryEntry
+{
+    public string SessionId { get; set; } = string.Empty;
+    /// <summary>
+    /// Timestamp has no default, so an unset entry holds DateTime.MinValue.
+    /// </summary>
+    public DateTime Timestamp { get; set; }
+}

@@ -13,7 +13,7 @@ internal interface IHttpClientWorkerFactory
     /// </summary>
     IHttpClientWorkerWithFallback Create(
         ProxySettings proxySetting,
-        bool retryEnabled);
+        bool retryEnabled = false);
 
     IHttpClientWorker CreateWithoutFallback(
         ProxySettings proxySetting,

@@ -1,14 +1,9 @@
 using EUCRemoteDesktopLib.Models.Responses;
 using EUCRemoteDesktopLib.Models.WsBroker;
-using EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.UserAuthentication;
 using EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.Common;
-using EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.ListResources;
 using EUCRemoteDesktopLib.Models;
 using System.Collections.Generic;
 using EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.AllocateResource;
-using EUCRemoteDesktopLib.Models.WsBroker.DeviceAuthentication;
-using EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.DeviceAuthentication;
-using EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.ClientCustomization;
 using EUCRemoteDesktopLib.Models.ClientCustomization;
 
 namespace EUCRemoteDesktopLib.Internal.Mappers;

@@ -51,7 +51,7 @@ namespace EUCRemoteDesktopLib.Internal.Telemetry
             if (exception is WorkspacesClientException wce
                 && Array.Exists(_knownErrors, e => e == wce.ErrorCode))
             {
-                _operation?.SetOutcome(MetricOutcome.Failure);
+                _operation?.SetOutcome(MetricOutcome.Error);
             }
             else
             {

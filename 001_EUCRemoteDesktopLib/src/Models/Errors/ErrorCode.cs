@@ -26,6 +26,14 @@ namespace EUCRemoteDesktopLib.Models.Errors
 
         AuthInfoInvalidResponse = 1007,
 
+        AuthInfoRegCodeExpired = 1008,
+
+        AuthInfoRegCodeRequired = 1009,
+
+        AuthInfoRegCodeAlreadyUsed = 1010,
+
+        AuthInfoMainSessionAlreadyKnown = 1011,
+
         /// <summary>
         /// The thousands digit groups the codes; new codes should fall inside the matching block.
         /// </summary>
@@ -49,6 +57,16 @@ namespace EUCRemoteDesktopLib.Models.Errors
         HttpClientSocketNetworkError = 3005,
 
         HttpClientTimeoutError = 3006,
+
+        HttpClientNetworkUnreachableError = 3007,
+
+        HttpClientCertificateValidationError = 3008,
+
+        HttpClientNotConnectedError = 3009,
+
+        HttpClientConnectionFailedError = 3010,
+
+        HttpClientHttpError = 3011,
 
         //Presession handling errors from SSIG
 
@@ -163,6 +181,22 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// Denotes missing critical field and values
         /// </summary>
         AuthMissingCritialFieldInResponse = 6020,
+        /// <summary>
+        /// Denotes that the cloud credentials expired and signing in again is the only way on
+        /// </summary>
+        AuthCloudCredentialsExpiredNoRetry = 6021,
+        /// <summary>
+        /// Denotes that the auth token was refused as invalid
+        /// </summary>
+        AuthTokenInvalid = 6022,
+        /// <summary>
+        /// Denotes that no authorization token could be obtained
+        /// </summary>
+        AuthGrabAuthorizationTokenFailed = 6023,
+        /// <summary>
+        /// Denotes that the id token provided is expired
+        /// </summary>
+        AuthIdTokenExpired = 6024,
 
         //GetResources error codes
         /// <summary>
@@ -204,6 +238,36 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// Denotes that the resource health is imaging
         /// </summary>
         GetResourceImagingError = 7007,
+
+        /// <summary>
+        /// Denotes that the resource is stopped
+        /// </summary>
+        GetResourceStoppedError = 7008,
+
+        /// <summary>
+        /// Denotes that the resource could not be restored
+        /// </summary>
+        GetResourceRestoreFailedError = 7009,
+
+        /// <summary>
+        /// Denotes that the resource is suspended by the administrator
+        /// </summary>
+        GetResourceAdminSuspendedError = 7010,
+
+        /// <summary>
+        /// Denotes that the resource is being terminated
+        /// </summary>
+        GetResourceTerminatingError = 7011,
+
+        /// <summary>
+        /// Denotes that the resource is rebooting at the user's request
+        /// </summary>
+        GetResourceUserRebootInProgressError = 7012,
+
+        /// <summary>
+        /// Denotes a generic backend error of a single resource
+        /// </summary>
+        GetResourceGenericBackendError = 7013,
 
         //AllocateResource error codes
         /// <summary>

@@ -132,7 +132,7 @@ internal class AuthenticationServiceImpl : AuthenticationService
             // reported as UnknownError.
             ErrorCode errorCode = (e is WorkspacesClientException workspacesClientException)
                 ? workspacesClientException.ErrorCode
-                : ErrorCode.UnknownError;
+                : ErrorCode.UnExpectedError;
             response = new GetAuthInfoResult(errorCode, e);
             _logger.Error($"Error while calling GetAuthInfo({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
         }
@@ -168,7 +168,7 @@ internal class AuthenticationServiceImpl : AuthenticationService
             scope.SetException(e);
             ErrorCode errorCode = (e is WorkspacesClientException workspacesClientException)
                 ? workspacesClientException.ErrorCode
-                : ErrorCode.UnknownError;
+                : ErrorCode.UnExpectedError;
             response = new AuthenticateResult(errorCode, e);
             _logger.Error($"Error while calling Authenticate({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
         }

@@ -74,7 +74,7 @@ internal class CustomizationServiceImpl : CustomizationService
 			// travels in the result.
 			var errorCode = (ex is WorkspacesClientException workspacesClientException)
 				? workspacesClientException.ErrorCode
-				: Models.Errors.ErrorCode.UnknownError;
+				: Models.Errors.ErrorCode.UnExpectedError;
 			response = new GetClientCustomizationResult(errorCode, ex);
 			_logger.Error("Error while calling GetClientCustomization({0}): (errorCode: {1}, errorMessage: {2})",
 				request, errorCode, ex.Message);

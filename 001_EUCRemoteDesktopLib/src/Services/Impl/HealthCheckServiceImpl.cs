@@ -57,7 +57,7 @@ internal class HealthCheckServiceImpl : HealthCheckService
 			// anything else becomes UnknownError.
 			var errorCode = (e is WorkspacesClientException workspacesClientException)
 				? workspacesClientException.ErrorCode
-				: Models.Errors.ErrorCode.UnknownError;
+				: Models.Errors.ErrorCode.UnExpectedError;
 			response = new HealthCheckResult(errorCode, e);
 			_logger.Error("Error while calling PingBroker({0}): (errorCode: {1}, errorMessage: {2})",
 				request, errorCode, e.Message);
@@ -86,7 +86,7 @@ internal class HealthCheckServiceImpl : HealthCheckService
 		{
 			var errorCode = (e is WorkspacesClientException workspacesClientException)
 				? workspacesClientException.ErrorCode
-				: Models.Errors.ErrorCode.UnknownError;
+				: Models.Errors.ErrorCode.UnExpectedError;
 			response = new HealthCheckResult(errorCode, e);
 			_logger.Error("Error while calling CheckInternetConnectivity({0}): (errorCode: {1}, errorMessage: {2})",
 				request, errorCode, e.Message);
@@ -117,7 +117,7 @@ internal class HealthCheckServiceImpl : HealthCheckService
 		{
 			var errorCode = (e is WorkspacesClientException workspacesClientException)
 				? workspacesClientException.ErrorCode
-				: Models.Errors.ErrorCode.UnknownError;
+				: Models.Errors.ErrorCode.UnExpectedError;
 			response = new HealthCheckResult(errorCode, e);
 			// The request is left out of the error log; only the code and message are written.
 			_logger.Error("Error while calling CheckTcpConnectivity: (errorCode: {0}, errorMessage: {1})",
@@ -150,7 +150,7 @@ internal class HealthCheckServiceImpl : HealthCheckService
 		{
 			var errorCode = (e is WorkspacesClientException workspacesClientException)
 				? workspacesClientException.ErrorCode
-				: Models.Errors.ErrorCode.UnknownError;
+				: Models.Errors.ErrorCode.UnExpectedError;
 			response = new HealthCheckResult(errorCode, e);
 			_logger.Error("Error while calling CheckUdpConnectivity: (errorCode: {0}, errorMessage: {1})",
 				errorCode, e.Message);

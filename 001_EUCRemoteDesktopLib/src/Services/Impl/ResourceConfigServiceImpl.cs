@@ -87,7 +87,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 // and any other exceptions all map to Unknown.
                 var errorCode = e is WorkspacesClientException workspacesClientException
                     ? workspacesClientException.ErrorCode
-                    : ErrorCode.Unknown;
+                    : ErrorCode.UnExpectedError;
                 _logger.Error($"Error while calling {nameof(GetResources)}({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
 
                 // The result carries both the code and the exception, so callers can inspect the
@@ -123,7 +123,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 scope.SetException(e);
                 var errorCode = e is WorkspacesClientException workspacesClientException
                     ? workspacesClientException.ErrorCode
-                    : ErrorCode.Unknown;
+                    : ErrorCode.UnExpectedError;
                 _logger.Error($"Error while calling {nameof(GetCatalog)}({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
 
                 return new GetCatalogResult(errorCode, e);
@@ -152,7 +152,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 scope.SetException(e);
                 var errorCode = e is WorkspacesClientException workspacesClientException
                     ? workspacesClientException.ErrorCode
-                    : ErrorCode.Unknown;
+                    : ErrorCode.UnExpectedError;
                 _logger.Error($"Error while calling {nameof(GetPhotonStack)}({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
 
                 return new GetPhotonStackResult(errorCode, e);
@@ -184,7 +184,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 scope.SetException(e);
                 var errorCode = e is WorkspacesClientException workspacesClientException
                     ? workspacesClientException.ErrorCode
-                    : ErrorCode.Unknown;
+                    : ErrorCode.UnExpectedError;
                 _logger.Error($"Error while calling {nameof(GetCertificate)}({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
 
                 return new GetUserLogonCertificateResult(errorCode, e);
@@ -212,7 +212,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 scope.SetException(e);
                 var errorCode = e is WorkspacesClientException workspacesClientException
                     ? workspacesClientException.ErrorCode
-                    : ErrorCode.Unknown;
+                    : ErrorCode.UnExpectedError;
                 _logger.Error($"Error while calling {nameof(GetStorageConnectors)}({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
 
                 return new GetStorageConnectorsResponse(errorCode, e);
@@ -244,7 +244,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 scope.SetException(e);
                 var errorCode = e is WorkspacesClientException workspacesClientException
                     ? workspacesClientException.ErrorCode
-                    : ErrorCode.Unknown;
+                    : ErrorCode.UnExpectedError;
                 _logger.Error($"Error while calling {nameof(SetPersistedRegionalSettings)}({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
 
                 return new RegionalSettingsResponse(errorCode, e);
@@ -272,7 +272,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 scope.SetException(e);
                 var errorCode = e is WorkspacesClientException workspacesClientException
                     ? workspacesClientException.ErrorCode
-                    : ErrorCode.Unknown;
+                    : ErrorCode.UnExpectedError;
                 _logger.Error($"Error while calling {nameof(GetUserPoolClient)}({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
 
                 return new GetUserPoolClientResult(errorCode, e);
@@ -300,7 +300,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 scope.SetException(e);
                 var errorCode = e is WorkspacesClientException workspacesClientException
                     ? workspacesClientException.ErrorCode
-                    : ErrorCode.Unknown;
+                    : ErrorCode.UnExpectedError;
                 _logger.Error($"Error while calling {nameof(GetUserPoolAssignments)}({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
 
                 return new GetUserPoolAssignmentsResult(errorCode, e);

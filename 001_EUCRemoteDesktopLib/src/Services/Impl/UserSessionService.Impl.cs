@@ -28,8 +28,8 @@ namespace EUCRemoteDesktopLib.Services.Impl
         private readonly IMetricsSink _metrics;
 
         /// <summary>
-        /// Error codes that MetricScope and PrepareSession record as ServerError rather than
-        /// ClientError.
+        /// Error codes that MetricScope and PrepareSession record as a server error (outcome Error)
+        /// rather than a client error (outcome Fault).
         /// </summary>
         private static readonly ErrorCode[] KnownErrors =
         [
@@ -120,7 +120,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 response.Operation = currentOp == connectOp ? "Connect" : "StartConnect";
                 // The broker still asked to retry when the time ran out. The exception is caught
                 // below and turned into an AllocateResourceTimeOut result, which is recorded as a
-                // ClientError.
+                // client error (Fault).
                 if (response.Response.Retry)
                 {
                     throw new WorkspacesClientException(ErrorCode.AllocateResourceTimeOut);
@@ -179,11 +179,11 @@ namespace EUCRemoteDesktopLib.Services.Impl
                         // errors; any other exception counts as a client error.
                         if (metricException is WorkspacesClientException wce && KnownErrors.Contains(wce.ErrorCode))
                         {
-                            currentOp.SetOutcome(MetricOutcome.ServerError);
+                            currentOp.SetOutcome(MetricOutcome.Error);
                         }
                         else
                         {
-                            currentOp.SetOutcome(MetricOutcome.ClientError);
+                            currentOp.SetOutcome(MetricOutcome.Fault);
                         }
                     }
                     else if (cancelled)

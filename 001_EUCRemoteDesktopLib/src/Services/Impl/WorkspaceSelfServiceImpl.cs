@@ -261,7 +261,7 @@ internal class WorkspaceSelfServiceImpl : WorkspaceSelfService
         {
             // Only WorkspacesClientException carries a specific code; any other exception maps to
             // GenericClientError.
-            ErrorCode error = (exception is WorkspacesClientException wce) ? wce.ErrorCode : ErrorCode.GenericClientError;
+            ErrorCode error = (exception is WorkspacesClientException wce) ? wce.ErrorCode : ErrorCode.UnExpectedError;
             WorkspaceSelfServiceResult result = new(actionType, error, exception);
 
             _logger.Error("Error while calling {0}: (errorCode: {1}, errorMessage: {2})", operation, error, exception.Message);

@@ -38,7 +38,7 @@ internal class HealthCheckGateway : IHealthCheckGateway
     public async Task<bool> CheckInternetConnectivity(string internetIndicatorUrl, uint timeoutMillis, ProxySettings proxySettings)
     {
         // This worker has no fallback, so a single failed request decides the result.
-        var httpClientWorker = _httpClientWorkerFactory.CreateWithoutFallback(proxySettings, isCDA: false);
+        var httpClientWorker = _httpClientWorkerFactory.CreateWithoutFallback(proxySettings, retryEnabled: false);
 
         // A null response means the request itself failed. Content still has to be checked below,
         // since any reply body is accepted.
@@ -74,9 +74,9 @@ internal class HealthCheckGateway : IHealthCheckGateway
     }
 
     /// <summary>
-    /// The failover counter comes from the UDP worker unchanged. This class does not calculate it.
+    /// The elapsed time of the successful endpoint comes from the UDP worker unchanged.
     /// </summary>
-    public async Task<(bool isSuccessful, int tcpFailoverCounter)> CheckUdpConnectivity(List<GenericEndpoint> endpoints, int port, int timeoutMillis)
+    public async Task<(bool Success, int ElapsedMs)> CheckUdpConnectivity(List<GenericEndpoint> endpoints, int port, int timeoutMillis)
     {
         return await _udpClientWorkerWithFallback.CanConnectUdpAsync(
             endpoints, port, timeoutMillis,

@@ -19,7 +19,6 @@ using EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.PerformResourceAction;
 using EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.AllocateResource;
 using EUCRemoteDesktopLib.Internal.Exceptions;
 using EUCRemoteDesktopLib.Internal.Mappers;
-using EUCRemoteDesktopLib.Internal.Telemetry.Logging;
 using EUCRemoteDesktopLib.Internal.Utils;
 using EUCRemoteDesktopLib.Models.WsBroker;
 
@@ -154,7 +153,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                             failedEndpoints);
                     },
                     HttpDefaultHeaderParameters,
-                    timeoutMsWhenAirplaneMode: TimeoutConstants.TimeoutRequestWaitTimeMs)
+                    timeoutInMilliSeconds: TimeoutConstants.TimeoutRequestWaitTimeMs)
                 .ConfigureAwait(false);
 
             if (response == null)
@@ -247,7 +246,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                             failedEndpoints);
                     },
                     HttpDefaultHeaderParameters,
-                    timeoutMsWhenAirplaneMode: TimeoutConstants.TimeoutRequestWaitTimeMs)
+                    timeoutInMilliSeconds: TimeoutConstants.TimeoutRequestWaitTimeMs)
                 .ConfigureAwait(false);
 
             if (authenticateResponse == null)
@@ -368,7 +367,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                             failedEndpoints);
                     },
                     HttpDefaultHeaderParameters,
-                    timeoutMsWhenAirplaneMode: TimeoutConstants.TimeoutRequestWaitTimeMs)
+                    timeoutInMilliSeconds: TimeoutConstants.TimeoutRequestWaitTimeMs)
                 .ConfigureAwait(false);
 
             if (response == null)
@@ -416,11 +415,11 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                         _logger.Error($"Failed to parse ResourceType:{resource.ResourceType} returned by {nameof(GetResources)} API. fallback to {resourceType}");
                     }
 
-                    // An unrecognised state string maps to No_Value. It is only logged as a
+                    // An unrecognised state string maps to WORKSPACE_OPERATIONAL_STATE_UNDEFINED. It is only logged as a
                     // warning, and the mapper decides what workspace state that becomes, so one
                     // odd resource does not fail the list.
                     var status = EnumExtensions.GetValueFromDescriptionWithDefault<WsBrokerOperationState>(resource.State);
-                    if (status == WsBrokerOperationState.No_Value)
+                    if (status == WsBrokerOperationState.WORKSPACE_OPERATIONAL_STATE_UNDEFINED)
                     {
                         _logger.Warning($"Unknown {nameof(WsBrokerOperationState)} '{resource.State}', falling back to default");
                     }
@@ -512,7 +511,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                             failedEndpoints);
                     },
                     HttpDefaultHeaderParameters,
-                    timeoutMsWhenAirplaneMode: TimeoutConstants.TimeoutRequestWaitTimeMs)
+                    timeoutInMilliSeconds: TimeoutConstants.TimeoutRequestWaitTimeMs)
                 .ConfigureAwait(false);
 
             if (fullResponse == null)
@@ -530,7 +529,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
             if(ShouldRetryallocateResource(fullResponse, out retryTime))
             {
                 return new AllocateResourceResult() { 
-                    Response = new AllocateResourceResponse(retryAfter: true, retryTime), 
+                    Response = new AllocateResourceResponse(retry: true, retryTime), 
                     SessionContext = fullResponse.SessionContext
                 };
             }
@@ -567,7 +566,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                 // A missing ActionResult is raised as an exception rather than treated as "no
                 // retry". This is the behaviour the summary documents, so callers of
                 // AllocateResource see it as a failure.
-                throw new NullReferenceException($"{nameof(AllocateResourceResponse)}.{nameof(AllocateResourceResponse.ActionResult)}");
+                throw new NullReferenceException($"{nameof(WsBrokerAllocateResourceResponse)}.{nameof(WsBrokerAllocateResourceResponse.ActionResult)}");
             }
 
             if (response.ActionResult.ResultType == "PENDING_RETRY")
@@ -623,7 +622,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                             failedEndpoints);
                     },
                     HttpDefaultHeaderParameters,
-                    timeoutMsWhenAirplaneMode: TimeoutConstants.TimeoutRequestWaitTimeMs)
+                    timeoutInMilliSeconds: TimeoutConstants.TimeoutRequestWaitTimeMs)
                 .ConfigureAwait(false);
 
             if (fullResponse == null)
@@ -716,13 +715,14 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
 
             var response = await _httpClientWorkerFactory.Create(proxySettings)
                 .GetResponse(
-                    endpointUrls: pingEndpoints,
-                    headers: new Dictionary<string, string>(),
+                    endpoints: pingEndpoints,
+                    query: null,
+                    requestHeaders: new Dictionary<string, string>(),
                     onComplete: (succeedEndpoint, failedEndpoints) =>
                     {
                         _httpFallbackHandler.Handle("HealthCheck", HttpMethod.Get, succeedEndpoint, failedEndpoints);
                     },
-                    timeoutMsWhenAirplaneMode: timeoutMillis)
+                    timeoutInMilliSeconds: timeoutMillis)
                 .ConfigureAwait(false);
 
             // A failed or unreachable ping returns false instead of throwing, so callers can use
@@ -804,7 +804,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                             failedEndpoints);
                     },
                     HttpDefaultHeaderParameters,
-                    timeoutMsWhenAirplaneMode: TimeoutConstants.TimeoutRequestWaitTimeMs)
+                    timeoutInMilliSeconds: TimeoutConstants.TimeoutRequestWaitTimeMs)
                 .ConfigureAwait(false);
 
 

@@ -169,7 +169,7 @@ internal class PhotonPortalGateway : IPhotonPortalGateway
             { UserAgentHeaderName, BuildUserAgent(request.ClientVersion, request.ClientId, request.PlatformVersion) }
         };
 
-        return await httpClient.Get<GetUserPoolClientResult>(uri, headers: headers);
+        return await httpClient.Get<GetUserPoolClientResult>(uri, query: null, requestHeaders: headers);
     }
 
     public async Task<GetUserPoolAssignmentsResult> GetUserPoolAssignments(GetUserPoolAssignmentsRequest request)
@@ -200,7 +200,7 @@ internal class PhotonPortalGateway : IPhotonPortalGateway
          // any path on the first endpoint URL is dropped.
          var uri2 = new Uri(uri, assignmentsRoute);
 
-        var response = await httpClient.GetResponse(uri2, headers: headers, cookies: request.Cookies);
+        var response = await httpClient.GetResponse(uri2, query: null, requestHeaders: headers, cookies: request.Cookies);
         try
         {
             // A non-success status throws here, but the finally block still disposes the response.
@@ -241,7 +241,7 @@ internal class PhotonPortalGateway : IPhotonPortalGateway
         var noCacheHeader = isNoCache ? NoCacheHeaders : null;
         var headers = CreateRequestHeaders(request, noCacheHeader);
         
-        return await httpClient.Get<TResponse>(uri, headers: headers, cookies: request.Cookies);
+        return await httpClient.Get<TResponse>(uri, query: null, requestHeaders: headers, cookies: request.Cookies);
     }
 
     private async Task<TResponse> ExecutePostAsync<TPayload,TResponse>(

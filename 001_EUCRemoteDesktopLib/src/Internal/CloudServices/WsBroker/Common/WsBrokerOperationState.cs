@@ -8,6 +8,11 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.Common
     /// </summary>
     internal enum WsBrokerOperationState
     {
+        /// <summary>
+        /// Zero, so a state string that matches no description comes back as this member.
+        /// </summary>
+        [Display(Description = "UNDEFINED")]
+        WORKSPACE_OPERATIONAL_STATE_UNDEFINED,
         [Display(Description = "PENDING")]
         WORKSPACE_OPERATIONAL_STATE_PENDING,
         [Display(Description = "AVAILABLE")]

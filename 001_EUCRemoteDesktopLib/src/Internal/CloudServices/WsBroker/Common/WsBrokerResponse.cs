@@ -89,8 +89,8 @@ internal class WsBrokerResponse
             {
                 // V1.2 INVALID_INPUT is a generic default error code that may coexist with other explicit error codes
                 "INVALID_INPUT" => allocateResp.Message?.Contains(WsBrokerResponse.PARTIAL_HOST_VERSION_MISMATCHED_MSG) == true
-                                ? ErrorCode.AllocateResourceClientVersionMismatchedPlatform
-                                : ErrorCode.AllocateResourceInvalidInput,
+                                ? ErrorCode.AllocateResourceHostVersionMismatched
+                                : ErrorCode.AllocateResourceInvalidArgument,
                 "WORKSPACE_INVALID_STATE" => ErrorCode.AllocateResourceInvalidState,
                 "RESOURCE_NOT_FOUND" => ErrorCode.AllocateResourceInvalidState,
                 "OLD_CLIENT_VERSION" => ErrorCode.AllocateResourceOldClientVersion,
