@@ -129,7 +129,7 @@ internal class AuthenticationServiceImpl : AuthenticationService
             scope.AddDimension("RegCode", request?.RegCode ?? string.Empty);
             scope.SetException(e);
             // Only WorkspacesClientException carries a specific code; any other exception is
-            // reported as UnknownError.
+            // reported as UnExpectedError.
             ErrorCode errorCode = (e is WorkspacesClientException workspacesClientException)
                 ? workspacesClientException.ErrorCode
                 : ErrorCode.UnExpectedError;

@@ -70,7 +70,7 @@ internal class CustomizationServiceImpl : CustomizationService
 		catch (Exception ex)
 		{
 			scope.SetException(ex);
-			// Exceptions of any other type map to UnknownError, while the original exception still
+			// Exceptions of any other type map to UnExpectedError, while the original exception still
 			// travels in the result.
 			var errorCode = (ex is WorkspacesClientException workspacesClientException)
 				? workspacesClientException.ErrorCode

@@ -54,7 +54,7 @@ internal class HealthCheckServiceImpl : HealthCheckService
 		catch (Exception e)
 		{
 			// Each check maps exceptions the same way: a WorkspacesClientException keeps its code,
-			// anything else becomes UnknownError.
+			// anything else becomes UnExpectedError.
 			var errorCode = (e is WorkspacesClientException workspacesClientException)
 				? workspacesClientException.ErrorCode
 				: Models.Errors.ErrorCode.UnExpectedError;

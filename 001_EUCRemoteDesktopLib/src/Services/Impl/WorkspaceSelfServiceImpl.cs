@@ -260,7 +260,7 @@ internal class WorkspaceSelfServiceImpl : WorkspaceSelfService
         catch (Exception exception)
         {
             // Only WorkspacesClientException carries a specific code; any other exception maps to
-            // GenericClientError.
+            // UnExpectedError.
             ErrorCode error = (exception is WorkspacesClientException wce) ? wce.ErrorCode : ErrorCode.UnExpectedError;
             WorkspaceSelfServiceResult result = new(actionType, error, exception);
 
