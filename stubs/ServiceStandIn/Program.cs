@@ -9,6 +9,8 @@
 //   POST /standin/reset     forget all of it and reload the data file
 //   POST /standin/fail      {"Path": "/get-log-upload-url", "Status": 403, "Count": 1}: the next Count
 //                           requests whose path starts with Path answer Status
+//   POST /standin/device-certificate  {"Pfx": base64}: a device certificate (no password) issued by the
+//                           root that DEVICE sign-in trusts
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using ServiceStandIn;
@@ -90,6 +92,10 @@ app.MapPost("/standin/fail", async (HttpRequest request) =>
 });
 
 TelemetryEndpoints.Map(app, state);
+Broker.Map(app, state);
+SignInEndpoints.Map(app, state);
+FeedbackEndpoints.Map(app, state);
+Portal.Map(app, state);
 
 app.Run();
 
@@ -118,7 +124,7 @@ internal static class Wire
         }
     }
 
-    /// <summary>Follows a path of property names (case-insensitive) and returns the string found.</summary>
+    /// <summary>Follows a path of property names (case-insensitive) or array indexes and returns the string found.</summary>
     public static string? Str(JsonNode? node, params string[] path)
     {
         var value = Walk(node, path);
@@ -137,7 +143,12 @@ internal static class Wire
     {
         foreach (var name in path)
         {
-            node = node is JsonObject obj && obj.TryGetPropertyValue(name, out var child) ? child : null;
+            node = node switch
+            {
+                JsonObject obj => obj.TryGetPropertyValue(name, out var child) ? child : null,
+                JsonArray array => int.TryParse(name, out var i) && i >= 0 && i < array.Count ? array[i] : null,
+                _ => null,
+            };
         }
         return node;
     }
