@@ -23,5 +23,35 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices
                 UseRandomNameServer = false,
             });
         }
+
+        /// <summary>
+        /// Reads the alias's TXT record; its first non-blank text is the region key. Returns null
+        /// when the record holds none. The lookup is timed, and a lookup that finds no key counts
+        /// as an error.
+        /// </summary>
+        public async Task<string> ResolveRegionKeyAsync(string alias, CancellationToken cancellationToken)
+        {
+            ThrowIf.Argument.IsNullOrWhitespace(alias, nameof(alias));
+            using var timed = _metricsSink.Time("ResolveConnectionAlias");
+            try
+            {
+                var response = await _lookupClient.QueryAsync(alias, QueryType.TXT, QueryClass.IN, cancellationToken).ConfigureAwait(false);
+                var regionKey = response.Answers.TxtRecords()
+                    .SelectMany(record => record.Text)
+                    .Select(text => text.Trim())
+                    .FirstOrDefault(text => text.Length > 0);
+                if (regionKey is null)
+                {
+                    _logger.Warning("[DomainResolver] No TXT region key for {Alias} (DNS error: {Error})", alias, response.ErrorMessage);
+                    timed.SetOutcome(MetricOutcome.Error);
+                }
+                return regionKey;
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                timed.SetException(ex);
+                throw;
+            }
+        }
     }
 }

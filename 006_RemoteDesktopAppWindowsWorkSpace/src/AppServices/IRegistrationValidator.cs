@@ -5,6 +5,6 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices
         /// <summary>
         /// Failures are returned through ValidateRegistrationResult.Error.
         /// </summary>
-        Task<ValidateRegistrationResult> ValidateAsync(string registrationCode, CancellationToken cancellationToken);
+        Task<ValidateRegistrationResult> ValidateAsync(string registrationCode, CancellationToken cancellationToken = default);
     }
 }

@@ -3,39 +3,20 @@ using EUCRemoteDesktopLib.Models.Errors;
 
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows;
 
-/// <summary>Domain-level error category carried in the workflow context.</summary>
-public enum WorkflowErrorCategory
-{
-    /// <summary>
-    /// Generic is the fallback for null and for any code that no switch arm names.
-    /// </summary>
-    Generic,
-    InvalidRegistrationCode,
-    AuthenticationFailed,
-    AuthorizationFailed,
-    WorkspaceUnavailable,
-    UnresponsiveWorkspace,
-    WorkspaceMaintenance,
-    PlatformNotAuthorized,
-    /// <summary>
-    /// Connectivity covers exactly the codes IsNetworkError accepts; the two lists must be changed
-    /// together to stay aligned.
-    /// </summary>
-    Connectivity,
-    VersionMismatch,
-    UnsupportedProtocol,
-    /// <summary>
-    /// ServiceUnavailable is reached from several unrelated codes, so the broker code stored beside
-    /// it is what tells them apart.
-    /// </summary>
-    ServiceUnavailable
-}
-
 /// <summary>Typed error payload stored in the workflow context.</summary>
-public sealed record WorkflowError(
-    WorkflowErrorCategory Category,
-    string? BrokerErrorCode,
-    string? Message);
+public sealed record WorkflowError
+{
+    public WorkflowError(WorkflowErrorCategory category, string? brokerErrorCode = null, string? message = null)
+    {
+        Category = category;
+        BrokerErrorCode = brokerErrorCode;
+        Message = message;
+    }
+
+    public WorkflowErrorCategory Category { get; }
+    public string? BrokerErrorCode { get; }
+    public string? Message { get; }
+}
 
 /// <summary>Helpers for looking up workflow errors in the context.</summary>
 public static class WorkflowErrors
@@ -67,16 +48,16 @@ public static class WorkflowErrors
     /// <summary>Maps an <see cref="ErrorCode"/> to a <see cref="WorkflowErrorCategory"/>.</summary>
     public static WorkflowErrorCategory ClassifyErrorCode(ErrorCode? code) => code switch
     {
-        ErrorCode.NetworkUnreachable or ErrorCode.CertificateValidationFailed or ErrorCode.NotConnected
-            or ErrorCode.TimedOut or ErrorCode.HttpError or ErrorCode.ConnectionFailed => WorkflowErrorCategory.Connectivity,
+        ErrorCode.HttpClientNetworkUnreachableError or ErrorCode.HttpClientCertificateValidationError or ErrorCode.HttpClientNotConnectedError
+            or ErrorCode.HttpClientTimeoutError or ErrorCode.HttpClientHttpError or ErrorCode.HttpClientConnectionFailedError => WorkflowErrorCategory.Connectivity,
 
-        ErrorCode.InvalidRegistrationCode or ErrorCode.RegistrationCodeExpired or ErrorCode.RegistrationCodeRequired
-            or ErrorCode.RegistrationCodeInvalid
-            or ErrorCode.MainSessionIsAlreadyKnown => WorkflowErrorCategory.InvalidRegistrationCode,
+        ErrorCode.AuthInfoRegCodeInvalid or ErrorCode.AuthInfoRegCodeExpired or ErrorCode.AuthInfoRegCodeRequired
+            or ErrorCode.RegCodeFormatInvalid
+            or ErrorCode.AuthInfoMainSessionAlreadyKnown => WorkflowErrorCategory.InvalidRegistrationCode,
 
-        ErrorCode.PlatformNotAllowed => WorkflowErrorCategory.PlatformNotAuthorized,
+        ErrorCode.AuthInfoPlatformDenied => WorkflowErrorCategory.PlatformNotAuthorized,
         (ErrorCode)1005 => WorkflowErrorCategory.ServiceUnavailable,
-        ErrorCode.CloudCredentialsExpiredNoRetry => WorkflowErrorCategory.AuthenticationFailed,
+        ErrorCode.AuthCloudCredentialsExpiredNoRetry => WorkflowErrorCategory.AuthenticationFailed,
 
         (ErrorCode)6004 or (ErrorCode)6012 => WorkflowErrorCategory.AuthorizationFailed,
 
@@ -85,22 +66,22 @@ public static class WorkflowErrors
 
         (ErrorCode)6003 => WorkflowErrorCategory.ServiceUnavailable,
 
-        ErrorCode.WorkspaceUnavailable or ErrorCode.WorkspaceStopped or ErrorCode.WorkspaceRestoreFailed =>
+        ErrorCode.GetResourceUnavailableError or ErrorCode.GetResourceStoppedError or ErrorCode.GetResourceRestoreFailedError =>
             WorkflowErrorCategory.WorkspaceUnavailable,
 
         (ErrorCode)7004 => WorkflowErrorCategory.UnresponsiveWorkspace,
 
-        ErrorCode.ClampConnectionTimedout or ErrorCode.GtwTimedOut => WorkflowErrorCategory.WorkspaceMaintenance,
+        ErrorCode.NotAuthenticated => WorkflowErrorCategory.WorkspaceMaintenance,
 
-        ErrorCode.ConnectionToWorkspaceTimedout => WorkflowErrorCategory.WorkspaceMaintenance,
+        ErrorCode.AllocateResourceTimeOut => WorkflowErrorCategory.WorkspaceMaintenance,
 
-        ErrorCode.AdapterNotSupported => WorkflowErrorCategory.UnsupportedProtocol,
+        ErrorCode.PCoIPNotSupported => WorkflowErrorCategory.UnsupportedProtocol,
 
-        ErrorCode.IncompatibleContractVersions or
-        ErrorCode.UnsupportedClientVersion or
-        ErrorCode.DeprecatedClientVersion => WorkflowErrorCategory.VersionMismatch,
+        ErrorCode.AllocateResourceHostVersionMismatched or
+        ErrorCode.AllocateResourceOldClientVersion or
+        ErrorCode.AllocateResourceOldHostVersion => WorkflowErrorCategory.VersionMismatch,
 
-        ErrorCode.LimitExceeded or ErrorCode.ServiceIsNotPresent => WorkflowErrorCategory.ServiceUnavailable,
+        ErrorCode.AllocateResourcePoolInsufficientCapacityFailure or ErrorCode.AllocateResourceNoTargets => WorkflowErrorCategory.ServiceUnavailable,
 
         _ =>
             WorkflowErrorCategory.Generic
@@ -108,10 +89,10 @@ public static class WorkflowErrors
 
     /// <summary>Returns true when an ErrorCode refers to a network level error.</summary>
     public static bool IsNetworkError(ErrorCode? code) => code is
-        ErrorCode.NetworkUnreachable
-        or ErrorCode.CertificateValidationFailed
-        or ErrorCode.NotConnected
-        or ErrorCode.TimedOut
-        or ErrorCode.HttpError
-        or ErrorCode.ConnectionFailed;
+        ErrorCode.HttpClientNetworkUnreachableError
+        or ErrorCode.HttpClientCertificateValidationError
+        or ErrorCode.HttpClientNotConnectedError
+        or ErrorCode.HttpClientTimeoutError
+        or ErrorCode.HttpClientHttpError
+        or ErrorCode.HttpClientConnectionFailedError;
 }

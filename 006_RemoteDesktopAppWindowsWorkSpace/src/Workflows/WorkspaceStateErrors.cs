@@ -22,34 +22,34 @@ public static class WorkspaceStateErrors
         var pendingAction = ParsePendingAction(firstPendingAction);
         switch (workspaceState)
         {
-            case WorkspaceState.SUSPENDED:
-                return ErrorCode.AdminSuspendedSession;
-            case WorkspaceState.TERMINATED:
-                return ErrorCode.TerminatedSession;
-            case WorkspaceState.TERMINATING:
-                return ErrorCode.TerminatingSession;
-            case WorkspaceState.REBOOTING:
-                return ErrorCode.UserInitiatedRebootInProgress;
+            case WorkspaceState.WORKSPACE_STATE_SUSPENDED:
+                return ErrorCode.GetResourceAdminSuspendedError;
+            case WorkspaceState.WORKSPACE_STATE_TERMINATED:
+                return ErrorCode.GetResourceTerminatedError;
+            case WorkspaceState.WORKSPACE_STATE_TERMINATING:
+                return ErrorCode.GetResourceTerminatingError;
+            case WorkspaceState.WORKSPACE_STATE_REBOOTING:
+                return ErrorCode.GetResourceUserRebootInProgressError;
             // A stopped workspace with a Reboot or ChangeComputeType action pending is not
             // blocking. Only no pending action, or a generic error, stops the connection.
-            case WorkspaceState.STOPPED:
+            case WorkspaceState.WORKSPACE_STATE_STOPPED:
                 return pendingAction switch
                 {
-                    PendingAction.None => ErrorCode.WorkspaceStopped,
-                    PendingAction.GenericError => ErrorCode.GenericBackendSingleResourceError,
+                    PendingAction.None => ErrorCode.GetResourceStoppedError,
+                    PendingAction.GenericError => ErrorCode.GetResourceGenericBackendError,
                     _ => null,
                 };
             // Any pending action, including GenericError, unblocks maintenance here. The generic
             // error fallback in the default case does not apply to this state.
-            case WorkspaceState.MAINTENANCE:
+            case WorkspaceState.WORKSPACE_STATE_MAINTENANCE:
                 return pendingAction == PendingAction.None
-                    ? ErrorCode.WorkspaceUnderMaintenance
+                    ? ErrorCode.GetResourceMaintenanceError
                     : null;
             // States not listed block only when GenericError is pending. In every other case they
             // return null.
             default:
                 return pendingAction == PendingAction.GenericError
-                    ? ErrorCode.GenericBackendSingleResourceError
+                    ? ErrorCode.GetResourceGenericBackendError
                     : null;
         }
     }

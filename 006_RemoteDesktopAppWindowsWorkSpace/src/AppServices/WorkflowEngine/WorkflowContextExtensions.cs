@@ -64,7 +64,7 @@ public static class WorkflowContextExtensions
     /// <summary>
     /// Null, blank and any unrecognised value such as "ENABLED" or "no" leave upload enabled.
     /// </summary>
-    public static bool ParseLogUploadAdminEnabled(string value)
+    public static bool ParseLogUploadAdminEnabled(this string value)
     {
         if (string.IsNullOrWhiteSpace(value))
             return true;

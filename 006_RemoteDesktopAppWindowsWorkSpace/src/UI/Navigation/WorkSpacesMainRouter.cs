@@ -176,7 +176,7 @@ public class WorkSpacesMainRouter : IWorkSpacesMainRouter {
         // Queued rather than invoked; the overlay appears after any navigation already waiting on
         // the dispatcher.
         this._navigationWindow.Dispatcher.InvokeAsync(() => {
-            this._shellViewModel.OverlayManager.ShowWorkspaceSelector(isDismissable: true);
+            this._shellViewModel.OverlayManager.ShowWorkspaceSelector(openedForPolicyResolution: true);
         });
     }
 

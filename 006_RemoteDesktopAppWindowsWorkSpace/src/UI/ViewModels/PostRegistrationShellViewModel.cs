@@ -225,9 +225,8 @@ public partial class PostRegistrationShellViewModel : NavigationViewModelBase
         }
 
         MenuClickMetrics.Emit(_metricsSink, "ManageLogin");
-        // createdByRouter is false to mark this as opened by the user from the header, not by
-        // navigation.
-        OverlayManager.ShowWorkspaceSelector(createdByRouter: false);
+        // False marks this as opened by the user from the header, not for policy resolution.
+        OverlayManager.ShowWorkspaceSelector(openedForPolicyResolution: false);
     }
 
 }

@@ -55,7 +55,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
     ///   restart target before closing the overlay. A null messenger skips
     ///   the publish but still closes the overlay.
     /// </summary>
-    public class WorkspaceSelectorViewModel : ObservableObject
+    public partial class WorkspaceSelectorViewModel : ObservableObject
     {
         private readonly IRegistrationStore _store;
         private readonly IWorkspaceOverlayHost _host;
@@ -179,11 +179,11 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                 rows.Add(new WorkspaceItemViewModel(
                     entity,
                     isDefault,
-                    selected: OnRowSelected,
-                    renameCommitted: OnRenameCommitted,
-                    requestRemove: OnRequestRemove,
-                    requestSetDefault: OnRequestSetDefault,
-                    requestSetColor: OnPickColor,
+                    selectCallback: OnRowSelected,
+                    renameCallback: OnRenameCommitted,
+                    removeCallback: OnRequestRemove,
+                    setDefaultCallback: OnRequestSetDefault,
+                    pickColorCallback: OnPickColor,
                     metricsSink: _metricsSink));
             }
 

@@ -75,7 +75,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
             {
                 var message = resolveError ?? _localization.GetString("REGISTER_GENERIC_ERROR");
                 context.Set("LastError", message);
-                context.Set("WorkflowError", new WorkflowError(WorkflowErrorCategory.InvalidRegistrationCode, UserMessage: message));
+                context.Set("WorkflowError", new WorkflowError(WorkflowErrorCategory.InvalidRegistrationCode, message: message));
                 return StepResult.Failure("Failed");
             }
 
@@ -87,7 +87,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 _logger.Error("[{StepName}] Region '{RegionKey}' is not known to this client", Name, regionKey);
                 var message = _localization.GetString("REGISTER_GENERIC_ERROR");
                 context.Set("LastError", message);
-                context.Set("WorkflowError", new WorkflowError(WorkflowErrorCategory.InvalidRegistrationCode, UserMessage: message));
+                context.Set("WorkflowError", new WorkflowError(WorkflowErrorCategory.InvalidRegistrationCode, message: message));
                 return StepResult.Failure("Failed");
             }
 
@@ -100,7 +100,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 context.Set("LastError", message);
                 // An empty endpoint list counts as a client-side fault, not a bad code, so it gets
                 // the Generic category instead of InvalidRegistrationCode.
-                context.Set("WorkflowError", new WorkflowError(WorkflowErrorCategory.Generic, UserMessage: message));
+                context.Set("WorkflowError", new WorkflowError(WorkflowErrorCategory.Generic, message: message));
                 return StepResult.Failure("Failed");
             }
 
@@ -138,7 +138,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 context.Set("LastError", MapErrorToUserMessage(result));
                 if (TryClassifyForPostAuthRoute(result, out var postAuthCategory))
                 {
-                    context.Set("WorkflowError", new WorkflowError(postAuthCategory, UserMessage: result.ErrorMessage));
+                    context.Set("WorkflowError", new WorkflowError(postAuthCategory, message: result.ErrorMessage));
                 }
                 else
                 {
@@ -197,7 +197,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 }
 
                 _logger.Info("[{StepName}] Region Key obtained from alias: {RegionKey}", Name, aliasRegionKey);
-                return (alias, RegistrationType.Alias, aliasRegionKey, null);
+                return (alias, RegistrationType.ConnectionAlias, aliasRegionKey, null);
             }
 
             // Standard registration code path
@@ -258,8 +258,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
         /// no-prepopulate retry.
         /// </summary>
         private static bool IsInputValidationError(GetAuthInfoResult result)
-            => result.ErrorCode == (int)AppError.InvalidRequestArgument
-            || result.ErrorCode == (int)AppError.InputValidationFailure;
+            => (int?)result.ErrorCode == (int)AppError.InvalidRequestArgument
+            || (int?)result.ErrorCode == (int)AppError.InputValidationFailure;
 
         private async Task<GetAuthInfoResult> CallGetAuthInfoAsync(string registrationCode, RegistrationType regType, string? prepopulateUsername, List<GenericEndpoint> endpointUrls, CancellationToken ct)
         {
@@ -313,14 +313,14 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 return _localization.GetString("PLATFORM_NOT_AUTHORIZED");
 
             // Rate limiting is deliberately shown to the user as the invalid-code message.
-            if (result.ErrorCode == (int)AppError.RegCodeNotFound ||
-                result.ErrorCode == (int)AppError.InputValidationFailure ||
-                result.ErrorCode == (int)AppError.InvalidRequestArgument ||
-                result.ErrorCode == (int)AppError.ConnectionAliasNotFound ||
-                result.ErrorCode == (int)AppError.RegistrationRateLimitExceeded)
+            if ((int?)result.ErrorCode == (int)AppError.RegCodeNotFound ||
+                (int?)result.ErrorCode == (int)AppError.InputValidationFailure ||
+                (int?)result.ErrorCode == (int)AppError.InvalidRequestArgument ||
+                (int?)result.ErrorCode == (int)AppError.ConnectionAliasNotFound ||
+                (int?)result.ErrorCode == (int)AppError.RegistrationRateLimitExceeded)
                 return _localization.GetString("REGISTER_INVALID_CODE_ERROR");
 
-            if (result.ErrorCode == (int)AppError.WorkforceStackNotReady)
+            if ((int?)result.ErrorCode == (int)AppError.WorkforceStackNotReady)
                 return _localization.GetString("SERVICE_UNAVAILABLE_ERROR");
 
             if (WorkflowErrors.IsNetworkError(result.ErrorCode))
@@ -345,26 +345,26 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 return true;
             }
 
-            if (result.ErrorCode == (int)AppError.RegCodeNotFound ||
-                result.ErrorCode == (int)AppError.InputValidationFailure ||
-                result.ErrorCode == (int)AppError.InvalidRequestArgument ||
-                result.ErrorCode == (int)AppError.ConnectionAliasNotFound ||
-                result.ErrorCode == (int)AppError.RegistrationRateLimitExceeded)
+            if ((int?)result.ErrorCode == (int)AppError.RegCodeNotFound ||
+                (int?)result.ErrorCode == (int)AppError.InputValidationFailure ||
+                (int?)result.ErrorCode == (int)AppError.InvalidRequestArgument ||
+                (int?)result.ErrorCode == (int)AppError.ConnectionAliasNotFound ||
+                (int?)result.ErrorCode == (int)AppError.RegistrationRateLimitExceeded)
             {
                 category = WorkflowErrorCategory.InvalidRegistrationCode;
                 return true;
             }
 
-            if (result.ErrorCode == (int)AppError.WorkforceStackNotReady)
+            if ((int?)result.ErrorCode == (int)AppError.WorkforceStackNotReady)
             {
                 category = WorkflowErrorCategory.ServiceUnavailable;
                 return true;
             }
 
             // These service-side failures are routed as a generic workflow error.
-            if (result.ErrorCode == (int)AppError.WorkflowTimeout ||
-                result.ErrorCode == (int)AppError.WorkflowStepFailure ||
-                result.ErrorCode == (int)AppError.UnknownError)
+            if ((int?)result.ErrorCode == (int)AppError.WorkflowTimeout ||
+                (int?)result.ErrorCode == (int)AppError.WorkflowStepFailure ||
+                (int?)result.ErrorCode == (int)AppError.UnknownError)
             {
                 category = WorkflowErrorCategory.Generic;
                 return true;
