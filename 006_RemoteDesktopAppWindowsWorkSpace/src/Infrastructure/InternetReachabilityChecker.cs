@@ -7,16 +7,6 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure;
 
 /// <summary>
-/// Outcome of one reachability check; Reason is null when the indicator answered.
-/// </summary>
-public sealed class InternetReachabilityResult
-{
-    public bool IsReachable { get; init; }
-    public string? Reason { get; init; }
-    public string InternetIndicatorUrl { get; init; } = string.Empty;
-}
-
-/// <summary>
 /// Asks the registration region's internet indicator endpoint for a response; any HTTP answer
 /// means the internet is reachable.
 /// </summary>

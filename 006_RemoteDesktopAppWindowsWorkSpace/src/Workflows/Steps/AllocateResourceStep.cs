@@ -235,7 +235,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 ProxySettings = _settingsService.GetConnectionSettings(),
                 ResourceId = resource.ResourceId,
                 ResourceType = resource.ResourceType.ToString(),
-                Protocol = Protocols.PCoIP,
+                Protocol = Protocols.Highlander,
                 SessionId = sessionId,
                 AuthToken = authToken,
                 DeviceUUID = _deviceIdentity.GetDeviceUUID(),
