@@ -1,0 +1,93 @@
+using System.Net.Http;
+using EUCRemoteDesktopLib.Models;
+using EUCRemoteDesktopLib.Models.WsBroker;
+using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Navigation;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels;
+
+namespace RemoteDesktopApp.Tests.Workflow;
+
+/// <summary>The stand-in's address for every service of any region; counts the lookups.</summary>
+internal sealed class StandInEndpoints(StandInServer standIn) : IEndpointBuilder
+{
+    public int Lookups { get; private set; }
+    private List<GenericEndpoint> All()
+    {
+        Lookups++;
+        return [new GenericEndpoint(standIn.BaseUrl + "/", EndpointType.LEGACY_IPV4)];
+    }
+    public List<GenericEndpoint> BuildWsBrokerEndpoints(Region region) => All();
+    public List<GenericEndpoint> BuildClientCustomizationEndpoints(Region region) => All();
+    public List<GenericEndpoint> BuildDrpHealthCheckEndpoints(Region region) => All();
+    public List<GenericEndpoint> BuildMetricsEndpoints(Region region) => All();
+}
+
+/// <summary>
+/// Plays the user at the screens the workflow routes to (the WPF views can't run here): signs in
+/// on the stand-in's password or SSO page with the given user and completes the page's Tcs the
+/// way the view does; records the other routes.
+/// </summary>
+internal sealed class StandInUser(string userName, string password) : IWorkSpacesMainRouter
+{
+    public List<string> Routes { get; } = [];
+    public Dictionary<string, object>? PostAuthError { get; private set; }
+
+    public void ShowWebViewAuth(Dictionary<string, object> parameters, CancellationToken ct)
+    {
+        Routes.Add(nameof(ShowWebViewAuth));
+        var method = (WarpDriveAuthenticationMethod)parameters["AuthMethod"];
+        var tcs = (TaskCompletionSource<WebViewAuthResult>)parameters["Tcs"];
+        _ = Task.Run(async () =>
+        {
+            var code = await SubmitAsync(method.Url, "/login", "auth_code", null);
+            tcs.TrySetResult(new WebViewAuthResult(code, userName));
+        });
+    }
+
+    public void ShowSsoAuth(Dictionary<string, object> parameters, CancellationToken ct)
+    {
+        Routes.Add(nameof(ShowSsoAuth));
+        SsoPage = parameters;
+    }
+
+    /// <summary>The parameters of the SSO page shown last, for the test to act on.</summary>
+    public Dictionary<string, object>? SsoPage { get; private set; }
+
+    /// <summary>Signs in on the SSO page and returns the workspaces:// callback's state and code.</summary>
+    public async Task<(string State, string Code)> SignInOnSsoPageAsync(SSOAuthenticationMethod method)
+    {
+        var code = await SubmitAsync(method.Url, "/sso", "SsoAuthCode", method.State);
+        return (method.State, code);
+    }
+
+    public void NavigateToRegistration(Dictionary<string, object> parameters, CancellationToken ct) => Routes.Add(nameof(NavigateToRegistration));
+    public void NavigateToWorkSpaceLayout(Dictionary<string, object> parameters, CancellationToken ct) => Routes.Add(nameof(NavigateToWorkSpaceLayout));
+    public void ShowConnectionProgress(CancellationTokenSource? cts = null) => Routes.Add(nameof(ShowConnectionProgress));
+    public void ShowPostAuthError(Dictionary<string, object> parameters, CancellationToken ct)
+    {
+        Routes.Add(nameof(ShowPostAuthError));
+        PostAuthError = parameters;
+    }
+    public void ShowDisconnected(Dictionary<string, object> parameters, CancellationToken ct) => Routes.Add(nameof(ShowDisconnected));
+    public void ShowWorkspaceSwitching(Dictionary<string, object> parameters, CancellationToken ct) => Routes.Add(nameof(ShowWorkspaceSwitching));
+    public void ShowWorkspaceSelectorForPolicyResolution() => Routes.Add(nameof(ShowWorkspaceSelectorForPolicyResolution));
+
+    /// <summary>Submits the sign-in page and returns the code its redirect carries.</summary>
+    private async Task<string> SubmitAsync(string pageUrl, string path, string codeName, string? state)
+    {
+        var page = new Uri(pageUrl);
+        var session = System.Web.HttpUtility.ParseQueryString(page.Query)["session"] ?? string.Empty;
+        using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        var form = new Dictionary<string, string> { ["session"] = session, ["username"] = userName, ["password"] = password };
+        if (state != null)
+        {
+            form["state"] = state;
+        }
+        var response = await http.PostAsync(new Uri(page, path), new FormUrlEncodedContent(form));
+        var location = response.Headers.Location ?? throw new InvalidOperationException($"{path} did not redirect ({response.StatusCode})");
+        return System.Web.HttpUtility.ParseQueryString(location.Query)[codeName]
+            ?? throw new InvalidOperationException($"No {codeName} in {location}");
+    }
+}
