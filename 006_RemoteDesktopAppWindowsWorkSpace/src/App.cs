@@ -1,5 +1,4 @@
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.ExtensionFrame;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.FirstRunExperience.Migration;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
@@ -12,7 +11,6 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Localization;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Validators;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Views;
 using Amazon.CalmeNix;
@@ -297,7 +295,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal
 
             // Record Application.Launch metric immediately (before any async/exit paths).
             var metricsSink = _serviceProvider.GetRequiredService<IMetricsSink>();
-            metricsSink.Record("Application", "Launch");
+            metricsSink.Record("Application", "Launch", 1);
 
             // Record SavedRegistrationsCount — count of stored registrations.
             try
@@ -389,7 +387,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal
                     {
                         // User declined — exit the application
                         _launcherLogger.Info("[App] User declined Third-Party Notice — closing app");
-                        metricsSink.Record("Application", "ThirdPartyNoticeDeclined");
+                        metricsSink.Record("Application", "ThirdPartyNoticeDeclined", 1);
                         // Closing the only main window ends the app under the default shutdown
                         // mode, and the early return keeps the pre-session workflow from starting.
                         mainWindow.Close();
@@ -408,9 +406,9 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal
                         _launcherLogger.Warning(
                             "[App] Failed to persist Third-Party Notice acceptance: {Error}",
                             saveEx.Message);
-                        metricsSink.Record("Application", "ThirdPartyNoticeSaveFailed");
+                        metricsSink.Record("Application", "ThirdPartyNoticeSaveFailed", 1);
                     }
-                    metricsSink.Record("Application", "ThirdPartyNoticeAccepted");
+                    metricsSink.Record("Application", "ThirdPartyNoticeAccepted", 1);
                     _launcherLogger.Info("[App] User accepted Third-Party Notice");
                 }
 
@@ -705,7 +703,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal
                 LogLevel.Warning => Amazon.CalmeNix.Generated.LogLevel.Warning,
                 LogLevel.Info => Amazon.CalmeNix.Generated.LogLevel.Info,
                 LogLevel.Debug => Amazon.CalmeNix.Generated.LogLevel.Debug,
-                LogLevel.Verbose => Amazon.CalmeNix.Generated.LogLevel.Trace,
+                LogLevel.Verbose => Amazon.CalmeNix.Generated.LogLevel.Verbose,
                 _ => Amazon.CalmeNix.Generated.LogLevel.Info
             };
 

@@ -28,7 +28,6 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Navigation;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.PostAuthRecovery;
 using CommunityToolkit.Mvvm.Messaging;
-using EUCRemoteDesktopLib.Helpers;
 using EUCRemoteDesktopLib.Services;
 using Microsoft.Extensions.DependencyInjection;
 using EUCRemoteDesktopLib.Models.WsBroker;

@@ -1,6 +1,4 @@
 using Amazon.CalmeNix;
-using EUCRemoteDesktopAppUILib.Utils;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.Core;
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices
 {
     public interface IAutoUpdateHelperLauncher

@@ -2,7 +2,6 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 
 using System.Security.Cryptography;
 using Amazon.CalmeNix;
-using Amazon.CalmeNix.Generated;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore.Entities;

@@ -1,7 +1,7 @@
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 
+using System.IO;
 using Amazon.CalmeNix;
-using Amazon.CalmeNix.Generated;
 using CommunityToolkit.Mvvm.Messaging;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;

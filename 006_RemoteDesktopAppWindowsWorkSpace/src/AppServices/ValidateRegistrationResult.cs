@@ -20,3 +20,20 @@ public sealed record ValidateRegistrationResult
             string? rawMessage = null) =>
         new() { IsValid = false, Error = error, RawErrorMessage = rawMessage };
 }
+
+public enum ValidateRegistrationError
+{
+    None,
+
+    InvalidFormat,
+
+    NoEndpoints,
+
+    NotFound,
+
+    NetworkError,
+
+    PlatformNotAuthorized,
+
+    Unknown,
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers
 {
@@ -6,7 +7,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers
     {
         public static class Argument
         {
-            public static void IsNull(object? argument, string argumentName, string? message = null)
+            public static T IsNull<T>(T? argument, [CallerArgumentExpression(nameof(argument))] string argumentName = "", string? message = null)
             {
                 if (argument == null)
                 {
@@ -14,9 +15,11 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers
                         ? new ArgumentNullException(argumentName, message)
                         : new ArgumentNullException(argumentName);
                 }
+
+                return argument;
             }
 
-            public static void IsNullOrWhitespace(string? argument, string argumentName, string? message = null)
+            public static void IsNullOrWhitespace(string? argument, [CallerArgumentExpression(nameof(argument))] string argumentName = "", string? message = null)
             {
                 // Null throws ArgumentNullException without the custom message; only the
                 // whitespace case uses it.

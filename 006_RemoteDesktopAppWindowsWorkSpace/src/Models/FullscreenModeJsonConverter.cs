@@ -48,7 +48,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Models
             // through the case-insensitive parse.
             var name = value.ToString();
             // "FullscreenCurrentDisplay" -> "fullscreenCurrentDisplay"
-            writer.WriteStringValue(string.Concat(char.ToLowerInvariant(name[0]), name.AsSpan(1)));
+            writer.WriteStringValue(char.ToLowerInvariant(name[0]) + name[1..]);
         }
     }
 }

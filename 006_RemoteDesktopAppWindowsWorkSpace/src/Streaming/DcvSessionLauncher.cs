@@ -9,7 +9,6 @@ using DcvWpf;
 using EUCRemoteDesktopLib.Models;
 using EUCRemoteDesktopLib.Models.Responses;
 using EUCRemoteDesktopLib.Models.WsBroker;
-using EUCRemoteDesktopLib.Models.WorkspacesBrokerGateway;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;

@@ -6,6 +6,7 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Views;
 
 using Amazon.CalmeNix;
+using System.Windows;
 
 using DcvWpf;
 

@@ -4,6 +4,7 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.InSession;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Views.InSession;
 
 using Amazon.CalmeNix;
+using System.Windows;
 using DcvWpf;
 
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming;

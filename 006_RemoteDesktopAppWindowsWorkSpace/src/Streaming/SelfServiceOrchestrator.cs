@@ -9,6 +9,7 @@ using EUCRemoteDesktopLib.Models.WsBroker;
 using EUCRemoteDesktopLib.Services;
 
 using Amazon.CalmeNix;
+using System.Windows;
 using Amazon.CalmeNix.Metrics;
 
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming;

@@ -1,5 +1,4 @@
 using Amazon.CalmeNix;
-using Amazon.CalmeNix.Generated;
 using Amazon.CalmeNix.Metrics;
 using EUCRemoteDesktopLib.Models;
 using EUCRemoteDesktopLib.Models.Requests;

@@ -38,7 +38,7 @@ internal sealed class OnDemandMetricsBridge : IOnDemandMetrics
         // The attempt number goes in as a string property, so retries show up as separate records
         // under the same success or failure name.
         _sink.Record(Op, result.Success ? "PresignedUrlSuccess" : "PresignedUrlFailed", 1.0,
-            properties: new Dictionary<string, string>
+            dimensions: new Dictionary<string, string>
             {
                 ["attempt"] = result.AttemptNumber.ToString(),
             });
@@ -48,7 +48,7 @@ internal sealed class OnDemandMetricsBridge : IOnDemandMetrics
     {
         if (result is null) return;
         _sink.Record(Op, result.Success ? "S3UploadSuccess" : "S3UploadFailed", 1.0,
-            properties: new Dictionary<string, string>
+            dimensions: new Dictionary<string, string>
             {
                 ["attempt"] = result.AttemptNumber.ToString(),
             });
@@ -58,7 +58,7 @@ internal sealed class OnDemandMetricsBridge : IOnDemandMetrics
     {
         if (result is null) return;
         _sink.Record(Op, "CollectionCompleted", 1.0,
-            properties: new Dictionary<string, string>
+            dimensions: new Dictionary<string, string>
             {
                 ["filesFound"] = result.EligibleFiles.ToString(),
             });

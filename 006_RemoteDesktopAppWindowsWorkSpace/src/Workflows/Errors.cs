@@ -3,34 +3,6 @@ using EUCRemoteDesktopLib.Models.Errors;
 
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows;
 
-/// <summary>Domain-level error category carried in the workflow context.</summary>
-public enum WorkflowErrorCategory
-{
-    /// <summary>
-    /// Generic is the fallback for null and for any code that no switch arm names.
-    /// </summary>
-    Generic,
-    InvalidRegistrationCode,
-    AuthenticationFailed,
-    AuthorizationFailed,
-    WorkspaceUnavailable,
-    UnresponsiveWorkspace,
-    WorkspaceMaintenance,
-    PlatformNotAuthorized,
-    /// <summary>
-    /// Connectivity covers exactly the codes IsNetworkError accepts; the two lists must be changed
-    /// together to stay aligned.
-    /// </summary>
-    Connectivity,
-    VersionMismatch,
-    UnsupportedProtocol,
-    /// <summary>
-    /// ServiceUnavailable is reached from several unrelated codes, so the broker code stored beside
-    /// it is what tells them apart.
-    /// </summary>
-    ServiceUnavailable
-}
-
 /// <summary>Typed error payload stored in the workflow context.</summary>
 public sealed record WorkflowError(
     WorkflowErrorCategory Category,

@@ -14,7 +14,6 @@ using Amazon.CalmeNix.Metrics;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using EUCRemoteDesktopLib.Exceptions;
 using EUCRemoteDesktopLib.Models;
 using EUCRemoteDesktopLib.Models.Requests;
 using EUCRemoteDesktopLib.Models.Responses;
@@ -340,7 +339,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                     {
                         // A failure is only recorded and logged, and the message sender is not
                         // affected.
-                        _metricsSink.Record("SSOAuthBringToFront", "Error");
+                        _metricsSink.Record("SSOAuthBringToFront", "Error", 1);
                         _logger.Error("[MainWindowViewModel] Failed to bring window to front after SSO: {Error}", new object[] { ex.Message });
                     }
                 }
@@ -367,7 +366,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
             }
 
             _logger.Info("[MainWindowViewModel] Workspace switched to {RegCode} — restarting pre-session workflow", new object[] { target });
-            _metricsSink.Record("Application", "SavedRegistration");
+            _metricsSink.Record("Application", "SavedRegistration", 1);
             // The new code is remembered before the workflow runs, so restart, reconnect and
             // disconnect routing target the switched workspace even if the workflow fails early.
             _lastRegistrationCode = target;
@@ -499,15 +498,15 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
             // appears immediately.
             MountSwitchingSkeletonForRegCode(registrationCode);
 
-            _metricsSink.Record("Application", "UriTrigger");
-            _metricsSink.Record("Application", "UriTriggerRegCode");
+            _metricsSink.Record("Application", "UriTrigger", 1);
+            _metricsSink.Record("Application", "UriTriggerRegCode", 1);
             if (!string.IsNullOrWhiteSpace(username))
             {
-                _metricsSink.Record("Application", "UriTriggerUsername");
+                _metricsSink.Record("Application", "UriTriggerUsername", 1);
             }
             if (!string.IsNullOrWhiteSpace(mfaCode))
             {
-                _metricsSink.Record("Application", "UriTriggerMfa");
+                _metricsSink.Record("Application", "UriTriggerMfa", 1);
             }
 
             var context = new WorkflowContext();
@@ -1550,7 +1549,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                 _metricsSink.Record(
                     "ConnectAttempt",
                     "Fault",
-                    extra: new Dictionary<string, string>
+                    1,
+                    dimensions: new Dictionary<string, string>
                     {
                         ["ConnectionStep"] = "Streaming",
                         ["Reason"] = reason.ToString()
@@ -1648,7 +1648,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                 "ConnectAttempt",
                 "Fault",
                 0,
-                extra: new Dictionary<string, string>
+                dimensions: new Dictionary<string, string>
                 {
                     ["ConnectionStep"] = "Streaming"
                 });
@@ -1763,7 +1763,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                     _metricsSink?.Record(
                         "ExperienceSwitch",
                         "ExperiencePolicyMismatchPromptShown",
-                        extra: new System.Collections.Generic.Dictionary<string, string>
+                        1,
+                        dimensions: new System.Collections.Generic.Dictionary<string, string>
                         {
                             ["ClientExperience"] = result.Experience,
                         });
@@ -1807,7 +1808,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
             _metricsSink?.Record(
                 "ExperienceSwitch",
                 "ExperienceLinkClicked",
-                extra: new System.Collections.Generic.Dictionary<string, string>
+                1,
+                dimensions: new System.Collections.Generic.Dictionary<string, string>
                 {
                     ["ClientExperience"] = "CLASSIC",
                 });

@@ -10,7 +10,6 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Localization;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Messages;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Options;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
