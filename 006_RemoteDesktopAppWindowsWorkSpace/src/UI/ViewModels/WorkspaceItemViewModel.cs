@@ -10,6 +10,7 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore.Entities;
 using Amazon.CalmeNix.Metrics;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
+using TorteRio.UI;
 
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
 {
