@@ -1,8 +1,10 @@
 using System.Net.Http;
+using Amazon.CalmeNix;
 using EUCRemoteDesktopLib.Models;
 using EUCRemoteDesktopLib.Models.WsBroker;
 using RemoteDesktopApp.Tests.StandIn;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure.Ipc;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Navigation;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels;
@@ -27,7 +29,8 @@ internal sealed class StandInEndpoints(StandInServer standIn) : IEndpointBuilder
 /// <summary>
 /// Plays the user at the screens the workflow routes to (the WPF views can't run here): signs in
 /// on the stand-in's password or SSO page with the given user and completes the page's Tcs the
-/// way the view does; records the other routes.
+/// way the view does (SSO through the secure pipe, as the callback launch does); records the
+/// other routes.
 /// </summary>
 internal sealed class StandInUser(string userName, string password) : IWorkSpacesMainRouter
 {
@@ -49,18 +52,33 @@ internal sealed class StandInUser(string userName, string password) : IWorkSpace
     public void ShowSsoAuth(Dictionary<string, object> parameters, CancellationToken ct)
     {
         Routes.Add(nameof(ShowSsoAuth));
-        SsoPage = parameters;
+        var method = (SSOAuthenticationMethod)parameters["AuthMethod"];
+        var tcs = (TaskCompletionSource<SSOAuthenticationDetails>)parameters["Tcs"];
+        _ = Task.Run(async () =>
+        {
+            // As the SSO page does: wait on the pipe named after the OAuth state.
+            using var server = new SecureNamedPipeServer<SSOAuthenticationDetails, bool>(method.State, details =>
+            {
+                tcs.TrySetResult(details);
+                return Task.FromResult(true);
+            }, LogManager.GetNullLogger());
+            var listening = new TaskCompletionSource();
+            server.ServerStarted += () => listening.TrySetResult();
+            var serving = server.StartAsync(ct);
+            await listening.Task;
+
+            // The browser signs in and its workspaces:// redirect launches the callback, which
+            // hands the details to the waiting instance.
+            var code = SsoCodeOverride ?? await SubmitAsync(method.Url, "/sso", "SsoAuthCode", method.State);
+            using var client = new SecureNamedPipeClient<SSOAuthenticationDetails, bool>(method.State, LogManager.GetNullLogger());
+            await client.ConnectAsync();
+            await client.SendAsync(new SSOAuthenticationDetails { Token = code, State = method.State });
+            await serving;
+        });
     }
 
-    /// <summary>The parameters of the SSO page shown last, for the test to act on.</summary>
-    public Dictionary<string, object>? SsoPage { get; private set; }
-
-    /// <summary>Signs in on the SSO page and returns the workspaces:// callback's state and code.</summary>
-    public async Task<(string State, string Code)> SignInOnSsoPageAsync(SSOAuthenticationMethod method)
-    {
-        var code = await SubmitAsync(method.Url, "/sso", "SsoAuthCode", method.State);
-        return (method.State, code);
-    }
+    /// <summary>When set, the SSO callback carries this code instead of the page's.</summary>
+    public string? SsoCodeOverride { get; set; }
 
     public void NavigateToRegistration(Dictionary<string, object> parameters, CancellationToken ct) => Routes.Add(nameof(NavigateToRegistration));
     public void NavigateToWorkSpaceLayout(Dictionary<string, object> parameters, CancellationToken ct) => Routes.Add(nameof(NavigateToWorkSpaceLayout));
