@@ -41,11 +41,11 @@ internal static class AuthExpiryClassifier
     /// </summary>
     public static bool IsAuthFailure(ErrorCode? code) => code switch
     {
-        ErrorCode.AuthenticationTokenInvalid => true,
-        ErrorCode.Unauthorized => true,
-        ErrorCode.GrabAuthorizationTokenFailed => true,
-        ErrorCode.AccessTokenExpired => true,
-        ErrorCode.IdTokenExpired => true,
+        ErrorCode.AuthTokenInvalid => true,
+        ErrorCode.AuthUnauthorizedRequest => true,
+        ErrorCode.AuthGrabAuthorizationTokenFailed => true,
+        ErrorCode.AuthTokenExpired => true,
+        ErrorCode.AuthIdTokenExpired => true,
         _ => false
     };
 

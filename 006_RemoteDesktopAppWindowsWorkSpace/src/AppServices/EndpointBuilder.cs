@@ -61,8 +61,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices
 
                 // Any type other than DualStackIpv6 is treated as IPv4.
                 var endpointType = type == EndpointAddressType.DualStackIpv6
-                    ? EndpointType.IpV6
-                    : EndpointType.IpV4;
+                    ? EndpointType.DUAL_STACK_IPV6
+                    : EndpointType.LEGACY_IPV4;
                 urls.Add(new GenericEndpoint(host, endpointType));
             }
 

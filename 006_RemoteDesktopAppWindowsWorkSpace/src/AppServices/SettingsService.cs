@@ -360,7 +360,7 @@ public class SettingsService : ISettingsService
             {
                 ProxyMode.None => EUCRemoteDesktopLib.Models.ProxyType.NoProxy,
                 ProxyMode.Custom => EUCRemoteDesktopLib.Models.ProxyType.CustomProxy,
-                _ => EUCRemoteDesktopLib.Models.ProxyType.IEProxy
+                _ => EUCRemoteDesktopLib.Models.ProxyType.SystemProxy
             },
             ProxyAddress = settings.CustomProxyAddress,
             ProxyPort = settings.CustomProxyPort,

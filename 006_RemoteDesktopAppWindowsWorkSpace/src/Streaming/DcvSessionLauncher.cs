@@ -325,7 +325,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
             if (!useDualStackIPv6)
             {
                 filteredEndpoints = filteredEndpoints
-                    .Where(e => e.ipVersion == DCVEndpointIpVersionType.IPV4)
+                    .Where(e => e.ipVersion == DCVEndpointIpVersionType.IPv4)
                     .ToList();
             }
 
@@ -973,8 +973,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
                     : DcvWpf.GatewayType.NLB,
                 IpVersion = e.ipVersion switch
                 {
-                    DCVEndpointIpVersionType.IPV4 => DcvWpf.IpVersion.IPv4,
-                    DCVEndpointIpVersionType.IPV6 => DcvWpf.IpVersion.IPv6,
+                    DCVEndpointIpVersionType.IPv4 => DcvWpf.IpVersion.IPv4,
+                    DCVEndpointIpVersionType.IPv6 => DcvWpf.IpVersion.IPv6,
                     _ => DcvWpf.IpVersion.Auto
                 },
                 RoutingPath = e.additionalEndpointAttributes?.routingPath?.Trim('/') ?? ""

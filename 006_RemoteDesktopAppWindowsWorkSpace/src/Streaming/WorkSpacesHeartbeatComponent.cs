@@ -404,12 +404,12 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
             // list; either may be absent, giving one or zero entries.
             if (endpointDualStackUri != null)
             {
-                heartbeatEndpoints.Add(new GenericEndpoint(endpointDualStackUri.ToString(), EndpointType.DualStackEndpoint));
+                heartbeatEndpoints.Add(new GenericEndpoint(endpointDualStackUri.ToString(), EndpointType.DUAL_STACK_IPV6));
             }
 
             if (endpointUri != null)
             {
-                heartbeatEndpoints.Add(new GenericEndpoint(endpointUri.ToString(), EndpointType.NonDualStackEndpoint));
+                heartbeatEndpoints.Add(new GenericEndpoint(endpointUri.ToString(), EndpointType.LEGACY_IPV4));
             }
             return heartbeatEndpoints;
         }

@@ -22,17 +22,17 @@ public static class WorkspaceStateErrors
         var pendingAction = ParsePendingAction(firstPendingAction);
         switch (workspaceState)
         {
-            case WorkspaceState.SUSPENDED:
+            case WorkspaceState.WORKSPACE_STATE_SUSPENDED:
                 return ErrorCode.AdminSuspendedSession;
-            case WorkspaceState.TERMINATED:
+            case WorkspaceState.WORKSPACE_STATE_TERMINATED:
                 return ErrorCode.TerminatedSession;
-            case WorkspaceState.TERMINATING:
+            case WorkspaceState.WORKSPACE_STATE_TERMINATING:
                 return ErrorCode.TerminatingSession;
-            case WorkspaceState.REBOOTING:
+            case WorkspaceState.WORKSPACE_STATE_REBOOTING:
                 return ErrorCode.UserInitiatedRebootInProgress;
             // A stopped workspace with a Reboot or ChangeComputeType action pending is not
             // blocking. Only no pending action, or a generic error, stops the connection.
-            case WorkspaceState.STOPPED:
+            case WorkspaceState.WORKSPACE_STATE_STOPPED:
                 return pendingAction switch
                 {
                     PendingAction.None => ErrorCode.WorkspaceStopped,
@@ -41,7 +41,7 @@ public static class WorkspaceStateErrors
                 };
             // Any pending action, including GenericError, unblocks maintenance here. The generic
             // error fallback in the default case does not apply to this state.
-            case WorkspaceState.MAINTENANCE:
+            case WorkspaceState.WORKSPACE_STATE_MAINTENANCE:
                 return pendingAction == PendingAction.None
                     ? ErrorCode.WorkspaceUnderMaintenance
                     : null;

@@ -472,12 +472,12 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationSt
 
         private string PickNextColor()
         {
-            var picked = Wksp.WorkspacePalette.Pick(_envelope.NextColorIndex);
+            var picked = TorteRio.UI.WorkspacePalette.Pick(_envelope.NextColorIndex);
             // The index wraps around the palette. For example, with six colours an index of 5
             // picks the last colour and stores 0, so the seventh new row reuses the first colour.
             // NextColorIndex is persisted, so the rotation continues across runs.
             _envelope.NextColorIndex =
-                (_envelope.NextColorIndex + 1) % Wksp.WorkspacePalette.Colors.Count;
+                (_envelope.NextColorIndex + 1) % TorteRio.UI.WorkspacePalette.Colors.Count;
             return picked;
         }
 

@@ -1368,7 +1368,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                 // HEALTHY, so the manage menu, info panel and disconnect page reflect the broker's
                 // current state.
                 _currentResource = resource;
-                if (resource.WorkspaceState != WorkspaceState.HEALTHY)
+                if (resource.WorkspaceState != WorkspaceState.WORKSPACE_STATE_HEALTHY)
                 {
                     _logger.Warning("[MainWindowViewModel] Reconnect — GetResources returned non-HEALTHY state: {State}. Session info will reflect actual broker state.", new object[] { resource.WorkspaceState! });
                 }

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Constants;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
+using WorkspacePalette = TorteRio.UI.WorkspacePalette;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore.Entities;
 using Amazon.CalmeNix.Metrics;

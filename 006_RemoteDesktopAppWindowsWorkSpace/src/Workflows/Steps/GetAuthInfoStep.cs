@@ -197,7 +197,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 }
 
                 _logger.Info("[{StepName}] Region Key obtained from alias: {RegionKey}", Name, aliasRegionKey);
-                return (alias, RegistrationType.Alias, aliasRegionKey, null);
+                return (alias, RegistrationType.ConnectionAlias, aliasRegionKey, null);
             }
 
             // Standard registration code path

@@ -96,7 +96,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 context.Set("LastError", "WorkSpace Pools are not supported in the new experience");
                 context.Set("WorkflowError",
                     new WorkflowError(WorkflowErrorCategory.WorkspacePoolNotSupported,
-                        DcvResourceType.WorkspacePool.ToString(), null));
+                        DcvResourceType.WORKSPACE_POOL.ToString(), null));
                 return StepResult.Failure("Failed");
             }
 
@@ -210,7 +210,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 dimensions["ResourceId"] = resource.ResourceId;
             }
 
-            var isAvailable = resource.WorkspaceState == WorkspaceState.Available;
+            var isAvailable = resource.WorkspaceState == WorkspaceState.WORKSPACE_STATE_AVAILABLE;
             _metricsSink.Record(
                 "WorkSpacesStatus",
                 "WorkSpacesStatusError",
@@ -233,7 +233,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
 
             foreach (var resource in resources)
             {
-                if (resource.ResourceType != DcvResourceType.WorkspacePool)
+                if (resource.ResourceType != DcvResourceType.WORKSPACE_POOL)
                 {
                     return false;
                 }

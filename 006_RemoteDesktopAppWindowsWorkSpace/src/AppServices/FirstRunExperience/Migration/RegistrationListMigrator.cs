@@ -10,6 +10,7 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.FirstRunExperience
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore.Entities;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Constants;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
+using WorkspacePalette = TorteRio.UI.WorkspacePalette;
 
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.FirstRunExperience.Migration;
 
