@@ -169,7 +169,11 @@ namespace Amazon.CalmeNix.Generated {
         public static FfiConverterString INSTANCE = new FfiConverterString();
     }
 
-    public interface ILogger {
+    /// <summary>
+    /// Internal so that it does not clash with the program's Amazon.CalmeNix.ILogger where both
+    /// namespaces are imported; callers log through LogManager.
+    /// </summary>
+    internal interface ILogger {
         void ChangeLevel(LogLevel level);
         LogLevel CurrentLevel();
         void Debug(string message);
