@@ -122,11 +122,12 @@ internal abstract class FfiConverter<CsType, FfiType> {
     public abstract void Write(CsType value, BigEndianStream stream);
 
     public RustBuffer LowerIntoRustBuffer(CsType value) {
-        var buffer = RustBuffer.Alloc(AllocationSize(value));
+        var size = AllocationSize(value);
+        var buffer = RustBuffer.Alloc(size);
         try {
             var stream = buffer.AsWriteableStream();
             Write(value, stream);
-            buffer.len = Convert.ToUInt64(AllocationSize(value));
+            buffer.len = Convert.ToUInt64(size);
             return buffer;
         } catch {
             RustBuffer.Free(buffer);
