@@ -260,9 +260,10 @@ internal static class Portal
         return new
         {
             NewUserSession = created,
+            // The session id comes while it is pending too: the client polls DescribeUserSession with it.
             ConnectionInformation = ready
-                ? new { WebSocketUrl = $"wss://127.0.0.1:{state.TcpPort}/dcv/{s.SessionId}", DcvConnectionAuthToken = s.DcvToken, s.SessionId }
-                : null,
+                ? (object)new { WebSocketUrl = $"wss://127.0.0.1:{state.TcpPort}/dcv/{s.SessionId}", DcvConnectionAuthToken = s.DcvToken, s.SessionId }
+                : new { s.SessionId },
             HomeFolderAccessInformation = new
             {
                 BucketName = $"{stack.StackName}-home",
