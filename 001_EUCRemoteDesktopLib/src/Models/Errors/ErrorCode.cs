@@ -12,7 +12,7 @@ namespace EUCRemoteDesktopLib.Models.Errors
         AuthInfoNotFound = 1001,
 
         /// <summary>
-        /// Codes 1001 to 1007 cover client-side failures of the auth info call.
+        /// Codes 1001 to 1007 cover client-side failures of the auth info call; 1008 to 1011 other registration failures.
         /// </summary>
         AuthInfoServerError = 1002,
 
@@ -26,13 +26,13 @@ namespace EUCRemoteDesktopLib.Models.Errors
 
         AuthInfoInvalidResponse = 1007,
 
-        AuthInfoRegCodeExpired = 1008,
+        RegistrationCodeExpired = 1008,
 
-        AuthInfoRegCodeRequired = 1009,
+        RegistrationCodeRequired = 1009,
 
-        AuthInfoRegCodeAlreadyUsed = 1010,
+        RegistrationCodeAlreadyUsed = 1010,
 
-        AuthInfoMainSessionAlreadyKnown = 1011,
+        MainSessionIsAlreadyKnown = 1011,
 
         /// <summary>
         /// The thousands digit groups the codes; new codes should fall inside the matching block.
@@ -42,7 +42,7 @@ namespace EUCRemoteDesktopLib.Models.Errors
         NoAuthMethodsFound = 2001,
 
         /// <summary>
-        /// Codes 3000 to 3006 classify HTTP failures by status class or cause.
+        /// Codes 3000 to 3006 classify HTTP failures by status class or cause; 3007 to 3011 are other network failures.
         /// </summary>
         HttpClient3xxNetworkError = 3000,
 
@@ -58,15 +58,15 @@ namespace EUCRemoteDesktopLib.Models.Errors
 
         HttpClientTimeoutError = 3006,
 
-        HttpClientNetworkUnreachableError = 3007,
+        NetworkUnreachable = 3007,
 
-        HttpClientCertificateValidationError = 3008,
+        CertificateValidationFailed = 3008,
 
-        HttpClientNotConnectedError = 3009,
+        NotConnected = 3009,
 
-        HttpClientConnectionFailedError = 3010,
+        ConnectionFailed = 3010,
 
-        HttpClientHttpError = 3011,
+        HttpError = 3011,
 
         //Presession handling errors from SSIG
 
@@ -89,6 +89,41 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// Denotes lack of PColP client on the protocol policy provided by DcvClientInfo
         /// </summary>
         PCoIPNotSupported = 5003,
+
+        /// <summary>
+        /// Denotes that the streaming gateway timed out
+        /// </summary>
+        GtwTimedOut = 5004,
+
+        /// <summary>
+        /// Denotes that the connection to the streaming host timed out
+        /// </summary>
+        ClampConnectionTimedout = 5005,
+
+        /// <summary>
+        /// Denotes that the connection to the workspace timed out
+        /// </summary>
+        ConnectionToWorkspaceTimedout = 5006,
+
+        /// <summary>
+        /// Denotes that the streaming adapter is not supported
+        /// </summary>
+        AdapterNotSupported = 5007,
+
+        /// <summary>
+        /// Denotes that client and host speak incompatible contract versions
+        /// </summary>
+        IncompatibleContractVersions = 5008,
+
+        /// <summary>
+        /// Denotes that a service limit was exceeded
+        /// </summary>
+        LimitExceeded = 5009,
+
+        /// <summary>
+        /// Denotes that a needed service is not present
+        /// </summary>
+        ServiceIsNotPresent = 5010,
 
         //Auth server client side errors
         /// <summary>
@@ -184,19 +219,19 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// <summary>
         /// Denotes that the cloud credentials expired and signing in again is the only way on
         /// </summary>
-        AuthCloudCredentialsExpiredNoRetry = 6021,
+        CloudCredentialsExpiredNoRetry = 6021,
         /// <summary>
         /// Denotes that the auth token was refused as invalid
         /// </summary>
-        AuthTokenInvalid = 6022,
+        AuthenticationTokenInvalid = 6022,
         /// <summary>
         /// Denotes that no authorization token could be obtained
         /// </summary>
-        AuthGrabAuthorizationTokenFailed = 6023,
+        GrabAuthorizationTokenFailed = 6023,
         /// <summary>
         /// Denotes that the id token provided is expired
         /// </summary>
-        AuthIdTokenExpired = 6024,
+        IdTokenExpired = 6024,
 
         //GetResources error codes
         /// <summary>
@@ -242,32 +277,32 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// <summary>
         /// Denotes that the resource is stopped
         /// </summary>
-        GetResourceStoppedError = 7008,
+        WorkspaceStopped = 7008,
 
         /// <summary>
         /// Denotes that the resource could not be restored
         /// </summary>
-        GetResourceRestoreFailedError = 7009,
+        WorkspaceRestoreFailed = 7009,
 
         /// <summary>
         /// Denotes that the resource is suspended by the administrator
         /// </summary>
-        GetResourceAdminSuspendedError = 7010,
+        AdminSuspendedSession = 7010,
 
         /// <summary>
         /// Denotes that the resource is being terminated
         /// </summary>
-        GetResourceTerminatingError = 7011,
+        TerminatingSession = 7011,
 
         /// <summary>
         /// Denotes that the resource is rebooting at the user's request
         /// </summary>
-        GetResourceUserRebootInProgressError = 7012,
+        UserInitiatedRebootInProgress = 7012,
 
         /// <summary>
         /// Denotes a generic backend error of a single resource
         /// </summary>
-        GetResourceGenericBackendError = 7013,
+        GenericBackendSingleResourceError = 7013,
 
         //AllocateResource error codes
         /// <summary>
@@ -329,6 +364,11 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// Denotes that the pool session cleanup is in progress
         /// </summary>
         AllocateResourcePoolSessionCleanupInprogressFailure = 8011,
+
+        /// <summary>
+        /// Denotes that the client version is deprecated
+        /// </summary>
+        DeprecatedClientVersion = 8012,
 
         /// <summary>
         /// Denotes PerformResourceAction (Reboot, Rebuild, Terminate, ModifyRunningMode) is failed 
