@@ -61,4 +61,17 @@ public class HttpFallbackTests
             silent.Stop();
         }
     }
+
+    [Fact]
+    public async Task RetryingWorkerSendsAgainAfterAServerError()
+    {
+        // The portal's workers are made with retries on.
+        await _standIn.FailAsync("/ctrl/userpools/get-userpool-client", 503);
+
+        var client = await new ServiceFactory().CreateResourceConfigService()
+            .GetUserPoolClient(BrokerServiceTests.Req(_standIn, new GetUserPoolClientRequest { Ref = "standin-ref" }));
+
+        Assert.True(client.Succeeded, client.ErrorMessage);
+        Assert.Equal("us-west-2_StandIn01", client.UserPoolId);
+    }
 }
