@@ -12,7 +12,7 @@ namespace EUCRemoteDesktopLib.Models.Errors
         AuthInfoNotFound = 1001,
 
         /// <summary>
-        /// Codes 1001 to 1007 cover client-side failures of the auth info call.
+        /// Codes 1001 to 1007 cover client-side failures of the auth info call; 1008 to 1011 other registration failures.
         /// </summary>
         AuthInfoServerError = 1002,
 
@@ -26,6 +26,14 @@ namespace EUCRemoteDesktopLib.Models.Errors
 
         AuthInfoInvalidResponse = 1007,
 
+        RegistrationCodeExpired = 1008,
+
+        RegistrationCodeRequired = 1009,
+
+        RegistrationCodeAlreadyUsed = 1010,
+
+        MainSessionIsAlreadyKnown = 1011,
+
         /// <summary>
         /// The thousands digit groups the codes; new codes should fall inside the matching block.
         /// </summary>
@@ -34,7 +42,7 @@ namespace EUCRemoteDesktopLib.Models.Errors
         NoAuthMethodsFound = 2001,
 
         /// <summary>
-        /// Codes 3000 to 3006 classify HTTP failures by status class or cause.
+        /// Codes 3000 to 3006 classify HTTP failures by status class or cause; 3007 to 3011 are other network failures.
         /// </summary>
         HttpClient3xxNetworkError = 3000,
 
@@ -49,6 +57,16 @@ namespace EUCRemoteDesktopLib.Models.Errors
         HttpClientSocketNetworkError = 3005,
 
         HttpClientTimeoutError = 3006,
+
+        NetworkUnreachable = 3007,
+
+        CertificateValidationFailed = 3008,
+
+        NotConnected = 3009,
+
+        ConnectionFailed = 3010,
+
+        HttpError = 3011,
 
         //Presession handling errors from SSIG
 
@@ -71,6 +89,41 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// Denotes lack of PColP client on the protocol policy provided by DcvClientInfo
         /// </summary>
         PCoIPNotSupported = 5003,
+
+        /// <summary>
+        /// Denotes that the streaming gateway timed out
+        /// </summary>
+        GtwTimedOut = 5004,
+
+        /// <summary>
+        /// Denotes that the connection to the streaming host timed out
+        /// </summary>
+        ClampConnectionTimedout = 5005,
+
+        /// <summary>
+        /// Denotes that the connection to the workspace timed out
+        /// </summary>
+        ConnectionToWorkspaceTimedout = 5006,
+
+        /// <summary>
+        /// Denotes that the streaming adapter is not supported
+        /// </summary>
+        AdapterNotSupported = 5007,
+
+        /// <summary>
+        /// Denotes that client and host speak incompatible contract versions
+        /// </summary>
+        IncompatibleContractVersions = 5008,
+
+        /// <summary>
+        /// Denotes that a service limit was exceeded
+        /// </summary>
+        LimitExceeded = 5009,
+
+        /// <summary>
+        /// Denotes that a needed service is not present
+        /// </summary>
+        ServiceIsNotPresent = 5010,
 
         //Auth server client side errors
         /// <summary>
@@ -163,6 +216,22 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// Denotes missing critical field and values
         /// </summary>
         AuthMissingCritialFieldInResponse = 6020,
+        /// <summary>
+        /// Denotes that the cloud credentials expired and signing in again is the only way on
+        /// </summary>
+        CloudCredentialsExpiredNoRetry = 6021,
+        /// <summary>
+        /// Denotes that the auth token was refused as invalid
+        /// </summary>
+        AuthenticationTokenInvalid = 6022,
+        /// <summary>
+        /// Denotes that no authorization token could be obtained
+        /// </summary>
+        GrabAuthorizationTokenFailed = 6023,
+        /// <summary>
+        /// Denotes that the id token provided is expired
+        /// </summary>
+        IdTokenExpired = 6024,
 
         //GetResources error codes
         /// <summary>
@@ -204,6 +273,36 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// Denotes that the resource health is imaging
         /// </summary>
         GetResourceImagingError = 7007,
+
+        /// <summary>
+        /// Denotes that the resource is stopped
+        /// </summary>
+        WorkspaceStopped = 7008,
+
+        /// <summary>
+        /// Denotes that the resource could not be restored
+        /// </summary>
+        WorkspaceRestoreFailed = 7009,
+
+        /// <summary>
+        /// Denotes that the resource is suspended by the administrator
+        /// </summary>
+        AdminSuspendedSession = 7010,
+
+        /// <summary>
+        /// Denotes that the resource is being terminated
+        /// </summary>
+        TerminatingSession = 7011,
+
+        /// <summary>
+        /// Denotes that the resource is rebooting at the user's request
+        /// </summary>
+        UserInitiatedRebootInProgress = 7012,
+
+        /// <summary>
+        /// Denotes a generic backend error of a single resource
+        /// </summary>
+        GenericBackendSingleResourceError = 7013,
 
         //AllocateResource error codes
         /// <summary>
@@ -265,6 +364,11 @@ namespace EUCRemoteDesktopLib.Models.Errors
         /// Denotes that the pool session cleanup is in progress
         /// </summary>
         AllocateResourcePoolSessionCleanupInprogressFailure = 8011,
+
+        /// <summary>
+        /// Denotes that the client version is deprecated
+        /// </summary>
+        DeprecatedClientVersion = 8012,
 
         /// <summary>
         /// Denotes PerformResourceAction (Reboot, Rebuild, Terminate, ModifyRunningMode) is failed 

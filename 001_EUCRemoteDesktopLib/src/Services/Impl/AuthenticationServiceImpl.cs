@@ -129,10 +129,10 @@ internal class AuthenticationServiceImpl : AuthenticationService
             scope.AddDimension("RegCode", request?.RegCode ?? string.Empty);
             scope.SetException(e);
             // Only WorkspacesClientException carries a specific code; any other exception is
-            // reported as UnknownError.
+            // reported as UnExpectedError.
             ErrorCode errorCode = (e is WorkspacesClientException workspacesClientException)
                 ? workspacesClientException.ErrorCode
-                : ErrorCode.UnknownError;
+                : ErrorCode.UnExpectedError;
             response = new GetAuthInfoResult(errorCode, e);
             _logger.Error($"Error while calling GetAuthInfo({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
         }
@@ -168,7 +168,7 @@ internal class AuthenticationServiceImpl : AuthenticationService
             scope.SetException(e);
             ErrorCode errorCode = (e is WorkspacesClientException workspacesClientException)
                 ? workspacesClientException.ErrorCode
-                : ErrorCode.UnknownError;
+                : ErrorCode.UnExpectedError;
             response = new AuthenticateResult(errorCode, e);
             _logger.Error($"Error while calling Authenticate({request}): (errorCode: {errorCode}, errorMessage: {e.Message})");
         }
