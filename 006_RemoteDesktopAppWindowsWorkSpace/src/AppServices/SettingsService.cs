@@ -1,7 +1,7 @@
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 
+using System.IO;
 using Amazon.CalmeNix;
-using Amazon.CalmeNix.Generated;
 using CommunityToolkit.Mvvm.Messaging;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
@@ -360,7 +360,7 @@ public class SettingsService : ISettingsService
             {
                 ProxyMode.None => EUCRemoteDesktopLib.Models.ProxyType.NoProxy,
                 ProxyMode.Custom => EUCRemoteDesktopLib.Models.ProxyType.CustomProxy,
-                _ => EUCRemoteDesktopLib.Models.ProxyType.IEProxy
+                _ => EUCRemoteDesktopLib.Models.ProxyType.SystemProxy
             },
             ProxyAddress = settings.CustomProxyAddress,
             ProxyPort = settings.CustomProxyPort,

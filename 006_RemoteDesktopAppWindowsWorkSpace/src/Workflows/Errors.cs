@@ -48,16 +48,16 @@ public static class WorkflowErrors
     /// <summary>Maps an <see cref="ErrorCode"/> to a <see cref="WorkflowErrorCategory"/>.</summary>
     public static WorkflowErrorCategory ClassifyErrorCode(ErrorCode? code) => code switch
     {
-        ErrorCode.HttpClientNetworkUnreachableError or ErrorCode.HttpClientCertificateValidationError or ErrorCode.HttpClientNotConnectedError
-            or ErrorCode.HttpClientTimeoutError or ErrorCode.HttpClientHttpError or ErrorCode.HttpClientConnectionFailedError => WorkflowErrorCategory.Connectivity,
+        ErrorCode.NetworkUnreachable or ErrorCode.CertificateValidationFailed or ErrorCode.NotConnected
+            or ErrorCode.HttpClientTimeoutError or ErrorCode.HttpError or ErrorCode.ConnectionFailed => WorkflowErrorCategory.Connectivity,
 
-        ErrorCode.AuthInfoRegCodeInvalid or ErrorCode.AuthInfoRegCodeExpired or ErrorCode.AuthInfoRegCodeRequired
+        ErrorCode.AuthInfoRegCodeInvalid or ErrorCode.RegistrationCodeExpired or ErrorCode.RegistrationCodeRequired
             or ErrorCode.RegCodeFormatInvalid
-            or ErrorCode.AuthInfoMainSessionAlreadyKnown => WorkflowErrorCategory.InvalidRegistrationCode,
+            or ErrorCode.MainSessionIsAlreadyKnown => WorkflowErrorCategory.InvalidRegistrationCode,
 
         ErrorCode.AuthInfoPlatformDenied => WorkflowErrorCategory.PlatformNotAuthorized,
         (ErrorCode)1005 => WorkflowErrorCategory.ServiceUnavailable,
-        ErrorCode.AuthCloudCredentialsExpiredNoRetry => WorkflowErrorCategory.AuthenticationFailed,
+        ErrorCode.CloudCredentialsExpiredNoRetry => WorkflowErrorCategory.AuthenticationFailed,
 
         (ErrorCode)6004 or (ErrorCode)6012 => WorkflowErrorCategory.AuthorizationFailed,
 
@@ -66,22 +66,22 @@ public static class WorkflowErrors
 
         (ErrorCode)6003 => WorkflowErrorCategory.ServiceUnavailable,
 
-        ErrorCode.GetResourceUnavailableError or ErrorCode.GetResourceStoppedError or ErrorCode.GetResourceRestoreFailedError =>
+        ErrorCode.GetResourceUnavailableError or ErrorCode.WorkspaceStopped or ErrorCode.WorkspaceRestoreFailed =>
             WorkflowErrorCategory.WorkspaceUnavailable,
 
         (ErrorCode)7004 => WorkflowErrorCategory.UnresponsiveWorkspace,
 
-        ErrorCode.NotAuthenticated => WorkflowErrorCategory.WorkspaceMaintenance,
+        ErrorCode.ClampConnectionTimedout or ErrorCode.GtwTimedOut => WorkflowErrorCategory.WorkspaceMaintenance,
 
-        ErrorCode.AllocateResourceTimeOut => WorkflowErrorCategory.WorkspaceMaintenance,
+        ErrorCode.ConnectionToWorkspaceTimedout => WorkflowErrorCategory.WorkspaceMaintenance,
 
-        ErrorCode.PCoIPNotSupported => WorkflowErrorCategory.UnsupportedProtocol,
+        ErrorCode.AdapterNotSupported => WorkflowErrorCategory.UnsupportedProtocol,
 
-        ErrorCode.AllocateResourceHostVersionMismatched or
+        ErrorCode.IncompatibleContractVersions or
         ErrorCode.AllocateResourceOldClientVersion or
-        ErrorCode.AllocateResourceOldHostVersion => WorkflowErrorCategory.VersionMismatch,
+        ErrorCode.DeprecatedClientVersion => WorkflowErrorCategory.VersionMismatch,
 
-        ErrorCode.AllocateResourcePoolInsufficientCapacityFailure or ErrorCode.AllocateResourceNoTargets => WorkflowErrorCategory.ServiceUnavailable,
+        ErrorCode.LimitExceeded or ErrorCode.ServiceIsNotPresent => WorkflowErrorCategory.ServiceUnavailable,
 
         _ =>
             WorkflowErrorCategory.Generic
@@ -89,10 +89,10 @@ public static class WorkflowErrors
 
     /// <summary>Returns true when an ErrorCode refers to a network level error.</summary>
     public static bool IsNetworkError(ErrorCode? code) => code is
-        ErrorCode.HttpClientNetworkUnreachableError
-        or ErrorCode.HttpClientCertificateValidationError
-        or ErrorCode.HttpClientNotConnectedError
+        ErrorCode.NetworkUnreachable
+        or ErrorCode.CertificateValidationFailed
+        or ErrorCode.NotConnected
         or ErrorCode.HttpClientTimeoutError
-        or ErrorCode.HttpClientHttpError
-        or ErrorCode.HttpClientConnectionFailedError;
+        or ErrorCode.HttpError
+        or ErrorCode.ConnectionFailed;
 }

@@ -23,20 +23,20 @@ public static class WorkspaceStateErrors
         switch (workspaceState)
         {
             case WorkspaceState.WORKSPACE_STATE_SUSPENDED:
-                return ErrorCode.GetResourceAdminSuspendedError;
+                return ErrorCode.AdminSuspendedSession;
             case WorkspaceState.WORKSPACE_STATE_TERMINATED:
                 return ErrorCode.GetResourceTerminatedError;
             case WorkspaceState.WORKSPACE_STATE_TERMINATING:
-                return ErrorCode.GetResourceTerminatingError;
+                return ErrorCode.TerminatingSession;
             case WorkspaceState.WORKSPACE_STATE_REBOOTING:
-                return ErrorCode.GetResourceUserRebootInProgressError;
+                return ErrorCode.UserInitiatedRebootInProgress;
             // A stopped workspace with a Reboot or ChangeComputeType action pending is not
             // blocking. Only no pending action, or a generic error, stops the connection.
             case WorkspaceState.WORKSPACE_STATE_STOPPED:
                 return pendingAction switch
                 {
-                    PendingAction.None => ErrorCode.GetResourceStoppedError,
-                    PendingAction.GenericError => ErrorCode.GetResourceGenericBackendError,
+                    PendingAction.None => ErrorCode.WorkspaceStopped,
+                    PendingAction.GenericError => ErrorCode.GenericBackendSingleResourceError,
                     _ => null,
                 };
             // Any pending action, including GenericError, unblocks maintenance here. The generic
@@ -49,7 +49,7 @@ public static class WorkspaceStateErrors
             // return null.
             default:
                 return pendingAction == PendingAction.GenericError
-                    ? ErrorCode.GetResourceGenericBackendError
+                    ? ErrorCode.GenericBackendSingleResourceError
                     : null;
         }
     }
