@@ -316,13 +316,12 @@ API void *PREFIX(fn_method_loggerfactory_get_or_create)(LoggerFactory *f, RustBu
     return result;
 }
 
-API RustBuffer PREFIX(fn_method_loggerfactory_get)(LoggerFactory *f, RustBuffer id_buf, RustCallStatus *st) {
-    (void)st;
+/* The object registered under the id, as an optional handle holding a new reference. */
+static RustBuffer registry_get(Entry **head, RustBuffer id_buf) {
     char *id = take_string(id_buf);
     RustBuffer b;
-    LOCKED(Obj *l = registry_find(f->loggers, id); b = optional_handle(l ? retain(l) : NULL));
+    LOCKED(Obj *o = registry_find(*head, id); b = optional_handle(o ? retain(o) : NULL));
     free(id);
-    release(f);
     return b;
 }
 
@@ -337,11 +336,23 @@ static void drop_entries(Entry *e, void (*close)(Obj *)) {
     }
 }
 
+/* Drops the entry registered under the id, closing its object first when close is given. */
+static void registry_dispose(Entry **head, RustBuffer id_buf, void (*close)(Obj *)) {
+    char *id = take_string(id_buf);
+    LOCKED(drop_entries(registry_take(head, id), close));
+    free(id);
+}
+
+API RustBuffer PREFIX(fn_method_loggerfactory_get)(LoggerFactory *f, RustBuffer id_buf, RustCallStatus *st) {
+    (void)st;
+    RustBuffer b = registry_get(&f->loggers, id_buf);
+    release(f);
+    return b;
+}
+
 API void PREFIX(fn_method_loggerfactory_dispose)(LoggerFactory *f, RustBuffer id_buf, RustCallStatus *st) {
     (void)st;
-    char *id = take_string(id_buf);
-    LOCKED(drop_entries(registry_take(&f->loggers, id), NULL));
-    free(id);
+    registry_dispose(&f->loggers, id_buf, NULL);
     release(f);
 }
 
@@ -633,19 +644,14 @@ API void *PREFIX(fn_method_metricsmanager_get_or_create)(MetricsManager *m, Rust
 
 API RustBuffer PREFIX(fn_method_metricsmanager_get)(MetricsManager *m, RustBuffer id_buf, RustCallStatus *st) {
     (void)st;
-    char *id = take_string(id_buf);
-    RustBuffer b;
-    LOCKED(Obj *r = registry_find(m->recorders, id); b = optional_handle(r ? retain(r) : NULL));
-    free(id);
+    RustBuffer b = registry_get(&m->recorders, id_buf);
     release(m);
     return b;
 }
 
 API void PREFIX(fn_method_metricsmanager_dispose)(MetricsManager *m, RustBuffer id_buf, RustCallStatus *st) {
     (void)st;
-    char *id = take_string(id_buf);
-    LOCKED(drop_entries(registry_take(&m->recorders, id), recorder_flush));
-    free(id);
+    registry_dispose(&m->recorders, id_buf, recorder_flush);
     release(m);
 }
 

@@ -56,7 +56,7 @@ public class PortalAndCustomizationTests
         {
             Payload = new GetCertificateRequestPayload
             {
-                ResourceArn = "arn:aws:ds:us-west-2:123456789012:directory/d-9067000001",
+                ResourceArn = "arn:standin:directory/d-standin01",
                 EncryptionContext = new OutboundEncryptionContext(),
             },
         }));
@@ -73,7 +73,7 @@ public class PortalAndCustomizationTests
 
         Assert.Equal("us-west-2_StandIn01", client.UserPoolId);
         Assert.Equal("standin-stack", Assert.Single(assignments.Assignments).Name);
-        Assert.Contains(catalog.Response, f => f.FleetName == "fleet-apps" && f.Applications!.Any(a => a.Name == "notepad"));
+        Assert.Contains(catalog.Response, f => f.FleetName == "fleet-apps" && f.Applications!.Any(a => a.Name == "editor"));
         Assert.EndsWith("stack/standin-stack", stack.Response.Arn);
         Assert.EndsWith("certificate/alice", certificate.CertificateInfo.CertificateArn);
         Assert.Equal(2, connectors.StorageConnectors.Count);

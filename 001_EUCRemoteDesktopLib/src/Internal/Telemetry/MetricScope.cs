@@ -39,7 +39,7 @@ namespace EUCRemoteDesktopLib.Internal.Telemetry
         }
 
         /// <summary>
-        /// Failure only for client exceptions whose code is listed in knownErrors; all others,
+        /// Error only for client exceptions whose code is listed in knownErrors; all others,
         /// including unlisted codes, count as Fault.
         /// </summary>
         internal void SetException(Exception exception)

@@ -84,7 +84,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 // the metric sees the original exception type.
                 scope.SetException(e);
                 // Only a WorkspacesClientException carries a specific code. Argument, validation
-                // and any other exceptions all map to Unknown.
+                // and any other exceptions all map to UnExpectedError.
                 var errorCode = e is WorkspacesClientException workspacesClientException
                     ? workspacesClientException.ErrorCode
                     : ErrorCode.UnExpectedError;
