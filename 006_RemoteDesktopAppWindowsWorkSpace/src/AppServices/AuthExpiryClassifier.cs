@@ -41,11 +41,11 @@ internal static class AuthExpiryClassifier
     /// </summary>
     public static bool IsAuthFailure(ErrorCode? code) => code switch
     {
-        ErrorCode.AuthTokenInvalid => true,
+        ErrorCode.AuthenticationTokenInvalid => true,
         ErrorCode.AuthUnauthorizedRequest => true,
-        ErrorCode.AuthGrabAuthorizationTokenFailed => true,
+        ErrorCode.GrabAuthorizationTokenFailed => true,
         ErrorCode.AuthTokenExpired => true,
-        ErrorCode.AuthIdTokenExpired => true,
+        ErrorCode.IdTokenExpired => true,
         _ => false
     };
 
