@@ -42,9 +42,9 @@ internal static class AuthExpiryClassifier
     public static bool IsAuthFailure(ErrorCode? code) => code switch
     {
         ErrorCode.AuthenticationTokenInvalid => true,
-        ErrorCode.Unauthorized => true,
+        ErrorCode.AuthUnauthorizedRequest => true,
         ErrorCode.GrabAuthorizationTokenFailed => true,
-        ErrorCode.AccessTokenExpired => true,
+        ErrorCode.AuthTokenExpired => true,
         ErrorCode.IdTokenExpired => true,
         _ => false
     };
