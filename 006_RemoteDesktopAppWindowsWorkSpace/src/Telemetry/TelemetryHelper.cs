@@ -37,7 +37,7 @@ public static class TelemetryHelper
             TelemetryConstants.DefaultFileSizeLimitBytes,
             BuildEnrichmentProperties(),
             TelemetryConstants.DefaultRetainedFileCountLimit,
-            enableEvergreen: true);
+            enableConsoleOutput: true);
         // GetOrCreate is keyed by logger id, so later calls reuse the existing logger.
         return Amazon.CalmeNix.LogManager.GetOrCreate(TelemetryConstants.LauncherLoggerId, context);
     }
@@ -53,7 +53,7 @@ public static class TelemetryHelper
             TelemetryConstants.DefaultFileSizeLimitBytes,
             BuildEnrichmentProperties(),
             TelemetryConstants.DefaultRetainedFileCountLimit,
-            enableEvergreen: false);
+            enableConsoleOutput: false);
         return Amazon.CalmeNix.LogManager.GetOrCreate(TelemetryConstants.DcvLoggerId, context);
     }
 

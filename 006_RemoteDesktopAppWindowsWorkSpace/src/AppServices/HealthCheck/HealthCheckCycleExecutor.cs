@@ -150,7 +150,7 @@ internal sealed class HealthCheckCycleExecutor : IHealthCheckCycleExecutor
             Os = RunOsNetworkStatusCheck(),
         };
 
-        SendProgressMessage(HealthCheckName.Os, OsToIndividualResult(state.Os), regionName: regionName);
+        SendProgressMessage(HealthCheckName.OsNetwork, OsToIndividualResult(state.Os), regionName: regionName);
         ct.ThrowIfCancellationRequested();
 
         // When the OS reports no connectivity or the OS query failed, every later check is marked
@@ -226,7 +226,7 @@ internal sealed class HealthCheckCycleExecutor : IHealthCheckCycleExecutor
                 ClientVersion = BrokerEndpointResolver.GetProductVersion<HealthCheckCycleExecutor>(),
                 EndpointUrls =
                 [
-                    new GenericEndpoint(url, EndpointType.Custom),
+                    new GenericEndpoint(url, EndpointType.LEGACY_IPV4),
                 ],
                 InternetIndicatorUrl = url,
                 TimeoutMillis = 5000,
@@ -346,7 +346,7 @@ internal sealed class HealthCheckCycleExecutor : IHealthCheckCycleExecutor
         // run.
         if (os.IsFailed || os.Level == NetworkConnectivityLevel.None)
         {
-            return IndividualCheckResult.Unhealthy(message: os.ErrorMessage);
+            return IndividualCheckResult.Unhealthy(null, os.ErrorMessage);
         }
 
         return IndividualCheckResult.Healthy();

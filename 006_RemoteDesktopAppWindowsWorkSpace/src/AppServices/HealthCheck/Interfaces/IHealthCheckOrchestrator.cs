@@ -9,7 +9,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.HealthCheck.In
         /// <summary>
         /// Pair with Stop; Dispose is also required.
         /// </summary>
-        Task StartAsync(CancellationToken cancellationToken);
+        Task StartAsync(CancellationToken cancellationToken = default);
         void Stop();
     }
 }
