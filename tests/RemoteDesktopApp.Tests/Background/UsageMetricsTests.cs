@@ -1,0 +1,23 @@
+using RemoteDesktopApp.Tests.StandIn;
+
+namespace RemoteDesktopApp.Tests.Background;
+
+[Collection(StandInCollection.Name)]
+public sealed class UsageMetricsTests(StandInServer standIn)
+{
+    [Fact]
+    public async Task RecordedMetric_ReachesPutMetricsAsGzipJsonWithTheProgramsDimensions()
+    {
+        using var services = new BackgroundServices(standIn);
+
+        services.Metrics.Record("Launch", "Launched", 1);
+
+        // The stand-in keeps only what it could gunzip and parse as JSON.
+        var point = Assert.Single(await services.ReceivedPointsAsync(standIn, "Launch"));
+        Assert.Equal("1", (string?)point["metrics"]!["Launched"]);
+        var dims = point["dimensions"]!;
+        Assert.Equal("WorkSpacesWindowsClient", (string?)dims["Program"]);
+        Assert.Equal("1.2.3", (string?)dims["Instance"]);
+        Assert.Equal(services.Device.GetDeviceUUID(), (string?)dims["DeviceId"]);
+    }
+}
