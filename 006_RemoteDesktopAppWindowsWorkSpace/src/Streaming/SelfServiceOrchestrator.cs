@@ -56,7 +56,7 @@ internal sealed class SelfServiceOrchestrator
     /// open-window guard turns away emits nothing, and an action not handled by the switch does
     /// nothing.
     /// </summary>
-    public void ShowDialog(WorkspaceSelfServiceAction action, Action<Window> showDialog)
+    public void ShowDialog(WorkspaceSelfServiceAction action, Action<Window> showDialog = null)
     {
         // Pre-session windows can stack, so the guard applies only to in-session windows.
         if (!_isPreSession && _openWindows.Count > 0)
@@ -66,15 +66,15 @@ internal sealed class SelfServiceOrchestrator
 
         switch (action)
         {
-            case WorkspaceSelfServiceAction.Mode:
+            case WorkspaceSelfServiceAction.ModifyRunningModeProperties:
                 MenuClickMetrics.Emit(_metricsSink, "SwitchRunningMode");
                 ShowSwitchRunningModeDialog(showDialog);
                 break;
-            case WorkspaceSelfServiceAction.ComputeType:
+            case WorkspaceSelfServiceAction.ChangeComputeType:
                 MenuClickMetrics.Emit(_metricsSink, "ChangeComputeType");
                 ShowChangeComputeTypeDialog(showDialog);
                 break;
-            case WorkspaceSelfServiceAction.Storage:
+            case WorkspaceSelfServiceAction.IncreaseVolumeSize:
                 MenuClickMetrics.Emit(_metricsSink, "ChangeDiskSize");
                 ShowIncreaseDiskSizeDialog(showDialog);
                 break;
@@ -95,7 +95,7 @@ internal sealed class SelfServiceOrchestrator
             _resource, _workspaceSelfService, _workspaceSelfServiceRequestFactory, _logger);
         var dialog = new SwitchRunningModeWindow { DataContext = vm };
 
-        ShowDialogWindow(dialog, WorkspaceSelfServiceAction.Mode, showDialog);
+        ShowDialogWindow(dialog, WorkspaceSelfServiceAction.ModifyRunningModeProperties, showDialog);
     }
 
     private void ShowChangeComputeTypeDialog(Action<Window> showDialog)
@@ -104,7 +104,7 @@ internal sealed class SelfServiceOrchestrator
             _resource, _workspaceSelfService, _workspaceSelfServiceRequestFactory, _logger, _isPreSession);
         var dialog = new ChangeComputeTypeWindow { DataContext = vm };
 
-        ShowDialogWindow(dialog, WorkspaceSelfServiceAction.ComputeType, showDialog);
+        ShowDialogWindow(dialog, WorkspaceSelfServiceAction.ChangeComputeType, showDialog);
     }
 
     private void ShowIncreaseDiskSizeDialog(Action<Window> showDialog)
@@ -113,7 +113,7 @@ internal sealed class SelfServiceOrchestrator
             _resource, _workspaceSelfService, _workspaceSelfServiceRequestFactory, _logger);
         var dialog = new IncreaseDiskSizeWindow { DataContext = vm };
 
-        ShowDialogWindow(dialog, WorkspaceSelfServiceAction.Storage, showDialog);
+        ShowDialogWindow(dialog, WorkspaceSelfServiceAction.IncreaseVolumeSize, showDialog);
     }
 
     private void ShowRebootDialog(Action<Window> showDialog)

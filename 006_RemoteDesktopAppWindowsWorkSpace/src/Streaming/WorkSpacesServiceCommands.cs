@@ -42,9 +42,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
             ThrowIf.Argument.IsNull(settingsPresenter, nameof(settingsPresenter));
 
             _resource = resource;
-            // The orchestrator is built with streamingActive false, so dialogs opened from here
-            // treat the desktop as not currently streaming.
-            _orchestrator = new SelfServiceOrchestrator(resource, selfService, requestFactory, logger, streamingActive: false, metricsSink: metricsSink);
+            // These commands serve the running session, so the orchestrator works in in-session mode.
+            _orchestrator = new SelfServiceOrchestrator(resource, selfService, requestFactory, logger, isPreSession: false, metricsSink: metricsSink);
             _settingsPresenter = settingsPresenter;
             _logger = logger;
             _metricsSink = metricsSink;

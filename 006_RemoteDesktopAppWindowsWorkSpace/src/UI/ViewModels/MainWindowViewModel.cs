@@ -921,7 +921,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                 resource, authenticateResult, regCode, _endpointBuilder, _logger, _lastResolvedRegionKey);
 
             // 4. Create and return orchestrator
-            return new SelfServiceOrchestrator(resource, selfService, requestContextFactory, _logger, useLegacyCreateImage: true, _metricsSink);
+            return new SelfServiceOrchestrator(resource, selfService, requestContextFactory, _logger, isPreSession: true, _metricsSink);
         }
 
         private void OnDcvSessionDisconnected(object? sender, SessionDisconnectedEventArgs e)
@@ -1348,7 +1348,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                 };
 
                 // Fresh login timer for the reconnect; marked as including workspace start when allocation starts the workspace.
-                _loginTimeTracker = LoginTimeTracker.StartNew(_metricsSink, showMetricsUi: true, authMethodUsedSmartCard: _lastAuthUsedSmartCard);
+                _loginTimeTracker = LoginTimeTracker.StartNew(_metricsSink, isReconnect: true, isSmartCard: _lastAuthUsedSmartCard);
 
                 _logger.Info("[MainWindowViewModel] Reconnect — calling GetResources");
                 // WaitAsync only stops waiting when the token fires. The broker call itself keeps
@@ -1369,7 +1369,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                 // HEALTHY, so the manage menu, info panel and disconnect page reflect the broker's
                 // current state.
                 _currentResource = resource;
-                if (resource.WorkspaceState != WorkspaceState.HEALTHY)
+                if (resource.WorkspaceState != WorkspaceState.WORKSPACE_STATE_HEALTHY)
                 {
                     _logger.Warning("[MainWindowViewModel] Reconnect — GetResources returned non-HEALTHY state: {State}. Session info will reflect actual broker state.", new object[] { resource.WorkspaceState! });
                 }
@@ -2340,13 +2340,13 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
         }
 
         [RelayCommand]
-        private void ManageChangeComputeType() => ExecuteManageAction(WorkspaceSelfServiceAction.ChangeCompute);
+        private void ManageChangeComputeType() => ExecuteManageAction(WorkspaceSelfServiceAction.ChangeComputeType);
 
         [RelayCommand]
-        private void ManageIncreaseStorage() => ExecuteManageAction(WorkspaceSelfServiceAction.IncreaseVolume);
+        private void ManageIncreaseStorage() => ExecuteManageAction(WorkspaceSelfServiceAction.IncreaseVolumeSize);
 
         [RelayCommand]
-        private void ManageSwitchRunningMode() => ExecuteManageAction(WorkspaceSelfServiceAction.ChangeRunningMode);
+        private void ManageSwitchRunningMode() => ExecuteManageAction(WorkspaceSelfServiceAction.ModifyRunningModeProperties);
 
         [RelayCommand]
         private void ManageRestart() => ExecuteManageAction(WorkspaceSelfServiceAction.Reboot);

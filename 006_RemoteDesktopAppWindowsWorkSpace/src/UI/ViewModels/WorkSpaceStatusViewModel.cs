@@ -217,10 +217,10 @@ public partial class WorkSpaceStatusViewModel : ViewModelBase, IDisposable
                 }
 
                 // Check for error states
-                if (state is WorkspaceState.ADMIN_MAINTENANCE
-                          or WorkspaceState.SUSPENDED
-                          or WorkspaceState.TERMINATED
-                          or WorkspaceState.TERMINATING)
+                if (state is WorkspaceState.WORKSPACE_STATE_ADMIN_MAINTENANCE
+                          or WorkspaceState.WORKSPACE_STATE_SUSPENDED
+                          or WorkspaceState.WORKSPACE_STATE_TERMINATED
+                          or WorkspaceState.WORKSPACE_STATE_TERMINATING)
                 {
                     HasError = true;
                     ErrorMessage = string.Format(
@@ -230,7 +230,7 @@ public partial class WorkSpaceStatusViewModel : ViewModelBase, IDisposable
                 }
 
                 // Healthy and no pending actions → ready to reconnect
-                if (state == WorkspaceState.HEALTHY && !hasPendingActions)
+                if (state == WorkspaceState.WORKSPACE_STATE_HEALTHY && !hasPendingActions)
                 {
                     _logger.Info("[WorkSpaceStatus] Workspace is healthy, ready to reconnect");
                     IsPolling = false;
@@ -304,11 +304,11 @@ public partial class WorkSpaceStatusViewModel : ViewModelBase, IDisposable
         // stays on screen.
         StatusMessage = state switch
         {
-            WorkspaceState.REBOOTING  => _localization.GetString("STATUS_REBOOTING"),
-            WorkspaceState.REBUILDING => _localization.GetString("STATUS_REBUILDING"),
-            WorkspaceState.UPDATING   => _localization.GetString("STATUS_UPDATING"),
-            WorkspaceState.PENDING    => _localization.GetString("STATUS_PENDING"),
-            WorkspaceState.STARTING   => _localization.GetString("STATUS_RESUMING"),
+            WorkspaceState.WORKSPACE_STATE_REBOOTING  => _localization.GetString("STATUS_REBOOTING"),
+            WorkspaceState.WORKSPACE_STATE_REBUILDING => _localization.GetString("STATUS_REBUILDING"),
+            WorkspaceState.WORKSPACE_STATE_UPDATING   => _localization.GetString("STATUS_UPDATING"),
+            WorkspaceState.WORKSPACE_STATE_PENDING    => _localization.GetString("STATUS_PENDING"),
+            WorkspaceState.WORKSPACE_STATE_STARTING   => _localization.GetString("STATUS_RESUMING"),
             _                         => StatusMessage
         };
     }
