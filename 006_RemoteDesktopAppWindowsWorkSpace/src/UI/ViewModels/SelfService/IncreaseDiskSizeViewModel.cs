@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Amazon.CalmeNix;
@@ -10,7 +8,6 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Localization;
 using EUCRemoteDesktopLib.Models.Requests;
-using EUCRemoteDesktopLib.Models.Responses;
 using EUCRemoteDesktopLib.Models.WsBroker;
 using EUCRemoteDesktopLib.Services;
 
@@ -18,7 +15,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.SelfService
 {
     /// <summary>
     /// View model for the Increase Disk Size action surface. Shows the root and user volume
-    /// sizes the INCREASE_VOLUME_SIZE action offers and executes the increase via
+    /// sizes the INCREASE_VOLUME_SIZE action offers and executes the increase of one of them via
     /// WorkspaceSelfService.IncreaseRootVolumeSize/IncreaseUserVolumeSize.
     /// </summary>
     internal sealed class IncreaseDiskSizeViewModel : INotifyPropertyChanged
@@ -29,6 +26,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.SelfService
         private readonly DateTime? _rootAvailableUtc;
         private readonly DateTime? _userAvailableUtc;
         private readonly ILocalizationManager _localization = LocalizationManager.Instance;
+        private bool _increaseUserVolume;
         private bool _isExecuting;
         private string? _resultMessage;
         private bool _isResultSuccess;
@@ -40,9 +38,23 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.SelfService
         /// <summary>Null when no user volume increase is offered.</summary>
         public string? NewUserVolumeSizeInGib { get; }
 
+        /// <summary>
+        /// The broker takes one volume per request: false increases the root volume, true the user
+        /// volume. Starts on the root volume unless only the user volume is offered.
+        /// </summary>
+        public bool IncreaseUserVolume
+        {
+            get => _increaseUserVolume;
+            set
+            {
+                _increaseUserVolume = value;
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(CanConfirm));
+            }
+        }
+
         public bool CanConfirm =>
-            (!string.IsNullOrEmpty(NewRootVolumeSizeInGib) || !string.IsNullOrEmpty(NewUserVolumeSizeInGib)) &&
-            !IsExecuting;
+            !string.IsNullOrEmpty(_increaseUserVolume ? NewUserVolumeSizeInGib : NewRootVolumeSizeInGib) && !IsExecuting;
 
         public bool IsExecuting
         {
@@ -101,50 +113,50 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.SelfService
             NewUserVolumeSizeInGib = info?.NewUserVolumeSizeInGib;
             _rootAvailableUtc = info?.IncreaseRootVolumeSizeAvailableUtcTime;
             _userAvailableUtc = info?.IncreaseUserVolumeSizeAvailableUtcTime;
+            _increaseUserVolume = string.IsNullOrEmpty(NewRootVolumeSizeInGib) && !string.IsNullOrEmpty(NewUserVolumeSizeInGib);
 
             logger.Info("[SelfService] IncreaseDiskSize broker data — Root: {Root} -> {NewRoot}, User: {User} -> {NewUser}",
                 RootVolumeSizeInGib ?? "", NewRootVolumeSizeInGib ?? "", UserVolumeSizeInGib ?? "", NewUserVolumeSizeInGib ?? "");
         }
 
         /// <summary>
-        /// Increases each offered volume whose cooldown has passed, root first; stops at the
-        /// first failure.
+        /// Executes the increase of the selected volume to its offered size via WorkspaceSelfService.
         /// </summary>
         public async Task<(bool Success, string Message)> ConfirmAsync()
         {
-            var increases = new List<(string Volume, string NewSize, Func<WorkspaceIncreaseVolumeSizeRequest, Task<WorkspaceSelfServiceResult>> Send)>();
-            var cooldowns = new List<DateTime>();
-            AddIfAvailable("Root", NewRootVolumeSizeInGib, _rootAvailableUtc, _workspaceSelfService.IncreaseRootVolumeSize);
-            AddIfAvailable("User", NewUserVolumeSizeInGib, _userAvailableUtc, _workspaceSelfService.IncreaseUserVolumeSize);
-
-            if (increases.Count == 0)
+            var newSize = _increaseUserVolume ? NewUserVolumeSizeInGib : NewRootVolumeSizeInGib;
+            if (string.IsNullOrEmpty(newSize))
             {
-                return cooldowns.Count > 0
-                    ? (false, string.Format(_localization.GetString("SELF_SERVICE_COOLDOWN_MESSAGE"), cooldowns.Min().ToLocalTime().ToString("g")))
-                    : (false, _localization.GetString("SELF_SERVICE_INVALID_SELECTION"));
+                return (false, _localization.GetString("SELF_SERVICE_INVALID_SELECTION"));
+            }
+
+            var availableUtc = _increaseUserVolume ? _userAvailableUtc : _rootAvailableUtc;
+            if (availableUtc is { } until && DateTime.UtcNow < until)
+            {
+                return (false, string.Format(_localization.GetString("SELF_SERVICE_COOLDOWN_MESSAGE"), until.ToLocalTime().ToString("g")));
             }
 
             IsExecuting = true;
             try
             {
-                foreach (var (volume, newSize, send) in increases)
-                {
-                    var request = BrokerEndpointResolver.CreateRequest<WorkspaceIncreaseVolumeSizeRequest>(_workspaceSelfServiceRequestFactory);
-                    request.NewVolumeSize = newSize;
+                var request = BrokerEndpointResolver.CreateRequest<WorkspaceIncreaseVolumeSizeRequest>(_workspaceSelfServiceRequestFactory);
+                request.NewVolumeSize = newSize;
 
-                    _logger.Info("[SelfService] Executing IncreaseVolumeSize — Volume: {Volume}, NewSize: {NewSize}, ResourceId: '{ResourceId}'",
-                        volume, newSize, request.ResourceId);
-                    var result = await send(request);
-                    if (!result.Succeeded)
-                    {
-                        _logger.Error("[SelfService] IncreaseVolumeSize ({Volume}) failed — ErrorCode: {ErrorCode}, Message: {Message}",
-                            volume, result.ErrorCode, result.ErrorMessage);
-                        return (false, _localization.GetString("SELF_SERVICE_ACTION_FAILED"));
-                    }
+                _logger.Info("[SelfService] Executing IncreaseVolumeSize — UserVolume: {UserVolume}, NewSize: {NewSize}, ResourceId: '{ResourceId}'",
+                    _increaseUserVolume, newSize, request.ResourceId);
+                var result = _increaseUserVolume
+                    ? await _workspaceSelfService.IncreaseUserVolumeSize(request)
+                    : await _workspaceSelfService.IncreaseRootVolumeSize(request);
+
+                if (result.Succeeded)
+                {
+                    _logger.Info("[SelfService] IncreaseVolumeSize succeeded");
+                    return (true, _localization.GetString("SELF_SERVICE_INCREASE_DISK_SIZE_SUCCESS"));
                 }
 
-                _logger.Info("[SelfService] IncreaseVolumeSize succeeded");
-                return (true, _localization.GetString("SELF_SERVICE_INCREASE_DISK_SIZE_SUCCESS"));
+                _logger.Error("[SelfService] IncreaseVolumeSize failed — ErrorCode: {ErrorCode}, Message: {Message}",
+                    result.ErrorCode, result.ErrorMessage);
+                return (false, _localization.GetString("SELF_SERVICE_ACTION_FAILED"));
             }
             catch (Exception ex)
             {
@@ -154,21 +166,6 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.SelfService
             finally
             {
                 IsExecuting = false;
-            }
-
-            void AddIfAvailable(string volume, string? newSize, DateTime? availableUtc,
-                Func<WorkspaceIncreaseVolumeSizeRequest, Task<WorkspaceSelfServiceResult>> send)
-            {
-                if (string.IsNullOrEmpty(newSize))
-                {
-                    return;
-                }
-                if (availableUtc is { } until && DateTime.UtcNow < until)
-                {
-                    cooldowns.Add(until);
-                    return;
-                }
-                increases.Add((volume, newSize, send));
             }
         }
 
