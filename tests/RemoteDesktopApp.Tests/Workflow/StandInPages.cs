@@ -11,19 +11,22 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels;
 
 namespace RemoteDesktopApp.Tests.Workflow;
 
-/// <summary>The stand-in's address for every service of any region; counts the lookups.</summary>
+/// <summary>
+/// The stand-in's address for every service of any region, with the paths the regions' endpoints
+/// carry; counts the broker lookups.
+/// </summary>
 internal sealed class StandInEndpoints(StandInServer standIn) : IEndpointBuilder
 {
-    public int Lookups { get; private set; }
-    private List<GenericEndpoint> All()
+    public int BrokerLookups { get; private set; }
+    private List<GenericEndpoint> At(string path) => [new GenericEndpoint(standIn.BaseUrl + path, EndpointType.LEGACY_IPV4)];
+    public List<GenericEndpoint> BuildWsBrokerEndpoints(Region region)
     {
-        Lookups++;
-        return [new GenericEndpoint(standIn.BaseUrl + "/", EndpointType.LEGACY_IPV4)];
+        BrokerLookups++;
+        return At("/");
     }
-    public List<GenericEndpoint> BuildWsBrokerEndpoints(Region region) => All();
-    public List<GenericEndpoint> BuildClientCustomizationEndpoints(Region region) => All();
-    public List<GenericEndpoint> BuildDrpHealthCheckEndpoints(Region region) => All();
-    public List<GenericEndpoint> BuildMetricsEndpoints(Region region) => All();
+    public List<GenericEndpoint> BuildClientCustomizationEndpoints(Region region) => At("/ClientCustomizations/ByOrgName/");
+    public List<GenericEndpoint> BuildDrpHealthCheckEndpoints(Region region) => At("/");
+    public List<GenericEndpoint> BuildMetricsEndpoints(Region region) => At("/");
 }
 
 /// <summary>
