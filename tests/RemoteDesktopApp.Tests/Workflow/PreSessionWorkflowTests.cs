@@ -54,6 +54,7 @@ public class PreSessionWorkflowTests
 
         Assert.Equal(PreSessionStates.Completed, execution.CurrentState);
         Assert.True(execution.Context.Get<bool>("IsSsoSession"));
+        Assert.True(session.User.CallbackAnswered);
         // alice's first desktop is stopped: allocation is told to retry while it starts.
         var results = (await _standIn.ReceivedAsync("Actions")).Select(a => a!["Result"]!.GetValue<string>()).Distinct();
         Assert.Equal(["PENDING_RETRY", "SUCCESS_REDIRECT"], results);

@@ -59,9 +59,12 @@ internal sealed class StandInUser(string userName, string password) : IWorkSpace
         var tcs = (TaskCompletionSource<SSOAuthenticationDetails>)parameters["Tcs"];
         _ = Task.Run(async () =>
         {
-            // As the SSO page does: wait on the pipe named after the OAuth state.
-            using var server = new SecureNamedPipeServer<SSOAuthenticationDetails, bool>(method.State, details =>
+            // As the SSO page does: wait on the pipe named after the OAuth state, and stop the
+            // server once the details are in, before the answer goes back.
+            SecureNamedPipeServer<SSOAuthenticationDetails, bool>? server = null;
+            server = new SecureNamedPipeServer<SSOAuthenticationDetails, bool>(method.State, details =>
             {
+                server!.Stop();
                 tcs.TrySetResult(details);
                 return Task.FromResult(true);
             }, LogManager.GetNullLogger());
@@ -75,10 +78,14 @@ internal sealed class StandInUser(string userName, string password) : IWorkSpace
             var code = SsoCodeOverride ?? await SubmitAsync(method.Url, "/sso", "SsoAuthCode", method.State);
             using var client = new SecureNamedPipeClient<SSOAuthenticationDetails, bool>(method.State, LogManager.GetNullLogger());
             await client.ConnectAsync();
-            await client.SendAsync(new SSOAuthenticationDetails { Token = code, State = method.State });
+            CallbackAnswered = await client.SendAsync(new SSOAuthenticationDetails { Token = code, State = method.State });
             await serving;
+            server.Dispose();
         });
     }
+
+    /// <summary>What the waiting instance answered the SSO callback.</summary>
+    public bool CallbackAnswered { get; private set; }
 
     /// <summary>When set, the SSO callback carries this code instead of the page's.</summary>
     public string? SsoCodeOverride { get; set; }
