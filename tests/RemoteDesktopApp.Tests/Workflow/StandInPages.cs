@@ -11,19 +11,22 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels;
 
 namespace RemoteDesktopApp.Tests.Workflow;
 
-/// <summary>The stand-in's address for every service of any region; counts the lookups.</summary>
+/// <summary>
+/// The stand-in's address for every service of any region, with the paths the regions' endpoints
+/// carry; counts the broker lookups.
+/// </summary>
 internal sealed class StandInEndpoints(StandInServer standIn) : IEndpointBuilder
 {
-    public int Lookups { get; private set; }
-    private List<GenericEndpoint> All()
+    public int BrokerLookups { get; private set; }
+    private List<GenericEndpoint> At(string path) => [new GenericEndpoint(standIn.BaseUrl + path, EndpointType.LEGACY_IPV4)];
+    public List<GenericEndpoint> BuildWsBrokerEndpoints(Region region)
     {
-        Lookups++;
-        return [new GenericEndpoint(standIn.BaseUrl + "/", EndpointType.LEGACY_IPV4)];
+        BrokerLookups++;
+        return At("/");
     }
-    public List<GenericEndpoint> BuildWsBrokerEndpoints(Region region) => All();
-    public List<GenericEndpoint> BuildClientCustomizationEndpoints(Region region) => All();
-    public List<GenericEndpoint> BuildDrpHealthCheckEndpoints(Region region) => All();
-    public List<GenericEndpoint> BuildMetricsEndpoints(Region region) => All();
+    public List<GenericEndpoint> BuildClientCustomizationEndpoints(Region region) => At("/ClientCustomizations/ByOrgName/");
+    public List<GenericEndpoint> BuildDrpHealthCheckEndpoints(Region region) => At("/");
+    public List<GenericEndpoint> BuildMetricsEndpoints(Region region) => At("/");
 }
 
 /// <summary>
@@ -56,9 +59,12 @@ internal sealed class StandInUser(string userName, string password) : IWorkSpace
         var tcs = (TaskCompletionSource<SSOAuthenticationDetails>)parameters["Tcs"];
         _ = Task.Run(async () =>
         {
-            // As the SSO page does: wait on the pipe named after the OAuth state.
-            using var server = new SecureNamedPipeServer<SSOAuthenticationDetails, bool>(method.State, details =>
+            // As the SSO page does: wait on the pipe named after the OAuth state, and stop the
+            // server once the details are in, before the answer goes back.
+            SecureNamedPipeServer<SSOAuthenticationDetails, bool>? server = null;
+            server = new SecureNamedPipeServer<SSOAuthenticationDetails, bool>(method.State, details =>
             {
+                server!.Stop();
                 tcs.TrySetResult(details);
                 return Task.FromResult(true);
             }, LogManager.GetNullLogger());
@@ -72,10 +78,14 @@ internal sealed class StandInUser(string userName, string password) : IWorkSpace
             var code = SsoCodeOverride ?? await SubmitAsync(method.Url, "/sso", "SsoAuthCode", method.State);
             using var client = new SecureNamedPipeClient<SSOAuthenticationDetails, bool>(method.State, LogManager.GetNullLogger());
             await client.ConnectAsync();
-            await client.SendAsync(new SSOAuthenticationDetails { Token = code, State = method.State });
+            CallbackAnswered = await client.SendAsync(new SSOAuthenticationDetails { Token = code, State = method.State });
             await serving;
+            server.Dispose();
         });
     }
+
+    /// <summary>What the waiting instance answered the SSO callback.</summary>
+    public bool CallbackAnswered { get; private set; }
 
     /// <summary>When set, the SSO callback carries this code instead of the page's.</summary>
     public string? SsoCodeOverride { get; set; }
