@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Http;
 using CommunityToolkit.Mvvm.Messaging;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Tests.StandIn;
@@ -12,11 +14,11 @@ namespace RemoteDesktopApp.Tests.Background;
 public sealed class HealthCheckTests(StandInServer standIn)
 {
     /// <summary>
-    /// Stands in for the OS connectivity query (WindowsNetworkStatusProvider needs Windows): no network.
+    /// Stands in for the OS connectivity query (WindowsNetworkStatusProvider needs Windows).
     /// </summary>
-    private sealed class NoNetwork : INetworkStatusProvider
+    private sealed class OsNetwork(NetworkConnectivityLevel level) : INetworkStatusProvider
     {
-        public NetworkConnectivityLevel GetNetworkConnectivityLevel() => NetworkConnectivityLevel.None;
+        public NetworkConnectivityLevel GetNetworkConnectivityLevel() => level;
     }
 
     [Fact]
@@ -29,7 +31,7 @@ public sealed class HealthCheckTests(StandInServer standIn)
         services.Messenger.Register<List<HealthCheckProgressMessage>, HealthCheckProgressMessage>(progress, (list, m) => { lock (list) list.Add(m); });
         // As AppBootstrap registers them, with a short debounce window and a long period.
         var executor = new HealthCheckCycleExecutor(new ServiceFactory(services.Metrics).CreateHealthCheckService(services.Logger),
-            new NoNetwork(), services.Endpoints, services.Messenger, services.Metrics, services.Logger);
+            new OsNetwork(NetworkConnectivityLevel.None), services.Endpoints, services.Messenger, services.Metrics, services.Logger);
         var debouncer = new NetworkChangeDebouncer(TimeSpan.FromMilliseconds(300), services.Logger);
         using IHealthCheckOrchestrator orchestrator = new HealthCheckOrchestrator(executor, debouncer, services.Messenger, services.Store,
             services.Logger, TimeSpan.FromHours(1));
@@ -63,5 +65,37 @@ public sealed class HealthCheckTests(StandInServer standIn)
             .ToList();
         Assert.Equal(3, healthMetrics.Count(m => m == ("NetworkError", "1")));
         Assert.Equal(3, healthMetrics.Count(m => m == ("Unhealthy", "1")));
+    }
+
+    [Fact]
+    public async Task Cycle_ReportsEachRowHealthy_AndBrokerTcpUdpUnhealthyWhenTheirPortsClose()
+    {
+        using var services = new BackgroundServices(standIn);
+        // The TCP and UDP checks probe the executor's fixed port 4195 on the health-check endpoints' host.
+        var health = new StandInServer(4195, 4195);
+        var executor = new HealthCheckCycleExecutor(new ServiceFactory(services.Metrics).CreateHealthCheckService(services.Logger),
+            new OsNetwork(NetworkConnectivityLevel.InternetAccess), new StandInEndpoints(health.BaseUrl), services.Messenger,
+            services.Metrics, services.Logger);
+        // The internet check goes through the system proxy to the region's indicator; wsdca's is plain
+        // http, so the stand-in as the system proxy answers it.
+        var systemProxy = HttpClient.DefaultProxy;
+        HttpClient.DefaultProxy = new WebProxy(standIn.BaseUrl, BypassOnLocal: true);
+        try
+        {
+            var open = await executor.ExecuteAsync(TriggerSource.OnDemand, "wsdca+ABC", CancellationToken.None);
+            health.Dispose();
+            var closed = await executor.ExecuteAsync(TriggerSource.OnDemand, "wsdca+ABC", CancellationToken.None);
+
+            Assert.All(new[] { open.InternetConnectivity, open.BrokerPing, open.TcpConnectivity, open.UdpConnectivity },
+                r => Assert.Equal(CheckStatus.Healthy, r.Status));
+            Assert.Equal(CheckStatus.Healthy, closed.InternetConnectivity.Status);
+            Assert.All(new[] { closed.BrokerPing, closed.TcpConnectivity, closed.UdpConnectivity },
+                r => Assert.Equal(CheckStatus.Unhealthy, r.Status));
+        }
+        finally
+        {
+            HttpClient.DefaultProxy = systemProxy;
+            health.Dispose();
+        }
     }
 }

@@ -36,11 +36,16 @@ public sealed class StandInServer : IDisposable
     public string BaseUrl { get; }
     public HttpClient Client { get; }
 
-    public StandInServer()
+    public StandInServer() : this(FreeTcpPort(), FreeUdpPort())
+    {
+    }
+
+    /// <summary>A stand-in whose TCP/UDP health responder listens on the given ports.</summary>
+    internal StandInServer(int tcpPort, int udpPort)
     {
         HttpPort = FreeTcpPort();
-        TcpPort = FreeTcpPort();
-        UdpPort = FreeUdpPort();
+        TcpPort = tcpPort;
+        UdpPort = udpPort;
         BaseUrl = $"http://127.0.0.1:{HttpPort}";
         Client = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(10) };
 
