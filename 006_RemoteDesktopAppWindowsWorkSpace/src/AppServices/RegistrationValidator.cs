@@ -129,14 +129,14 @@ public class RegistrationValidator(
 
         return result.ErrorCode switch
         {
-            ErrorCode.INVALID_REQUEST                 => ValidateRegistrationError.InvalidFormat,
-            ErrorCode.ENTITIES_NOT_FOUND              => ValidateRegistrationError.NotFound,
-            ErrorCode.MALFORMED_REGISTRATION_CODE     => ValidateRegistrationError.NotFound,
-            ErrorCode.AUTHENTICATION_FAILED           => ValidateRegistrationError.NetworkError,
-            ErrorCode.REGISTRATION_CODE_INVALID       => ValidateRegistrationError.NetworkError,
-            ErrorCode.REGISTRATION_CODE_ALREADY_USED  => ValidateRegistrationError.NetworkError,
-            ErrorCode.REGISTRATION_HUB_UNAVAILABLE    => ValidateRegistrationError.NetworkError,
-            ErrorCode.REGISTRATION_UNAVAILABLE        => ValidateRegistrationError.NetworkError,
+            ErrorCode.InvalidInput                    => ValidateRegistrationError.InvalidFormat,
+            ErrorCode.AuthInfoNotFound                => ValidateRegistrationError.NotFound,
+            ErrorCode.RegCodeFormatInvalid            => ValidateRegistrationError.NotFound,
+            ErrorCode.AuthServerFailure               => ValidateRegistrationError.NetworkError,
+            ErrorCode.AuthInfoRegCodeInvalid          => ValidateRegistrationError.NetworkError,
+            ErrorCode.RegistrationCodeAlreadyUsed     => ValidateRegistrationError.NetworkError,
+            ErrorCode.AuthInfoServiceUnavailable      => ValidateRegistrationError.NetworkError,
+            ErrorCode.AuthInfoServerError             => ValidateRegistrationError.NetworkError,
             _ => ValidateRegistrationError.Unknown,
         };
     }
