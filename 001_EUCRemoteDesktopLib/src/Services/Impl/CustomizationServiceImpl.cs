@@ -70,11 +70,11 @@ internal class CustomizationServiceImpl : CustomizationService
 		catch (Exception ex)
 		{
 			scope.SetException(ex);
-			// Exceptions of any other type map to UnknownError, while the original exception still
+			// Exceptions of any other type map to UnExpectedError, while the original exception still
 			// travels in the result.
 			var errorCode = (ex is WorkspacesClientException workspacesClientException)
 				? workspacesClientException.ErrorCode
-				: Models.Errors.ErrorCode.UnknownError;
+				: Models.Errors.ErrorCode.UnExpectedError;
 			response = new GetClientCustomizationResult(errorCode, ex);
 			_logger.Error("Error while calling GetClientCustomization({0}): (errorCode: {1}, errorMessage: {2})",
 				request, errorCode, ex.Message);
