@@ -89,9 +89,9 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal
                 _lastKnownHcFingerprint = ThemeManager.ComputeHighContrastFingerprint();
             }
 
-            // Apply the OS-theme default brand + accent at cold start; the saved theme is applied
-            // once DI is built.
-            ThemeManager.SwapBrandAndAccent(AppTheme.System, null);
+            // Merge the theme and apply the OS-theme default brand + accent at cold start; the
+            // saved theme is applied once DI is built.
+            ThemeManager.Apply(AppTheme.System);
 
             // Seed the accent poll cache so the first 1-sec tick doesn't immediately re-apply
             // the same accent we just swapped to.
