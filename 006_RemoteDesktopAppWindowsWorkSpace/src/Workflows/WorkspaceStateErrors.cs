@@ -25,7 +25,7 @@ public static class WorkspaceStateErrors
             case WorkspaceState.WORKSPACE_STATE_SUSPENDED:
                 return ErrorCode.AdminSuspendedSession;
             case WorkspaceState.WORKSPACE_STATE_TERMINATED:
-                return ErrorCode.TerminatedSession;
+                return ErrorCode.GetResourceTerminatedError;
             case WorkspaceState.WORKSPACE_STATE_TERMINATING:
                 return ErrorCode.TerminatingSession;
             case WorkspaceState.WORKSPACE_STATE_REBOOTING:
@@ -43,7 +43,7 @@ public static class WorkspaceStateErrors
             // error fallback in the default case does not apply to this state.
             case WorkspaceState.WORKSPACE_STATE_MAINTENANCE:
                 return pendingAction == PendingAction.None
-                    ? ErrorCode.WorkspaceUnderMaintenance
+                    ? ErrorCode.GetResourceMaintenanceError
                     : null;
             // States not listed block only when GenericError is pending. In every other case they
             // return null.
