@@ -22,7 +22,7 @@ internal sealed class UrlLauncherService : IUrlLauncherService
         // A call that names no scheme accepts https only.
         var schemes = allowedSchemes is { Length: > 0 } ? allowedSchemes : new[] { UrlScheme.Https };
         if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)
-            || !schemes.Any(s => string.Equals(uri.Scheme, s.ToUriString(), StringComparison.OrdinalIgnoreCase)))
+            || !schemes.Any(s => s == UrlScheme.Any || string.Equals(uri.Scheme, s.ToUriString(), StringComparison.OrdinalIgnoreCase)))
         {
             _logger.Warning("[UrlLauncher] Refused URL with a scheme that is not allowed");
             return false;
