@@ -14,7 +14,7 @@ internal static class TaskbarIdentity
 {
     private const string NewExperienceFolderName = "NewExperience";
 
-    /// <summary>"Amazon.WorkSpaces": the display name as an AppUserModelID, which takes no spaces.</summary>
+    /// <summary>The display name as an AppUserModelID, which takes no spaces.</summary>
     internal static readonly string AppUserModelId = ApplicationConstants.ApplicationDisplayName.Replace(' ', '.');
 
     /// <summary>True once <see cref="Initialize"/> found the unified layout and set the identity.</summary>
