@@ -1,4 +1,5 @@
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Startup;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
@@ -6,25 +7,17 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models.Aperture;
 
 namespace RemoteDesktopApp.Tests.Background;
 
-[Collection(StandInCollection.Name)]
+[Collection(ProgramContainerCollection.Name)]
 public sealed class FeedbackTests(StandInServer standIn)
 {
-    /// <summary>The feedback service's rendering and ingestion endpoints, on the stand-in.</summary>
-    private sealed class StandInFeedbackEndpoints(string baseUrl) : IApertureEndpointConfig
-    {
-        public ApertureEndpointMode Mode => ApertureEndpointMode.Beta;
-        public string IngestionUrl => baseUrl + "/form";
-        public string RenderingUrl => baseUrl + "/form/template";
-    }
-
     [Fact]
     public async Task Survey_TemplateIsFetchedForTheLocale_AndTheFilledFormIsSubmittedWithItsMetadata()
     {
         using var s = new BackgroundServices(standIn);
-        // As AppBootstrap registers them, with the pre-session context the main window submits with.
-        var client = new ApertureClient(s.Logger, new StandInFeedbackEndpoints(standIn.BaseUrl));
-        var feedback = new ApertureFeedbackService(s.Logger, client);
-        var context = new PreSessionFeedbackContextProvider(s.Store, s.Session).BuildContext();
+        // With the pre-session context the main window submits with.
+        var client = s.Get<IApertureClient>();
+        var feedback = s.Get<IFeedbackService>();
+        var context = s.Get<IFeedbackContextProvider>().BuildContext();
 
         var template = await client.GetFormTemplateAsync("Springboard", "SpringboardUserFeedback", "2.0.0", "de_DE");
         Assert.Equal("de", template.Locale);

@@ -3,6 +3,8 @@ using System.Net.Http;
 using CommunityToolkit.Mvvm.Messaging;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Startup;
+using RemoteDesktopApp.Tests.Workflow;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.HealthCheck;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.HealthCheck.Interfaces;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.HealthCheck.Messages;
@@ -10,7 +12,7 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.HealthCheck.Models
 
 namespace RemoteDesktopApp.Tests.Background;
 
-[Collection(StandInCollection.Name)]
+[Collection(ProgramContainerCollection.Name)]
 public sealed class HealthCheckTests(StandInServer standIn)
 {
     /// <summary>
@@ -30,7 +32,7 @@ public sealed class HealthCheckTests(StandInServer standIn)
         services.Messenger.Register<List<HealthCheckCycleResult>, HealthCheckCompletedMessage>(completed, (list, m) => { lock (list) list.Add(m.Result); });
         services.Messenger.Register<List<HealthCheckProgressMessage>, HealthCheckProgressMessage>(progress, (list, m) => { lock (list) list.Add(m); });
         // As AppBootstrap registers them, with a short debounce window and a long period.
-        var executor = new HealthCheckCycleExecutor(new ServiceFactory(services.Metrics).CreateHealthCheckService(services.Logger),
+        var executor = new HealthCheckCycleExecutor(services.Get<HealthCheckService>(),
             new OsNetwork(NetworkConnectivityLevel.None), services.Endpoints, services.Messenger, services.Metrics, services.Logger);
         var debouncer = new NetworkChangeDebouncer(TimeSpan.FromMilliseconds(300), services.Logger);
         using IHealthCheckOrchestrator orchestrator = new HealthCheckOrchestrator(executor, debouncer, services.Messenger, services.Store,
@@ -73,8 +75,8 @@ public sealed class HealthCheckTests(StandInServer standIn)
         using var services = new BackgroundServices(standIn);
         // The TCP and UDP checks probe the executor's fixed port 4195 on the health-check endpoints' host.
         var health = new StandInServer(4195, 4195);
-        var executor = new HealthCheckCycleExecutor(new ServiceFactory(services.Metrics).CreateHealthCheckService(services.Logger),
-            new OsNetwork(NetworkConnectivityLevel.InternetAccess), new StandInEndpoints(health.BaseUrl), services.Messenger,
+        var executor = new HealthCheckCycleExecutor(services.Get<HealthCheckService>(),
+            new OsNetwork(NetworkConnectivityLevel.InternetAccess), new StandInEndpoints(health), services.Messenger,
             services.Metrics, services.Logger);
         // The internet check goes through the system proxy to the region's indicator; wsdca's is plain
         // http, so the stand-in as the system proxy answers it.

@@ -1,12 +1,13 @@
 using Amazon.CalmeNix.LogUploader;
 using Amazon.CalmeNix.LogUploader.OnDemand;
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Startup;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 
 namespace RemoteDesktopApp.Tests.Background;
 
-[Collection(StandInCollection.Name)]
+[Collection(ProgramContainerCollection.Name)]
 public sealed class LogUploadTests(StandInServer standIn)
 {
     /// <summary>Sends every request, whatever its host, to the stand-in (the region's diagnostics host).</summary>
@@ -25,9 +26,9 @@ public sealed class LogUploadTests(StandInServer standIn)
     /// </summary>
     private (LogUploaderOrchestrator Orchestrator, AutoLogUploadToggleHandler Handler) AutoUploader(BackgroundServices s)
     {
-        var logger = new LogUploaderLoggerBridge(s.Logger);
-        var metrics = new LogUploaderMetricsBridge(s.Metrics);
-        var policy = new UploadEnabledPolicy(s.Settings);
+        var logger = s.Get<ILogUploaderLogger>();
+        var metrics = s.Get<ILogUploaderMetrics>();
+        var policy = s.Get<IUploadEnabledChecker>();
         var orchestrator = new LogUploaderOrchestrator(s.Store, s.Device, s.Paths, logger, metrics, policy, () =>
         {
             var config = LogUploaderConfigFactory.Build(BackgroundServices.RegistrationCode, BackgroundServices.OrgName,
@@ -94,11 +95,13 @@ public sealed class LogUploadTests(StandInServer standIn)
 
     /// <summary>
     /// AppBootstrap's OnDemandUploadOrchestrator registration with its BuildOnDemandUploader: the three
-    /// log folders, the device and the current registration's organisation, the region's transport.
+    /// log folders, the device and the current registration's organisation, the region's transport
+    /// (built here: the transport posts to the region's own diagnostics host, which no endpoint
+    /// setting redirects, so its client sends to the stand-in).
     /// </summary>
     private OnDemandUploadOrchestrator OnDemand(BackgroundServices s)
     {
-        var logger = new LogUploaderLoggerBridge(s.Logger);
+        var logger = s.Get<ILogUploaderLogger>();
         var transport = new OnDemandUploadTransport(new HttpClient(new ToStandIn(standIn.BaseUrl)), s.Store);
         return new OnDemandUploadOrchestrator(() => new OnDemandLogUploader(
             new OnDemandUploadConfig

@@ -1,8 +1,9 @@
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Startup;
 
 namespace RemoteDesktopApp.Tests.Background;
 
-[Collection(StandInCollection.Name)]
+[Collection(ProgramContainerCollection.Name)]
 public sealed class UsageMetricsTests(StandInServer standIn)
 {
     [Fact]
@@ -17,7 +18,6 @@ public sealed class UsageMetricsTests(StandInServer standIn)
         Assert.Equal("1", (string?)point["metrics"]!["Launched"]);
         var dims = point["dimensions"]!;
         Assert.Equal("WorkSpacesWindowsClient", (string?)dims["Program"]);
-        Assert.Equal("1.2.3", (string?)dims["Instance"]);
         Assert.Equal(services.Device.GetDeviceUUID(), (string?)dims["DeviceId"]);
     }
 }

@@ -1,9 +1,14 @@
+using CommunityToolkit.Mvvm.Messaging;
+using EUCRemoteDesktopLib.Services;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;
 using System.Net.Http.Json;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json.Nodes;
 using EUCRemoteDesktopLib.Models.Errors;
 using EUCRemoteDesktopLib.Models.Responses;
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Startup;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.WorkflowEngine;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.PostAuthRecovery;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows;
@@ -15,7 +20,7 @@ namespace RemoteDesktopApp.Tests.Workflow;
 /// The pre-session workflow from the registration code to allocation against the stand-in
 /// (SLtest+STANDIN1: SSO then password; SLtest+STANDIN2: device certificate, then password).
 /// </summary>
-[Collection(StandInCollection.Name)]
+[Collection(ProgramContainerCollection.Name)]
 public class PreSessionWorkflowTests
 {
     private readonly StandInServer _standIn;
@@ -72,7 +77,7 @@ public class PreSessionWorkflowTests
         Assert.Equal(PreSessionStates.Error, execution.CurrentState);
         var error = execution.Context.Get<WorkflowError>("WorkflowError");
         Assert.Equal(WorkflowErrorCategory.AuthorizationFailed, error.Category);
-        Assert.Equal(session.Steps.Localization.GetString("DEVICE_AUTH_NOT_AUTHORIZED"), error.Message);
+        Assert.Equal(session.Localization.GetString("DEVICE_AUTH_NOT_AUTHORIZED"), error.Message);
     }
 
     [Fact]
@@ -112,7 +117,7 @@ public class PreSessionWorkflowTests
 
         Assert.Equal("Failed", result.Trigger);
         Assert.Equal(0, session.Endpoints.BrokerLookups);
-        Assert.Equal(session.Steps.Localization.GetString("REGISTER_GENERIC_ERROR"), context.Get<string>("LastError"));
+        Assert.Equal(session.Localization.GetString("REGISTER_GENERIC_ERROR"), context.Get<string>("LastError"));
     }
 
     [Fact]
@@ -125,16 +130,16 @@ public class PreSessionWorkflowTests
         var result = await GetAuthInfo(session).ExecuteAsync(context, CancellationToken.None);
 
         Assert.Equal("Failed", result.Trigger);
-        Assert.Equal(session.Steps.Localization.GetString("REGISTER_INVALID_CODE_ERROR"), context.Get<string>("LastError"));
+        Assert.Equal(session.Localization.GetString("REGISTER_INVALID_CODE_ERROR"), context.Get<string>("LastError"));
         Assert.Equal(WorkflowErrorCategory.InvalidRegistrationCode, context.Get<WorkflowError>("WorkflowError").Category);
     }
 
     /// <summary>The step as the workflow builds it.</summary>
     private static GetAuthInfoStep GetAuthInfo(PreSession session)
     {
-        var s = session.Steps;
-        return new GetAuthInfoStep(s.ServiceFactory, s.Endpoints, s.Messenger, s.Settings, s.Logger, s.Localization,
-            s.RememberedUsernames, s.DomainResolver);
+        var p = session.Program;
+        return new GetAuthInfoStep(p.Get<IServiceFactory>(), p.Endpoints, p.Get<IMessenger>(), p.Get<ISettingsService>(), p.Logger,
+            session.Localization, p.Get<IRememberedUsernameService>(), p.Get<IDomainResolver>());
     }
 
     /// <summary>A device certificate issued by the stand-in's root, put where the signer looks (CurrentUser\My).</summary>

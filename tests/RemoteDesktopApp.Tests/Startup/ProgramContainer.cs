@@ -1,0 +1,75 @@
+using Amazon.CalmeNix;
+using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Extensions.DependencyInjection;
+using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Workflow;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure.CommandLine;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models.Aperture;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
+
+namespace RemoteDesktopApp.Tests.Startup;
+
+/// <summary>
+/// The tests of the program's container: it lives in LocalApplicationData (XDG_DATA_HOME, process-wide)
+/// and its messenger is the process-wide default, so these run alone.
+/// </summary>
+[CollectionDefinition(Name, DisableParallelization = true)]
+public sealed class ProgramContainerCollection : ICollectionFixture<StandInServer>
+{
+    public const string Name = "ProgramContainer";
+}
+
+/// <summary>
+/// The container App.OnStartup builds: AppBootstrap.ConfigureServices plus its two registrations
+/// (the main window, a WPF window that can't be made here, and the parsed command line), over a
+/// fresh LocalApplicationData, with only the region endpoints (IEndpointBuilder) and the feedback
+/// endpoints at the stand-in.
+/// </summary>
+internal sealed class ProgramContainer : IDisposable
+{
+    private readonly string? _previousDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+    private readonly string _dataHome = Directory.CreateTempSubdirectory("program-").FullName;
+
+    private sealed class StandInFeedbackEndpoints(string baseUrl) : IApertureEndpointConfig
+    {
+        public ApertureEndpointMode Mode => ApertureEndpointMode.Beta;
+        public string IngestionUrl => baseUrl + "/form";
+        public string RenderingUrl => baseUrl + "/form/template";
+    }
+
+    public ProgramContainer(StandInServer standIn)
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
+        AppData = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Amazon Web Services", "Amazon WorkSpaces");
+        TelemetryHelper.Initialize(AppData, "test");
+
+        Services.AddSingleton<INavigationWindow>(_ => throw new PlatformNotSupportedException("MainWindow is a WPF window"));
+        Services.AddSingleton(CommandLineParser.Parse(["--launched-by=launcher"]));
+        AppBootstrap.ConfigureServices(Services, AppData);
+        Endpoints = new StandInEndpoints(standIn);
+        Services.AddSingleton<IEndpointBuilder>(Endpoints);
+        Services.AddSingleton<IApertureEndpointConfig>(new StandInFeedbackEndpoints(standIn.BaseUrl));
+        Provider = Services.BuildServiceProvider();
+    }
+
+    public string AppData { get; }
+    public StandInEndpoints Endpoints { get; }
+    public ServiceCollection Services { get; } = new();
+    public ServiceProvider Provider { get; }
+    public ILogger Logger => Get<ILogger>();
+
+    public T Get<T>() where T : notnull => Provider.GetRequiredService<T>();
+
+    public void Dispose()
+    {
+        Provider.Dispose();
+        WeakReferenceMessenger.Default.Reset();
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
+        Directory.Delete(_dataHome, recursive: true);
+    }
+}
