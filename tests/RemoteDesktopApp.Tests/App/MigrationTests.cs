@@ -1,61 +1,64 @@
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.FirstRunExperience.Migration;
+using Microsoft.Extensions.DependencyInjection;
+using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Startup;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore.Entities;
 
 namespace RemoteDesktopApp.Tests.App;
 
-public sealed class MigrationTests : AppDataTest
+[Collection(ProgramContainerCollection.Name)]
+public sealed class MigrationTests(StandInServer standIn) : IDisposable
 {
-    // The order AppBootstrap gives: migrate, then the registration store loads the result.
-    private async Task<RegistrationStore> MigrateAndLoadAsync()
+    private readonly string _dataHome = Directory.CreateTempSubdirectory("migration-").FullName;
+    private readonly RecordingLogger _logger = new();
+
+    /// <summary>
+    /// A start of the program over the classic files: AppBootstrap's registration store runs the
+    /// migration, then loads its result.
+    /// </summary>
+    private (List<RegistrationCodePersistenceEntity> Rows, string? Current, string Locale) Start(string classicList, string classicSettings)
     {
-        var reader = new SingularityFileReader(Logger, Folder);
-        var coordinator = new MigrationCoordinator(
-            new RegistrationListMigrator(reader, Logger, Folder),
-            new SettingsMigrator(reader, NewSettings(), Logger, Folder),
-            Logger);
-        await coordinator.MigrateIfNeededAsync();
-        var store = new RegistrationStore(Folder, Logger);
-        await store.LoadAsync();
-        return store;
+        using var program = new ProgramContainer(standIn, _dataHome, s => s.AddSingleton<Amazon.CalmeNix.ILogger>(_logger));
+        Directory.CreateDirectory(program.AppData);
+        File.WriteAllText(Path.Combine(program.AppData, "RegistrationList.json"), classicList);
+        File.WriteAllText(Path.Combine(program.AppData, "UserSettings.json"), classicSettings);
+        var store = program.Get<IRegistrationStore>();
+        return (store.GetRegistrationList().ToList(), store.GetCurrentRegistration()?.RegistrationCode,
+            program.Get<ISettingsService>().Settings.Locale);
     }
 
     [Fact]
-    public async Task ClassicListAndSettingsBecomeTheNewOnes_Once()
+    public void ClassicListAndSettingsBecomeTheNewOnes_Once()
     {
-        File.WriteAllText(Path.Combine(Folder, "RegistrationList.json"), """
+        var (rows, current, locale) = Start("""
             [ { "RegistrationCode": "SLiad+AAA111", "RegionKey": "us-east-1", "OrgName": "org-a", "CustomDescription": "Work" },
               { "RegistrationCode": "SLiad+BBB222", "RegionKey": "eu-west-1", "OrgName": "org-b" } ]
-            """);
-        File.WriteAllText(Path.Combine(Folder, "UserSettings.json"), """
+            """, """
             { "CurrentRegistration": { "RegistrationCode": "SLiad+BBB222", "RegionKey": "eu-west-1" }, "Locale": "fr-fr" }
             """);
 
-        var store = await MigrateAndLoadAsync();
-
-        Assert.Equal(new[] { "SLiad+AAA111", "SLiad+BBB222" }, store.GetRegistrationList().Select(r => r.RegistrationCode));
-        Assert.Equal("Work", store.GetRegistrationList()[0].CustomDescription);
-        Assert.Equal("SLiad+BBB222", store.GetCurrentRegistration()?.RegistrationCode);
-        Assert.All(store.GetRegistrationList(), r => Assert.False(string.IsNullOrEmpty(r.Color)));
-        Assert.Equal("fr-FR", NewSettings().Settings.Locale);
+        Assert.Equal(new[] { "SLiad+AAA111", "SLiad+BBB222" }, rows.Select(r => r.RegistrationCode));
+        Assert.Equal("Work", rows[0].CustomDescription);
+        Assert.Equal("SLiad+BBB222", current);
+        Assert.All(rows, r => Assert.False(string.IsNullOrEmpty(r.Color)));
+        Assert.Equal("fr-FR", locale);
 
         // A second start leaves what the first one wrote, whatever the classic files now hold.
-        File.WriteAllText(Path.Combine(Folder, "RegistrationList.json"), """[ { "RegistrationCode": "SLiad+CCC333", "RegionKey": "us-west-2" } ]""");
-        File.WriteAllText(Path.Combine(Folder, "UserSettings.json"), """{ "Locale": "de-DE" }""");
-        store = await MigrateAndLoadAsync();
-        Assert.Equal(2, store.GetRegistrationList().Count);
-        Assert.Equal("fr-FR", NewSettings().Settings.Locale);
+        (rows, _, locale) = Start("""[ { "RegistrationCode": "SLiad+CCC333", "RegionKey": "us-west-2" } ]""", """{ "Locale": "de-DE" }""");
+        Assert.Equal(2, rows.Count);
+        Assert.Equal("fr-FR", locale);
     }
 
     [Fact]
-    public async Task BadClassicJson_IsLoggedAndSkipped()
+    public void BadClassicJson_IsLoggedAndSkipped()
     {
-        File.WriteAllText(Path.Combine(Folder, "RegistrationList.json"), "[ { not json");
-        File.WriteAllText(Path.Combine(Folder, "UserSettings.json"), "{ \"Locale\": ");
+        var (rows, _, locale) = Start("[ { not json", "{ \"Locale\": ");
 
-        var store = await MigrateAndLoadAsync();
-
-        Assert.Empty(store.GetRegistrationList());
-        Assert.Equal("en-US", NewSettings().Settings.Locale);
-        Assert.Contains(Logger.Warnings, w => w.Contains("failed to deserialize"));
+        Assert.Empty(rows);
+        Assert.Equal("en-US", locale);
+        Assert.Contains(_logger.Warnings, w => w.Contains("failed to deserialize"));
     }
+
+    public void Dispose() => Directory.Delete(_dataHome, recursive: true);
 }

@@ -27,12 +27,14 @@ public sealed class ProgramContainerCollection : ICollectionFixture<StandInServe
 /// The container App.OnStartup builds: AppBootstrap.ConfigureServices plus its two registrations
 /// (the main window, a WPF window that can't be made here, and the parsed command line), over a
 /// fresh LocalApplicationData, with only the region endpoints (IEndpointBuilder) and the feedback
-/// endpoints at the stand-in.
+/// endpoints at the stand-in. A test may pass the data folder (to start the program twice over it)
+/// and registrations of its own (such as a logger it reads back).
 /// </summary>
 internal sealed class ProgramContainer : IDisposable
 {
     private readonly string? _previousDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-    private readonly string _dataHome = Directory.CreateTempSubdirectory("program-").FullName;
+    private readonly string _dataHome;
+    private readonly bool _ownsDataHome;
 
     private sealed class StandInFeedbackEndpoints(string baseUrl) : IApertureEndpointConfig
     {
@@ -41,8 +43,10 @@ internal sealed class ProgramContainer : IDisposable
         public string RenderingUrl => baseUrl + "/form/template";
     }
 
-    public ProgramContainer(StandInServer standIn)
+    public ProgramContainer(StandInServer standIn, string? dataHome = null, Action<IServiceCollection>? configure = null)
     {
+        _ownsDataHome = dataHome is null;
+        _dataHome = dataHome ?? Directory.CreateTempSubdirectory("program-").FullName;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
         AppData = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Amazon Web Services", "Amazon WorkSpaces");
@@ -54,6 +58,7 @@ internal sealed class ProgramContainer : IDisposable
         Endpoints = new StandInEndpoints(standIn);
         Services.AddSingleton<IEndpointBuilder>(Endpoints);
         Services.AddSingleton<IApertureEndpointConfig>(new StandInFeedbackEndpoints(standIn.BaseUrl));
+        configure?.Invoke(Services);
         Provider = Services.BuildServiceProvider();
     }
 
@@ -70,6 +75,9 @@ internal sealed class ProgramContainer : IDisposable
         Provider.Dispose();
         WeakReferenceMessenger.Default.Reset();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
-        Directory.Delete(_dataHome, recursive: true);
+        if (_ownsDataHome)
+        {
+            Directory.Delete(_dataHome, recursive: true);
+        }
     }
 }
