@@ -22,9 +22,9 @@ internal sealed class ClientUserIdentity : IClientUserIdentity
     private readonly object _gate = new();
     private volatile string? _cached;
 
-    public ClientUserIdentity(string appDataFolder, ILogger? logger = null)
+    public ClientUserIdentity(string appDataFolder, ILogger? logger = null, string fileName = ClientUserIdFileName)
     {
-        _filePath = Path.Combine(appDataFolder, ClientUserIdFileName);
+        _filePath = Path.Combine(appDataFolder, fileName);
         _logger   = logger;
     }
 
