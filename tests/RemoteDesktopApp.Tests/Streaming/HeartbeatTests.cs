@@ -17,6 +17,7 @@ public class HeartbeatTests(StandInServer standIn)
         await standIn.ResetAsync();
         var signIn = await StandInSignIn.SignInAsync(standIn, sso: true);
         var context = signIn.Authenticated.SuccessDetails.SessionContext;
+        Assert.True(DcvSessionLauncher.ShouldStartHeartbeat(context));
         var heartbeat = new WorkSpacesHeartbeatComponent(
             new ServiceFactory(), new StandInEndpoints(standIn), context, StandInSignIn.RegistrationCode, LogManager.GetNullLogger());
         heartbeat.StartAsync();
