@@ -1,9 +1,8 @@
-using System.Text.Json.Nodes;
 using Amazon.CalmeNix;
 using Amazon.CalmeNix.Metrics;
 using CommunityToolkit.Mvvm.Messaging;
 using RemoteDesktopApp.Tests.StandIn;
-using RemoteDesktopApp.Tests.Startup;
+using RemoteDesktopApp.Tests.Workflow;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure;
@@ -13,64 +12,43 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 namespace RemoteDesktopApp.Tests.Background;
 
 /// <summary>
-/// The program's background services from its container (AppBootstrap.ConfigureServices, endpoints
-/// at the stand-in), with one registration saved.
+/// The services AppBootstrap registers, built directly in a temp app-data folder (settings in
+/// UserSettings.json) with the endpoints at the stand-in, for tests that run beside the others;
+/// <see cref="ProgramServices"/> takes them from the program's container.
 /// </summary>
 internal sealed class BackgroundServices : IDisposable
 {
-    public const string RegistrationCode = "SLbeta+ABC";
-    public const string OrgName = "standin-org";
-
-    private readonly ProgramContainer _program;
+    public string AppData { get; } = Directory.CreateTempSubdirectory("background-").FullName;
+    public ILogger Logger { get; } = LogManager.GetNullLogger();
+    public IAppDataPaths Paths { get; }
+    public IDeviceIdentity Device { get; }
+    public SettingsService Settings { get; }
+    public RegistrationStore Store { get; }
+    public IEndpointBuilder Endpoints { get; }
+    public IMetricsSink Metrics { get; }
 
     public BackgroundServices(StandInServer standIn)
     {
-        _program = new ProgramContainer(standIn);
-        Store.SaveRegistrationCodeAsync(RegistrationCode, Regions.Beta.Name, OrgName).GetAwaiter().GetResult();
-        // Each instance's metrics carry their own SessionId dimension.
-        Session.SessionId = Guid.NewGuid().ToString();
+        Paths = new AppDataPaths(AppData);
+        Device = new WindowsDeviceIdentity(Paths, Logger);
+        Settings = new SettingsService(new JsonSettingsSerializer(), Logger, new WeakReferenceMessenger(), Path.Combine(AppData, "UserSettings.json"));
+        Store = new RegistrationStore(Path.Combine(AppData, "RegistrationList.json"), Logger);
+        Store.SaveRegistrationCodeAsync(ProgramServices.RegistrationCode, Regions.Beta.Name, ProgramServices.OrgName).GetAwaiter().GetResult();
+        Endpoints = new StandInEndpoints(standIn);
+        var transport = new WorkSpacesMetricsTransport();
+        transport.SetEndpoints(Endpoints.BuildMetricsEndpoints(Regions.DefaultRegion));
+        Metrics = new MetricsSinkBuilder()
+            .WithDimensionProvider(new WorkSpacesPersonalDimensionProvider(Device, new ClientUserIdentity(AppData, Logger), "1.2.3",
+                Settings, new MetricsSessionState(), null))
+            .WithTransport(transport)
+            .Build();
     }
 
-    public T Get<T>() where T : notnull => _program.Get<T>();
-    public string AppData => _program.AppData;
-    public ILogger Logger => _program.Logger;
-    public IMessenger Messenger => Get<IMessenger>();
-    public IAppDataPaths Paths => Get<IAppDataPaths>();
-    public IDeviceIdentity Device => Get<IDeviceIdentity>();
-    public ISettingsService Settings => Get<ISettingsService>();
-    public IRegistrationStore Store => Get<IRegistrationStore>();
-    public IEndpointBuilder Endpoints => _program.Endpoints;
-    public IMetricsSink Metrics => Get<IMetricsSink>();
-    public MetricsSessionState Session => Get<MetricsSessionState>();
+    public static void WaitUntil(Func<bool> condition) => ProgramServices.WaitUntil(condition);
 
-    /// <summary>The metric points of one operation that reached the stand-in from this instance.</summary>
-    public async Task<List<JsonNode>> ReceivedPointsAsync(StandInServer standIn, string operation)
+    public void Dispose()
     {
-        Metrics.Flush();
-        return (await standIn.ReceivedAsync("Metrics"))
-            .SelectMany(r => JsonNode.Parse((string)r!["MetricReport"]!)!.AsArray())
-            .Where(p => (string?)p!["op"] == operation && (string?)p["dimensions"]!["SessionId"] == Session.SessionId)
-            .Select(p => p!)
-            .ToList();
+        Metrics.Dispose();
+        Directory.Delete(AppData, recursive: true);
     }
-
-    public string WriteLog(string relativePath, string text)
-    {
-        var path = Path.Combine(AppData, "logs", relativePath);
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        File.WriteAllText(path, text);
-        return path;
-    }
-
-    public static void WaitUntil(Func<bool> condition)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            Assert.True(DateTime.UtcNow < deadline, "timed out");
-            Thread.Sleep(50);
-        }
-    }
-
-    public void Dispose() => _program.Dispose();
 }

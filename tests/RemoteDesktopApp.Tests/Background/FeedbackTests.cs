@@ -13,7 +13,7 @@ public sealed class FeedbackTests(StandInServer standIn)
     [Fact]
     public async Task Survey_TemplateIsFetchedForTheLocale_AndTheFilledFormIsSubmittedWithItsMetadata()
     {
-        using var s = new BackgroundServices(standIn);
+        using var s = new ProgramServices(standIn);
         // With the pre-session context the main window submits with.
         var client = s.Get<IApertureClient>();
         var feedback = s.Get<IFeedbackService>();

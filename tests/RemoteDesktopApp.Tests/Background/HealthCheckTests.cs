@@ -26,7 +26,7 @@ public sealed class HealthCheckTests(StandInServer standIn)
     [Fact]
     public async Task Cycles_RunAtStart_OnceForABurstOfNetworkChanges_AndOnRequest()
     {
-        using var services = new BackgroundServices(standIn);
+        using var services = new ProgramServices(standIn);
         var completed = new List<HealthCheckCycleResult>();
         var progress = new List<HealthCheckProgressMessage>();
         services.Messenger.Register<List<HealthCheckCycleResult>, HealthCheckCompletedMessage>(completed, (list, m) => { lock (list) list.Add(m.Result); });
@@ -40,14 +40,14 @@ public sealed class HealthCheckTests(StandInServer standIn)
         int Count() { lock (completed) return completed.Count; }
 
         await orchestrator.StartAsync();
-        BackgroundServices.WaitUntil(() => Count() == 1);
+        ProgramServices.WaitUntil(() => Count() == 1);
         for (var i = 0; i < 3; i++)
         {
             debouncer.SimulateNetworkChange();
         }
-        BackgroundServices.WaitUntil(() => Count() == 2);
+        ProgramServices.WaitUntil(() => Count() == 2);
         services.Messenger.Send(new HealthCheckRequestMessage());
-        BackgroundServices.WaitUntil(() => Count() == 3);
+        ProgramServices.WaitUntil(() => Count() == 3);
         Thread.Sleep(500);
 
         lock (completed)
@@ -72,7 +72,7 @@ public sealed class HealthCheckTests(StandInServer standIn)
     [Fact]
     public async Task Cycle_ReportsEachRowHealthy_AndBrokerTcpUdpUnhealthyWhenTheirPortsClose()
     {
-        using var services = new BackgroundServices(standIn);
+        using var services = new ProgramServices(standIn);
         // The TCP and UDP checks probe the executor's fixed port 4195 on the health-check endpoints' host.
         var health = new StandInServer(4195, 4195);
         var executor = new HealthCheckCycleExecutor(services.Get<HealthCheckService>(),

@@ -24,14 +24,14 @@ public sealed class LogUploadTests(StandInServer standIn)
     /// AppBootstrap's log-uploader registrations. The orchestrator's build hook takes
     /// LogUploaderConfigFactory's config with the stand-in as its diagnostics endpoint and a short interval.
     /// </summary>
-    private (LogUploaderOrchestrator Orchestrator, AutoLogUploadToggleHandler Handler) AutoUploader(BackgroundServices s)
+    private (LogUploaderOrchestrator Orchestrator, AutoLogUploadToggleHandler Handler) AutoUploader(ProgramServices s)
     {
         var logger = s.Get<ILogUploaderLogger>();
         var metrics = s.Get<ILogUploaderMetrics>();
         var policy = s.Get<IUploadEnabledChecker>();
         var orchestrator = new LogUploaderOrchestrator(s.Store, s.Device, s.Paths, logger, metrics, policy, () =>
         {
-            var config = LogUploaderConfigFactory.Build(BackgroundServices.RegistrationCode, BackgroundServices.OrgName,
+            var config = LogUploaderConfigFactory.Build(ProgramServices.RegistrationCode, ProgramServices.OrgName,
                 Regions.Beta.Name, s.Device, s.Paths);
             var pointed = new LogUploaderConfig
             {
@@ -51,7 +51,7 @@ public sealed class LogUploadTests(StandInServer standIn)
         return (orchestrator, new AutoLogUploadToggleHandler(orchestrator, s.Messenger, logger, null, s.Metrics));
     }
 
-    private static async Task SetAutoUpload(BackgroundServices s, bool enabled)
+    private static async Task SetAutoUpload(ProgramServices s, bool enabled)
     {
         // As the logs page does: the saved change is broadcast as AutoLogUploadChangedMessage.
         s.Settings.Settings.AutoLogUpload = enabled;
@@ -61,13 +61,13 @@ public sealed class LogUploadTests(StandInServer standIn)
     [Fact]
     public async Task AutoUpload_RunsWhenRegionAdminAndUserAllow_AndFollowsTheUserSetting()
     {
-        using var s = new BackgroundServices(standIn);
+        using var s = new ProgramServices(standIn);
         s.WriteLog("WorkSpacesClient.log", "client line");
         var (orchestrator, handler) = AutoUploader(s);
         using var _ = orchestrator;
 
         Assert.Equal(OrchestratorStartResult.Started,
-            orchestrator.Start(BackgroundServices.RegistrationCode, BackgroundServices.OrgName, adminEnabled: true));
+            orchestrator.Start(ProgramServices.RegistrationCode, ProgramServices.OrgName, adminEnabled: true));
         await WaitForUpload(s, "WorkSpacesClient.log");
 
         await SetAutoUpload(s, false);
@@ -80,12 +80,12 @@ public sealed class LogUploadTests(StandInServer standIn)
     [Fact]
     public async Task AutoUpload_StaysOffWhenTheAdminDisablesIt_WhateverTheUserSetting()
     {
-        using var s = new BackgroundServices(standIn);
+        using var s = new ProgramServices(standIn);
         var (orchestrator, handler) = AutoUploader(s);
         using var _ = orchestrator;
 
         Assert.Equal(OrchestratorStartResult.Disabled,
-            orchestrator.Start(BackgroundServices.RegistrationCode, BackgroundServices.OrgName, adminEnabled: false));
+            orchestrator.Start(ProgramServices.RegistrationCode, ProgramServices.OrgName, adminEnabled: false));
         await SetAutoUpload(s, false);
         await SetAutoUpload(s, true);
 
@@ -99,7 +99,7 @@ public sealed class LogUploadTests(StandInServer standIn)
     /// (built here: the transport posts to the region's own diagnostics host, which no endpoint
     /// setting redirects, so its client sends to the stand-in).
     /// </summary>
-    private OnDemandUploadOrchestrator OnDemand(BackgroundServices s)
+    private OnDemandUploadOrchestrator OnDemand(ProgramServices s)
     {
         var logger = s.Get<ILogUploaderLogger>();
         var transport = new OnDemandUploadTransport(new HttpClient(new ToStandIn(standIn.BaseUrl)), s.Store);
@@ -116,14 +116,14 @@ public sealed class LogUploadTests(StandInServer standIn)
     private static OnDemandUploadState SendLogs(OnDemandUploadOrchestrator orchestrator)
     {
         orchestrator.StartUpload();
-        BackgroundServices.WaitUntil(() => orchestrator.CurrentState.Status != OnDemandUploadStatus.InProgress);
+        ProgramServices.WaitUntil(() => orchestrator.CurrentState.Status != OnDemandUploadStatus.InProgress);
         return orchestrator.CurrentState;
     }
 
     [Fact]
     public async Task SendLogs_UploadsABundleUnderItsReferenceCode_AndARefusedUploadFailsWithItsMessage()
     {
-        using var s = new BackgroundServices(standIn);
+        using var s = new ProgramServices(standIn);
         s.WriteLog("WorkSpacesClient.log", "client line");
         var orchestrator = OnDemand(s);
 
@@ -140,7 +140,7 @@ public sealed class LogUploadTests(StandInServer standIn)
         Assert.Equal("Upload failed after retries.", refused.ErrorMessage);
     }
 
-    private async Task WaitForUpload(BackgroundServices s, string logName)
+    private async Task WaitForUpload(ProgramServices s, string logName)
     {
         var deadline = DateTime.UtcNow.AddSeconds(20);
         while (!(await standIn.ReceivedAsync("Uploads"))

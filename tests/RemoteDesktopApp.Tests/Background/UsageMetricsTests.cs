@@ -9,7 +9,7 @@ public sealed class UsageMetricsTests(StandInServer standIn)
     [Fact]
     public async Task RecordedMetric_ReachesPutMetricsAsGzipJsonWithTheProgramsDimensions()
     {
-        using var services = new BackgroundServices(standIn);
+        using var services = new ProgramServices(standIn);
 
         services.Metrics.Record("Launch", "Launched", 1);
 
