@@ -1,6 +1,5 @@
 using RemoteDesktopApp.Tests.StandIn;
 using RemoteDesktopApp.Tests.Startup;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models.Aperture;

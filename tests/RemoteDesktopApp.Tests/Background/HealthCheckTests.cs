@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Http;
 using CommunityToolkit.Mvvm.Messaging;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Tests.StandIn;

@@ -7,7 +7,6 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure.CommandLine;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models.Aperture;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
 

@@ -1,12 +1,7 @@
-using Amazon.CalmeNix;
 using Amazon.CalmeNix.Metrics;
 using Microsoft.Extensions.DependencyInjection;
 using RemoteDesktopApp.Tests.StandIn;
-using RemoteDesktopApp.Tests.Workflow;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure.CommandLine;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
