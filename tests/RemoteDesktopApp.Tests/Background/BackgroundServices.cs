@@ -11,11 +11,7 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 
 namespace RemoteDesktopApp.Tests.Background;
 
-/// <summary>
-/// The services AppBootstrap registers, built directly in a temp app-data folder (settings in
-/// UserSettings.json) with the endpoints at the stand-in, for tests that run beside the others;
-/// <see cref="ProgramServices"/> takes them from the program's container.
-/// </summary>
+/// <summary>The services AppBootstrap registers, built directly in a temp folder (see ProgramServices).</summary>
 internal sealed class BackgroundServices : IDisposable
 {
     public string AppData { get; } = Directory.CreateTempSubdirectory("background-").FullName;

@@ -12,10 +12,7 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 
 namespace RemoteDesktopApp.Tests.Background;
 
-/// <summary>
-/// The program's background services from its container (AppBootstrap.ConfigureServices, endpoints
-/// at the stand-in), with one registration saved.
-/// </summary>
+/// <summary>The background services from the program's container, with one registration saved.</summary>
 internal sealed class ProgramServices : IDisposable
 {
     public const string RegistrationCode = "SLbeta+ABC";

@@ -12,10 +12,7 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
 
 namespace RemoteDesktopApp.Tests.Startup;
 
-/// <summary>
-/// The tests of the program's container: it lives in LocalApplicationData (XDG_DATA_HOME, process-wide)
-/// and its messenger is the process-wide default, so these run alone.
-/// </summary>
+/// <summary>Its LocalApplicationData (XDG_DATA_HOME) and messenger are process-wide: these tests run alone.</summary>
 [CollectionDefinition(Name, DisableParallelization = true)]
 public sealed class ProgramContainerCollection : ICollectionFixture<StandInServer>
 {
@@ -26,8 +23,7 @@ public sealed class ProgramContainerCollection : ICollectionFixture<StandInServe
 /// The container App.OnStartup builds: AppBootstrap.ConfigureServices plus its two registrations
 /// (the main window, a WPF window that can't be made here, and the parsed command line), over a
 /// fresh LocalApplicationData, with only the region endpoints (IEndpointBuilder) and the feedback
-/// endpoints at the stand-in. A test may pass the data folder (to start the program twice over it)
-/// and registrations of its own (such as a logger it reads back).
+/// endpoints at the stand-in; a test may pass the data folder and registrations of its own.
 /// </summary>
 internal sealed class ProgramContainer : IDisposable
 {
@@ -66,7 +62,6 @@ internal sealed class ProgramContainer : IDisposable
     public ServiceCollection Services { get; } = new();
     public ServiceProvider Provider { get; }
     public ILogger Logger => Get<ILogger>();
-
     public T Get<T>() where T : notnull => Provider.GetRequiredService<T>();
 
     public void Dispose()

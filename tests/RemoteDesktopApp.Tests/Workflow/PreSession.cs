@@ -36,10 +36,8 @@ internal sealed class PreSession : IDisposable
 
     public ProgramContainer Program { get; }
     public StandInUser User { get; }
-    public StandInEndpoints Endpoints => Program.Endpoints;
-    public IRegistrationStore Store => Program.Get<IRegistrationStore>();
     public ILocalizationManager Localization => Program.Get<ILocalizationManager>();
-    public WorkSpacesPreSessionWorkflow Workflow { get; }
+    private WorkSpacesPreSessionWorkflow Workflow { get; }
 
     /// <summary>Runs the workflow as MainWindowViewModel does for a code entered or launched with.</summary>
     public async Task<IWorkflowExecution> RunAsync(string registrationCode)

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
 using System.Net.Http.Json;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json.Nodes;
@@ -40,7 +41,7 @@ public class PreSessionWorkflowTests
             Assert.Equal(PreSessionStates.Completed, execution.CurrentState);
             Assert.Equal(["ShowWebViewAuth", "ShowConnectionProgress"], session.User.Routes);
             Assert.True(execution.Context.Get<AllocateResourceResult>("AllocateResourceResult").Succeeded);
-            var saved = await session.Store.GetByCodeAsync("SLtest+STANDIN2");
+            var saved = await session.Program.Get<IRegistrationStore>().GetByCodeAsync("SLtest+STANDIN2");
             Assert.Equal(("standin-device-org", "SLtest", "CLASSIC"), (saved!.OrgName, saved.RegionKey, saved.ClientExperiencePolicy));
         }
         finally
@@ -116,7 +117,7 @@ public class PreSessionWorkflowTests
         var result = await GetAuthInfo(session).ExecuteAsync(context, CancellationToken.None);
 
         Assert.Equal("Failed", result.Trigger);
-        Assert.Equal(0, session.Endpoints.BrokerLookups);
+        Assert.Equal(0, session.Program.Endpoints.BrokerLookups);
         Assert.Equal(session.Localization.GetString("REGISTER_GENERIC_ERROR"), context.Get<string>("LastError"));
     }
 
