@@ -338,7 +338,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.SelfService
         /// <summary>
         /// Checks if an ISO timestamp is in the future (cooldown not yet expired).
         /// </summary>
-        private static bool IsOnCooldown(string? availableTimeStr, out DateTime availableTime)
+        internal static bool IsOnCooldown(string? availableTimeStr, out DateTime availableTime)
         {
             availableTime = DateTime.MinValue;
 
