@@ -1,7 +1,11 @@
+using System.Reflection;
 using Amazon.CalmeNix.Metrics;
 using Microsoft.Extensions.DependencyInjection;
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
@@ -49,22 +53,35 @@ public sealed class StartupContainerTests(StandInServer standIn) : IDisposable
     }
 
     [Fact]
-    public async Task AnUnhandledExceptionIsCountedAtTheMetricsServiceAndOnlyACrashGoesToTheUploader()
+    public async Task AnUnhandledExceptionIsCountedAtTheMetricsServiceAndOnlyACrashReachesTheCrashEndpoint()
     {
         await standIn.ResetAsync();
-        // The crash uploader's endpoint is the region table's fixed crash-report URL
-        // (Models/Regions.cs), which nothing points elsewhere, so the upload is recorded here.
-        var uploads = new List<string>();
         var sink = _program.Get<IMetricsSink>();
         var logger = _program.Logger;
-
-        UnhandledExceptionReporter.Report(sink, logger, new RecordingUploader(uploads), new InvalidOperationException("boom"), isTerminating: true);
-        UnhandledExceptionReporter.Report(sink, logger, new RecordingUploader(uploads), new TimeoutException(), isTerminating: false);
+        // Built as App.BuildCrashUploader builds it; with no registration the uploader takes the
+        // default region, whose fixed crash-report URL (Models/Regions.cs) points here for this test.
+        var uploader = new CrashReportUploader(
+            _program.Get<IRegistrationStore>(), _program.Get<ISettingsService>(), _program.Get<IDeviceIdentity>(), "unknown", logger);
+        var endpoint = typeof(Region).GetField($"<{nameof(Region.CrashReportServiceEndpoint)}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        var fixedUrl = Regions.DefaultRegion.CrashReportServiceEndpoint;
+        endpoint.SetValue(Regions.DefaultRegion, standIn.BaseUrl);
+        try
+        {
+            UnhandledExceptionReporter.Report(sink, logger, uploader, new InvalidOperationException("boom"), isTerminating: true);
+            UnhandledExceptionReporter.Report(sink, logger, uploader, new TimeoutException(), isTerminating: false);
+        }
+        finally
+        {
+            endpoint.SetValue(Regions.DefaultRegion, fixedUrl);
+        }
         sink.Flush();
 
         var sent = string.Concat((await standIn.ReceivedAsync("Metrics")).Select(r => r!["MetricReport"]!.GetValue<string>()));
         Assert.All(["\"Crash\"", "\"UnhandledException\"", "\"UnhandledExceptionNoCrash\""], name => Assert.Contains(name, sent));
-        Assert.Equal([typeof(InvalidOperationException).FullName], uploads);
+        var report = Assert.Single(await standIn.ReceivedAsync("CrashReports"))!;
+        Assert.Equal("CrashReport", report["ContentType"]!.GetValue<string>());
+        Assert.Contains($"errorDomain:{typeof(InvalidOperationException).FullName}\n", report["Report"]!.GetValue<string>());
+        Assert.Contains("boom", report["Report"]!.GetValue<string>());
     }
 
     private static readonly string[] DesktopAssemblies = ["Presentation", "WindowsBase", "System.Xaml", "System.Diagnostics.PerformanceCounter"];
@@ -80,11 +97,6 @@ public sealed class StartupContainerTests(StandInServer standIn) : IDisposable
             }
         }
         return false;
-    }
-
-    private sealed class RecordingUploader(List<string> domains) : ICrashReportUploader
-    {
-        public void Upload(Exception exception, string errorDomain) => domains.Add(errorDomain);
     }
 
     public void Dispose() => _program.Dispose();
