@@ -66,7 +66,7 @@ internal static class SignInEndpoints
                 }
                 var next = StandInState.NewToken();
                 state.HeartbeatTokens[sessionId] = next;
-                state.Heartbeats.Add(new JsonObject { ["SessionId"] = sessionId, ["At"] = DateTimeOffset.UtcNow.ToString("O") });
+                state.Heartbeats.Add(new JsonObject { ["SessionId"] = sessionId, ["At"] = DateTimeOffset.UtcNow.ToString("O"), ["ContentType"] = request.ContentType });
                 return Wire.Json(new
                 {
                     SessionToken = next,

@@ -26,6 +26,5 @@ public enum WorkspaceState
     [Display(Description = "UPDATING")] WORKSPACE_STATE_UPDATING ,
     [Display(Description = "STARTING")] WORKSPACE_STATE_STARTING ,
     [Display(Description = "STOPPED")] WORKSPACE_STATE_STOPPED ,
-    [Display(Description = "TERMINATING")] WORKSPACE_STATE_TERMINATING ,
-    [Display(Description = "AVAILABLE")] WORKSPACE_STATE_AVAILABLE
+    [Display(Description = "TERMINATING")] WORKSPACE_STATE_TERMINATING
 }

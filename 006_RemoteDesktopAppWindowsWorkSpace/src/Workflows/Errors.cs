@@ -41,15 +41,15 @@ public static class WorkflowErrors
         }
 
         // The category is fixed to Connectivity, which matches what ClassifyErrorCode returns for
-        // the same six codes.
+        // the same three codes.
         context.Set("WorkflowError", new WorkflowError(WorkflowErrorCategory.Connectivity, errorCode?.ToString(), errorMessage));
     }
 
     /// <summary>Maps an <see cref="ErrorCode"/> to a <see cref="WorkflowErrorCategory"/>.</summary>
     public static WorkflowErrorCategory ClassifyErrorCode(ErrorCode? code) => code switch
     {
-        ErrorCode.NetworkUnreachable or ErrorCode.CertificateValidationFailed or ErrorCode.NotConnected
-            or ErrorCode.HttpClientTimeoutError or ErrorCode.HttpError or ErrorCode.ConnectionFailed => WorkflowErrorCategory.Connectivity,
+        ErrorCode.HttpClientSocketNetworkError or ErrorCode.HttpClientUnknownNetworkError
+            or ErrorCode.HttpClientTimeoutError => WorkflowErrorCategory.Connectivity,
 
         ErrorCode.AuthInfoRegCodeInvalid or ErrorCode.RegistrationCodeExpired or ErrorCode.RegistrationCodeRequired
             or ErrorCode.RegCodeFormatInvalid
@@ -89,10 +89,7 @@ public static class WorkflowErrors
 
     /// <summary>Returns true when an ErrorCode refers to a network level error.</summary>
     public static bool IsNetworkError(ErrorCode? code) => code is
-        ErrorCode.NetworkUnreachable
-        or ErrorCode.CertificateValidationFailed
-        or ErrorCode.NotConnected
-        or ErrorCode.HttpClientTimeoutError
-        or ErrorCode.HttpError
-        or ErrorCode.ConnectionFailed;
+        ErrorCode.HttpClientSocketNetworkError
+        or ErrorCode.HttpClientUnknownNetworkError
+        or ErrorCode.HttpClientTimeoutError;
 }

@@ -1,6 +1,7 @@
 using EUCRemoteDesktopLib.Models;
 using EUCRemoteDesktopLib.Models.Photon;
 using EUCRemoteDesktopLib.Models.Requests;
+using EUCRemoteDesktopLib.Models.Responses;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Tests.StandIn;
 using static RemoteDesktopApp.Tests.Broker.BrokerServiceTests;
@@ -77,6 +78,9 @@ public class PortalAndCustomizationTests
         Assert.EndsWith("stack/standin-stack", stack.Response.Arn);
         Assert.EndsWith("certificate/alice", certificate.CertificateInfo.CertificateArn);
         Assert.Equal(2, connectors.StorageConnectors.Count);
+        var oneDrive = connectors.StorageConnectors[1];
+        Assert.Equal((StorageConnectorType.ONE_DRIVE, AssociationStatus.NOT_LINKED), (oneDrive.StorageConnectorType, oneDrive.AssociationStatus));
+        Assert.Equal("standin.test", Assert.Single(oneDrive.Domains).Name);
         Assert.True(regional.Succeeded, regional.ErrorMessage);
         Assert.True(launch.Succeeded, launch.ErrorMessage);
         Assert.Equal("UTC", launch.Response.RegionalSettings!.Single().RegionalSettingValue);

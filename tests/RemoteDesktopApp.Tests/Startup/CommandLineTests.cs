@@ -9,7 +9,7 @@ public class CommandLineTests
     {
         // As the classic launcher hands a launch over: its arguments, then its marker.
         var options = CommandLineParser.Parse(
-            ["--log-level", "verbose", "--metric-app-name=Beta", "--uri", "workspaces://wsiad+ABC", "--launched-by=launcher", "--", "--Fullscreen=true"]);
+            ["--log-level", "verbose", "--metric-app-name=Beta", "--uri", "workspaces://wsiad+ABC", "--", "--Fullscreen=true", "--launched-by=launcher"]);
 
         Assert.Equal((LogLevel.Verbose, "Beta", "workspaces://wsiad+ABC"), (options.LogLevel, options.MetricAppName, options.LaunchTarget));
         Assert.Equal(["--Fullscreen=true"], options.PassThroughArgs);

@@ -34,6 +34,7 @@ public class HeartbeatTests(StandInServer standIn)
         var first = DateTimeOffset.Parse((string)beats[0]!["At"]!);
         var second = DateTimeOffset.Parse((string)beats[1]!["At"]!);
         Assert.InRange(second - first, TimeSpan.FromSeconds(1.5), TimeSpan.FromSeconds(4));
+        Assert.StartsWith("application/x-amz-json-1.1", (string)beats[0]!["ContentType"]!);
     }
 
     [Fact]

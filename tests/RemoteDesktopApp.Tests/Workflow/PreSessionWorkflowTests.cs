@@ -1,3 +1,4 @@
+using Amazon.CalmeNix.Metrics;
 using CommunityToolkit.Mvvm.Messaging;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
@@ -41,6 +42,10 @@ public class PreSessionWorkflowTests
             Assert.Equal(PreSessionStates.Completed, execution.CurrentState);
             Assert.Equal(["ShowWebViewAuth", "ShowConnectionProgress"], session.User.Routes);
             Assert.True(execution.Context.Get<AllocateResourceResult>("AllocateResourceResult").Succeeded);
+            // ws-carol01 is AVAILABLE at the broker: a healthy desktop is no status error.
+            session.Program.Get<IMetricsSink>().Flush();
+            var points = (await _standIn.ReceivedAsync("Metrics")).SelectMany(r => JsonNode.Parse(r!["MetricReport"]!.GetValue<string>())!.AsArray());
+            Assert.Equal("0", (string?)points.Single(p => (string?)p!["op"] == "WorkSpacesStatus")!["metrics"]!["WorkSpacesStatusError"]);
             var saved = await session.Program.Get<IRegistrationStore>().GetByCodeAsync("SLtest+STANDIN2");
             Assert.Equal(("standin-device-org", "SLtest", "CLASSIC"), (saved!.OrgName, saved.RegionKey, saved.ClientExperiencePolicy));
         }
@@ -133,6 +138,23 @@ public class PreSessionWorkflowTests
         Assert.Equal("Failed", result.Trigger);
         Assert.Equal(session.Localization.GetString("REGISTER_INVALID_CODE_ERROR"), context.Get<string>("LastError"));
         Assert.Equal(WorkflowErrorCategory.InvalidRegistrationCode, context.Get<WorkflowError>("WorkflowError").Category);
+    }
+
+    [Fact]
+    public async Task RefusedBrokerEndpointsMapToTheConnectivityError()
+    {
+        using var session = new PreSession(_standIn, "alice", "Passw0rd!");
+        var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        closed.Start();
+        session.Program.Endpoints.BaseUrl = $"http://127.0.0.1:{((System.Net.IPEndPoint)closed.LocalEndpoint).Port}";
+        closed.Stop();
+        var context = new WorkflowContext();
+        context.Set("RegistrationCode", "SLtest+STANDIN1");
+
+        await GetAuthInfo(session).ExecuteAsync(context, CancellationToken.None);
+
+        Assert.Equal(session.Localization.GetString("REGISTER_NETWORK_ERROR"), context.Get<string>("LastError"));
+        Assert.Equal(WorkflowErrorCategory.Connectivity, context.Get<WorkflowError>("WorkflowError").Category);
     }
 
     /// <summary>The step as the workflow builds it.</summary>

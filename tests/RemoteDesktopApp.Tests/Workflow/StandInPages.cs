@@ -18,7 +18,8 @@ namespace RemoteDesktopApp.Tests.Workflow;
 internal sealed class StandInEndpoints(StandInServer standIn) : IEndpointBuilder
 {
     public int BrokerLookups { get; private set; }
-    private List<GenericEndpoint> At(string path) => [new GenericEndpoint(standIn.BaseUrl + path, EndpointType.LEGACY_IPV4)];
+    public string BaseUrl { get; set; } = standIn.BaseUrl;
+    private List<GenericEndpoint> At(string path) => [new GenericEndpoint(BaseUrl + path, EndpointType.LEGACY_IPV4)];
     public List<GenericEndpoint> BuildWsBrokerEndpoints(Region region)
     {
         BrokerLookups++;

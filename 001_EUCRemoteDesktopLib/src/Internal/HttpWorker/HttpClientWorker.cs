@@ -206,11 +206,13 @@ internal class HttpClientWorker : IHttpClientWorker
         {
             foreach (var header in requestHeaders)
             {
+                // Callers name the content type "ContentType" or "Content-Type".
+                var name = header.Key.Equals("ContentType", StringComparison.OrdinalIgnoreCase) ? "Content-Type" : header.Key;
                 // Content headers such as Content-Type can only go on the content.
-                if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value) && request.Content != null)
+                if (!request.Headers.TryAddWithoutValidation(name, header.Value) && request.Content != null)
                 {
-                    request.Content.Headers.Remove(header.Key);
-                    request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    request.Content.Headers.Remove(name);
+                    request.Content.Headers.TryAddWithoutValidation(name, header.Value);
                 }
             }
         }

@@ -10,7 +10,7 @@ namespace EUCRemoteDesktopLib.Internal.Utils
 
     /// <summary>
     /// Shared System.Text.Json settings: indented output, case-insensitive property names on read,
-    /// and null properties left out on write.
+    /// public fields read and written like properties, and null properties left out on write.
     /// </summary>
     internal class JsonConvert
     {
@@ -24,6 +24,7 @@ namespace EUCRemoteDesktopLib.Internal.Utils
             {
                 WriteIndented = true,
                 PropertyNameCaseInsensitive = true,
+                IncludeFields = true,
                 DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull
             };
 

@@ -42,7 +42,7 @@ namespace EUCRemoteDesktopLib.Models.Errors
         NoAuthMethodsFound = 2001,
 
         /// <summary>
-        /// Codes 3000 to 3006 classify HTTP failures by status class or cause; 3007 to 3011 are other network failures.
+        /// Codes 3000 to 3006 classify HTTP failures by status class or cause.
         /// </summary>
         HttpClient3xxNetworkError = 3000,
 
@@ -57,16 +57,6 @@ namespace EUCRemoteDesktopLib.Models.Errors
         HttpClientSocketNetworkError = 3005,
 
         HttpClientTimeoutError = 3006,
-
-        NetworkUnreachable = 3007,
-
-        CertificateValidationFailed = 3008,
-
-        NotConnected = 3009,
-
-        ConnectionFailed = 3010,
-
-        HttpError = 3011,
 
         //Presession handling errors from SSIG
 

@@ -8,7 +8,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure.CommandLine
 /// <item><c>--metric-app-name NAME</c></item>
 /// <item><c>--uri URI</c>, or the URI as a bare argument (how a browser starts the program)</item>
 /// <item><c>--launched-by=launcher</c>, the marker the classic launcher appends when it hands a
-/// launch over; it is accepted and has no effect here</item>
+/// launch over; it is accepted wherever it stands and has no effect here</item>
 /// </list>
 /// Everything after a <c>--</c> argument is not the program's own and goes to
 /// <see cref="CommandLineOptions.PassThroughArgs"/> for the streaming SDK.
@@ -35,7 +35,8 @@ public static class CommandLineParser
             var arg = args[i];
             if (arg == PassThroughSeparator)
             {
-                passThrough.AddRange(args.Skip(i + 1));
+                // The launcher's marker comes after the user's arguments, so it is taken here too.
+                passThrough.AddRange(args.Skip(i + 1).Where(a => !a.Split('=')[0].Equals(LaunchedByOption, StringComparison.OrdinalIgnoreCase)));
                 break;
             }
 

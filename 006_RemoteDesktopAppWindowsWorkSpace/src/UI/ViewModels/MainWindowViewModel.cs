@@ -608,7 +608,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
 
         /// <summary>
         /// Restarts the pre-session workflow with a fallback auth method.
-        /// Seeds the workflow context with the fallback auth method and the cached auth info and session context.
+        /// Seeds the workflow context with the fallback auth method and the cached auth info, session context and region.
         /// </summary>
         private Task StartPreSessionWorkflowWithFallbackAuthAsync(WarpDriveAuthenticationMethod fallbackMethod)
         {
@@ -628,6 +628,11 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
             if (_lastSessionContext != null)
             {
                 context.Set("SessionContext", _lastSessionContext);
+            }
+
+            if (!string.IsNullOrWhiteSpace(_lastResolvedRegionKey))
+            {
+                context.Set("ResolvedRegionKey", _lastResolvedRegionKey!);
             }
 
             _logger.Info("[MainWindowViewModel] Starting fallback auth workflow");

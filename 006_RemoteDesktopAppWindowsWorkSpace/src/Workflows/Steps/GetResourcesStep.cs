@@ -193,7 +193,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
         }
 
         /// <summary>
-        /// Records 0 for an Available workspace and 1 for any other state, with the state as the
+        /// Records 0 for a healthy workspace and 1 for any other state, with the state as the
         /// "Reason" dimension; ResourceId is added only when present.
         /// </summary>
         private void EmitWorkspaceStatusMetric(StreamableResource resource)
@@ -210,7 +210,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
                 dimensions["ResourceId"] = resource.ResourceId;
             }
 
-            var isAvailable = resource.WorkspaceState == WorkspaceState.WORKSPACE_STATE_AVAILABLE;
+            var isAvailable = resource.WorkspaceState == WorkspaceState.WORKSPACE_STATE_HEALTHY;
             _metricsSink.Record(
                 "WorkSpacesStatus",
                 "WorkSpacesStatusError",
