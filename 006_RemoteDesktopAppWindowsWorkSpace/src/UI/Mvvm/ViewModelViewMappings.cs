@@ -27,19 +27,11 @@ public class ViewModelViewMappings {
     }
 
     /// <summary>
-    /// The top-level views, then the content and overlays the shell shows (resolved through
-    /// <see cref="ViewModelViewTemplateSelector"/>). A second Add for the same type throws.
+    /// Only top-level views are listed; content shown inside the shell is never resolved here. A
+    /// second Add for the same type throws.
     /// </summary>
     private void PopulateMapper() {
         this._mappings.Add(typeof(RegistrationViewModel), typeof(RegistrationView));
         this._mappings.Add(typeof(PostRegistrationShellViewModel), typeof(PostRegistrationShellView));
-        this._mappings.Add(typeof(SsoAuthViewModel), typeof(SsoAuthView));
-        this._mappings.Add(typeof(WebViewAuthViewModel), typeof(WebViewAuthView));
-        this._mappings.Add(typeof(ConnectionProgressViewModel), typeof(ConnectionProgressView));
-        this._mappings.Add(typeof(PostAuthErrorViewModel), typeof(PostAuthErrorView));
-        this._mappings.Add(typeof(DisconnectedViewModel), typeof(DisconnectedView));
-        this._mappings.Add(typeof(WorkspaceSwitchingViewModel), typeof(WorkspaceSwitchingView));
-        this._mappings.Add(typeof(WorkspaceSelectorViewModel), typeof(WorkspaceSelectorView));
-        this._mappings.Add(typeof(AddWorkspaceViewModel), typeof(AddWorkspaceView));
     }
 }
