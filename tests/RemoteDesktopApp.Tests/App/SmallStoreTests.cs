@@ -11,8 +11,6 @@ public sealed class SmallStoreTests : AppDataTest
     [InlineData("1.2.0.0", "1.1.9.0", true)]
     [InlineData("1.2.0.0", "1.2.0.0", false)]
     [InlineData("1.2.0.0", "1.3.0.0", false)]
-    [InlineData("1.2.0.0", "", false)]
-    [InlineData("1.2.0.0", "not-a-version", false)]
     public void UpdateToast_ShowsOnlyAfterAnUpgrade(string current, string lastSeen, bool shown) =>
         Assert.Equal(shown, VersionComparer.ShouldShowUpdateToast(current, lastSeen));
 

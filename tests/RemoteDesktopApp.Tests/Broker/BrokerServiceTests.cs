@@ -6,6 +6,7 @@ using EUCRemoteDesktopLib.Models.Responses;
 using EUCRemoteDesktopLib.Models.WsBroker;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Workflow;
 
 namespace RemoteDesktopApp.Tests.Broker;
 
@@ -38,19 +39,12 @@ public class BrokerServiceTests
         Assert.True(info.Succeeded, info.ErrorMessage);
         var page = info.NextAuthenticationMethods.OfType<WarpDriveAuthenticationMethod>().Single().Url;
 
-        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-        var session = System.Web.HttpUtility.ParseQueryString(new Uri(page).Query)["session"]!;
-        var login = await browser.PostAsync(new Uri(new Uri(page), "/login"), new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["session"] = session, ["username"] = user, ["password"] = password,
-        }));
-        Assert.Equal(HttpStatusCode.Redirect, login.StatusCode);
-        var code = System.Web.HttpUtility.ParseQueryString(login.Headers.Location!.Query)["auth_code"];
+        var code = await StandInUser.SubmitAsync(page, "/login", "auth_code", user, password, null);
 
         var result = await auth.Authenticate(Req(standIn, new AuthenticateRequest
         {
             SessionContext = info.SessionContext,
-            AuthenticationDetails = new WarpDriveAuthenticationDetails { Token = code! },
+            AuthenticationDetails = new WarpDriveAuthenticationDetails { Token = code },
         }));
         Assert.True(result.Succeeded, result.ErrorMessage);
         return (info, result);

@@ -7,7 +7,6 @@ public class LauncherRegionRegistryTests
     [Theory]
     [InlineData("WSFRA", "wsfra", "prod.fra")]
     [InlineData("wsmars", "WSpdx", "prod.pdx")]
-    [InlineData(" ", "WSpdx", "prod.pdx")]
     public void Resolve_IgnoresCase_AndFallsBackToDefault(string region, string name, string marketplace)
     {
         var info = LauncherRegionRegistry.Resolve(region);

@@ -1,6 +1,7 @@
 using Amazon.CalmeNix;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Workflow;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming;
 
 namespace RemoteDesktopApp.Tests.Streaming;

@@ -2,6 +2,7 @@ using Amazon.CalmeNix;
 using CommunityToolkit.Mvvm.Messaging;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Workflow;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Localization;

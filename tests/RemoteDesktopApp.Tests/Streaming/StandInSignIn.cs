@@ -1,10 +1,10 @@
-using System.Net.Http;
 using EUCRemoteDesktopLib.Models;
 using EUCRemoteDesktopLib.Models.Requests;
 using EUCRemoteDesktopLib.Models.Responses;
 using EUCRemoteDesktopLib.Models.WsBroker;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Workflow;
 
 namespace RemoteDesktopApp.Tests.Streaming;
 
@@ -35,13 +35,13 @@ internal sealed record StandInSignIn(AuthenticateResult Authenticated, List<Stre
         if (sso)
         {
             var method = info.NextAuthenticationMethods.OfType<SSOAuthenticationMethod>().Single();
-            var code = await PostPageAsync(method.Url, "/sso", "SsoAuthCode", info.SessionId, method.State);
+            var code = await StandInUser.SubmitAsync(method.Url, "/sso", "SsoAuthCode", "alice", "Passw0rd!", method.State);
             details = new SSOAuthenticationDetails { Token = code, State = method.State, PkceCodeVerifier = info.PkceCodeVerifier };
         }
         else
         {
             var method = info.NextAuthenticationMethods.OfType<WarpDriveAuthenticationMethod>().Single();
-            details = new WarpDriveAuthenticationDetails { Token = await PostPageAsync(method.Url, "/login", "auth_code", info.SessionId, null) };
+            details = new WarpDriveAuthenticationDetails { Token = await StandInUser.SubmitAsync(method.Url, "/login", "auth_code", "alice", "Passw0rd!", null) };
         }
 
         var authenticated = await auth.Authenticate(new AuthenticateRequest
@@ -62,20 +62,4 @@ internal sealed record StandInSignIn(AuthenticateResult Authenticated, List<Stre
 
     public static List<GenericEndpoint> Endpoints(StandInServer standIn) =>
         [new GenericEndpoint(standIn.BaseUrl + "/", EndpointType.LEGACY_IPV4)];
-
-    /// <summary>Submits the sign-in page as the user would and returns the code its redirect carries.</summary>
-    private static async Task<string> PostPageAsync(string pageUrl, string path, string codeName, string sessionId, string? state)
-    {
-        using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-        var form = new Dictionary<string, string> { ["session"] = sessionId, ["username"] = "alice", ["password"] = "Passw0rd!" };
-        if (state != null)
-        {
-            form["state"] = state;
-        }
-        var page = new Uri(pageUrl);
-        var response = await http.PostAsync(new Uri(page, path), new FormUrlEncodedContent(form));
-        var location = response.Headers.Location ?? throw new InvalidOperationException($"{path} did not redirect ({response.StatusCode})");
-        var query = System.Web.HttpUtility.ParseQueryString(location.Query);
-        return query[codeName] ?? throw new InvalidOperationException($"No {codeName} in {location}");
-    }
 }

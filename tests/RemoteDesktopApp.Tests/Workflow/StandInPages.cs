@@ -48,7 +48,7 @@ internal sealed class StandInUser(string userName, string password) : IWorkSpace
         var tcs = (TaskCompletionSource<WebViewAuthResult>)parameters["Tcs"];
         _ = Task.Run(async () =>
         {
-            var code = await SubmitAsync(method.Url, "/login", "auth_code", null);
+            var code = await SubmitAsync(method.Url, "/login", "auth_code", userName, password, null);
             tcs.TrySetResult(new WebViewAuthResult(code, userName));
         });
     }
@@ -76,7 +76,7 @@ internal sealed class StandInUser(string userName, string password) : IWorkSpace
 
             // The browser signs in and its workspaces:// redirect launches the callback, which
             // hands the details to the waiting instance.
-            var code = SsoCodeOverride ?? await SubmitAsync(method.Url, "/sso", "SsoAuthCode", method.State);
+            var code = SsoCodeOverride ?? await SubmitAsync(method.Url, "/sso", "SsoAuthCode", userName, password, method.State);
             using var client = new SecureNamedPipeClient<SSOAuthenticationDetails, bool>(method.State, LogManager.GetNullLogger());
             await client.ConnectAsync();
             CallbackAnswered = await client.SendAsync(new SSOAuthenticationDetails { Token = code, State = method.State });
@@ -104,7 +104,7 @@ internal sealed class StandInUser(string userName, string password) : IWorkSpace
     public void ShowWorkspaceSelectorForPolicyResolution() => Routes.Add(nameof(ShowWorkspaceSelectorForPolicyResolution));
 
     /// <summary>Submits the sign-in page and returns the code its redirect carries.</summary>
-    private async Task<string> SubmitAsync(string pageUrl, string path, string codeName, string? state)
+    internal static async Task<string> SubmitAsync(string pageUrl, string path, string codeName, string userName, string password, string? state)
     {
         var page = new Uri(pageUrl);
         var session = System.Web.HttpUtility.ParseQueryString(page.Query)["session"] ?? string.Empty;
