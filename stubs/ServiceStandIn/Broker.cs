@@ -137,7 +137,7 @@ internal static class Broker
             var signedIn = state.FindSignedIn(token);
             return signedIn == null
                 ? Error("USER_AUTH_FAILURE", "The token is not valid")
-                : SignIn(state, signedIn, signedIn.User!, signedIn.AuthProvider);
+                : SignIn(state, signedIn, signedIn.User!, signedIn.AuthProvider, baseUrl);
         }
 
         if (sessionId == null || !state.Sessions.TryGetValue(sessionId, out var session))
@@ -186,7 +186,7 @@ internal static class Broker
             }
         }
         state.IssuedCodes.Remove(token);
-        return SignIn(state, session, issued.User, provider);
+        return SignIn(state, session, issued.User, provider, baseUrl);
     }
 
     private static bool PkceMatches(string? challenge, string? verifier)
@@ -204,7 +204,7 @@ internal static class Broker
         return challenge == s256 || challenge == verifier;
     }
 
-    private static IResult SignIn(StandInState state, BrokerSession session, UserRecord user, string? provider)
+    private static IResult SignIn(StandInState state, BrokerSession session, UserRecord user, string? provider, string baseUrl)
     {
         session.User = user;
         session.AuthProvider = provider;
@@ -216,6 +216,8 @@ internal static class Broker
             AuthToken = authToken,
             AuthProviderInfo = new { session.Org.DirectoryId, session.Org.DomainName, AuthBlobs = new Dictionary<string, string>() },
             SessionContext = new { session.SessionId, AuthProvider = provider, AuthToken = authToken },
+            FallbackAuthMethod = session.Org.FallbackAuthMethod == null ? null
+                : AuthMethodsFor(session, [session.Org.FallbackAuthMethod], baseUrl, user.UserName).FirstOrDefault(),
         });
     }
 

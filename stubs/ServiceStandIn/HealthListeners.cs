@@ -1,5 +1,6 @@
 // Stand-in for the service's TCP and UDP health endpoints the client's health check probes: a TCP
-// listener that sends "healthy" to each connection, and a UDP responder that answers "ping" with
+// listener that sends "healthy" to each connection and holds it until the client closes it (the
+// broker's allocation also puts the stream there), and a UDP responder that answers "ping" with
 // "healthy". Both bind to 127.0.0.1 on the ports given (--tcp-port, --udp-port; 0 picks a free one).
 using System.Net;
 using System.Net.Sockets;
@@ -41,9 +42,14 @@ internal sealed class HealthListeners : IDisposable
                     {
                         try
                         {
-                            await client.GetStream().WriteAsync(Healthy, _stop.Token);
-                            // Keeps the connection briefly so the client reads before it closes.
-                            await Task.Delay(200, _stop.Token);
+                            var stream = client.GetStream();
+                            await stream.WriteAsync(Healthy, _stop.Token);
+                            // Keeps the connection open until the client closes it (a health
+                            // probe after reading the answer, a stream when its session ends).
+                            var buffer = new byte[1024];
+                            while (await stream.ReadAsync(buffer, _stop.Token) > 0)
+                            {
+                            }
                         }
                         catch (Exception e) when (e is IOException or SocketException or OperationCanceledException)
                         {

@@ -34,7 +34,7 @@ app.Use(async (context, next) =>
     lock (state.Gate)
     {
         var path = context.Request.Path.Value ?? "";
-        var key = state.Faults.Keys.FirstOrDefault(k => path.StartsWith(k, StringComparison.OrdinalIgnoreCase));
+        var key = state.Faults.Keys.FirstOrDefault(k => state.Faults[k].Count > 0 && path.StartsWith(k, StringComparison.OrdinalIgnoreCase));
         if (key != null && state.Faults[key] is { Count: > 0 } fault)
         {
             state.Faults[key] = (fault.Status, fault.Count - 1);

@@ -1,6 +1,7 @@
 // Stand-in for the sign-in pages the broker's auth methods point at, the SSO session heartbeat and the
 // client-customization service:
-//   GET/POST /login  username/password page of the PASSWORD method; a right password for the session's
+//   GET/POST /login  username/password page of the PASSWORD method (the ids css_theme, wdc_username and
+//                    wdc_login_button mark its theme, user name and button); a right password for the session's
 //                    organization redirects (302) to https://skylight.local/callback?auth_code=CODE,
 //                    the callback the client's web view waits for; CODE is good for one Authenticate.
 //   GET/POST /sso    the SSO method's page; signing in redirects (302) to
@@ -17,6 +18,7 @@ namespace ServiceStandIn;
 internal static class SignInEndpoints
 {
     public const string WebViewCallback = "https://skylight.local/callback";
+    private const string Theme = "body { font-family: sans-serif; } label { display: block; margin: 8px 0; }";
 
     public static void Map(WebApplication app, StandInState state)
     {
@@ -131,16 +133,17 @@ internal static class SignInEndpoints
         static string E(string? s) => WebUtility.HtmlEncode(s ?? "");
         var html = $"""
             <!DOCTYPE html>
-            <html><head><meta charset="utf-8"><title>{E(title)}</title></head>
+            <html><head><meta charset="utf-8"><title>{E(title)}</title>
+            <style id="css_theme">{Theme}</style></head>
             <body>
             <h1>{E(title)}</h1>
             {(error == null ? "" : $"<p id=\"error\">{E(error)}</p>")}
             <form method="post" action="{action}">
             <input type="hidden" name="session" value="{E(session)}">
             <input type="hidden" name="state" value="{E(ssoState)}">
-            <label>Username <input type="text" name="username" value="{E(userName)}"></label>
+            <label>Username <input type="text" id="wdc_username" name="username" value="{E(userName)}"></label>
             <label>Password <input type="password" name="password"></label>
-            <button type="submit">Sign in</button>
+            <button type="submit" id="wdc_login_button">Sign in</button>
             </form>
             </body></html>
             """;

@@ -34,6 +34,8 @@ internal sealed class OrgRecord
     public List<string> ConnectionAliases { get; set; } = new();
     /// <summary>PASSWORD (the login page), SSO, DEVICE (device certificate).</summary>
     public List<string> AuthMethods { get; set; } = new();
+    /// <summary>A method (PASSWORD) whose page Authenticate names as the fallback sign-in; null for none.</summary>
+    public string? FallbackAuthMethod { get; set; }
     public JsonObject? Customization { get; set; }
 }
 

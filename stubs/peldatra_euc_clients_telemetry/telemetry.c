@@ -7,7 +7,7 @@
  * <logDirectory>/<fileNamePrefix><yyyyMMdd>.log and drop lines below their level; metrics
  * recorders buffer what they emit and append it to <metricsDirectory>/<fileNamePrefix>metrics.log
  * on flush. File size and retention limits, the flush interval and async futures are not modelled.
- * Built with gcc on Linux by tests/RemoteDesktopApp.Tests/RemoteDesktopApp.Tests.csproj.
+ * Built with gcc (MinGW's on Windows) beside the program and the tests by NativeTelemetry.targets.
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -20,7 +20,16 @@
 #include <sys/stat.h>
 #include <time.h>
 
+#ifdef _WIN32
+/* MinGW: the C runtime's forms of the POSIX calls used below. */
+#include <direct.h>
+#define API __declspec(dllexport)
+#define mkdir(path, mode) _mkdir(path)
+#define gmtime_r(time, tm) gmtime_s(tm, time)
+#define PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP PTHREAD_RECURSIVE_MUTEX_INITIALIZER
+#else
 #define API __attribute__((visibility("default")))
+#endif
 #define PREFIX(name) uniffi_peldatra_euc_clients_telemetry_##name
 #define FFI(name) ffi_peldatra_euc_clients_telemetry_##name
 
@@ -172,10 +181,12 @@ static int make_dirs(const char *path) {
     char tmp[4096];
     snprintf(tmp, sizeof tmp, "%s", path);
     for (char *p = tmp + 1; *p; p++) {
-        if (*p != '/') continue;
+        if (*p != '/' && *p != '\\') continue;
+        char sep = *p;
         *p = 0;
-        if (mkdir(tmp, 0755) != 0 && errno != EEXIST) return -1;
-        *p = '/';
+        /* Parents may fail (a drive such as "C:" can't be made); the last mkdir and stat decide. */
+        mkdir(tmp, 0755);
+        *p = sep;
     }
     if (mkdir(tmp, 0755) != 0 && errno != EEXIST) return -1;
     struct stat sb;

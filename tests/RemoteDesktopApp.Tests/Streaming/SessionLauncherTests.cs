@@ -73,9 +73,10 @@ public sealed class SessionLauncherTests(StandInServer standIn) : IDisposable
         }, CancellationToken.None);
         Assert.Equal(ConnectionFailureReason.None, started.ConnectionFailureReason);
 
-        // The stand-in closes the stream: a network disconnect, which the disconnected page offers to reconnect.
+        // The stream stays open until the client ends it, as the launcher's Stop does through the handle: a user disconnect.
+        started.Handle!.Stop();
         var reason = await disconnected.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        Assert.Equal(DisconnectReasonCategory.NetworkError, DisconnectReasonMapper.FromReason(reason.ToString()));
+        Assert.Equal(DisconnectReasonCategory.UserInitiated, DisconnectReasonMapper.FromReason(reason.ToString()));
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.Messaging;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.ClientExperience;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.Interfaces;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
 using System.Net.Http.Json;
@@ -42,7 +43,10 @@ public class PreSessionWorkflowTests
             Assert.Equal(["ShowWebViewAuth", "ShowConnectionProgress"], session.User.Routes);
             Assert.True(execution.Context.Get<AllocateResourceResult>("AllocateResourceResult").Succeeded);
             var saved = await session.Program.Get<IRegistrationStore>().GetByCodeAsync("SLtest+STANDIN2");
-            Assert.Equal(("standin-device-org", "SLtest", "CLASSIC"), (saved!.OrgName, saved.RegionKey, saved.ClientExperiencePolicy));
+            Assert.Equal(("standin-device-org", "SLtest"), (saved!.OrgName, saved.RegionKey));
+            // The organisation's FORCE_CLASSIC: the classic experience, with no link to switch.
+            var experience = session.Program.Get<IClientExperienceCoordinator>().Resolve("SLtest+STANDIN2");
+            Assert.Equal((Experiences.CLASSIC, false), (experience.Experience, experience.ShowExperienceLink));
         }
         finally
         {
