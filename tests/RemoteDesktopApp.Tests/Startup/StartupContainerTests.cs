@@ -7,7 +7,6 @@ using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Infrastructure;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Navigation;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels;
@@ -19,15 +18,14 @@ namespace RemoteDesktopApp.Tests.Startup;
 public sealed class StartupContainerTests(StandInServer standIn) : IDisposable
 {
     /// <summary>
-    /// The services whose construction needs the Windows desktop runtime (WPF, or the performance
-    /// counters of the process metrics), which the tests don't load.
+    /// The services whose construction needs the Windows desktop runtime (WPF), which the tests
+    /// don't load.
     /// </summary>
     private static readonly string[] DesktopBound =
     [
         nameof(INavigationWindow), nameof(ViewModelViewMappings), nameof(INavigationService), nameof(IWorkSpacesMainRouter),
         nameof(RegistrationViewModel), nameof(WebViewAuthViewModel), nameof(ConnectionProgressViewModel),
-        nameof(PostRegistrationShellViewModel), nameof(DisconnectedViewModel), nameof(MainWindowViewModel), nameof(IProcessMetrics),
-        nameof(DcvSessionLauncher),
+        nameof(PostRegistrationShellViewModel), nameof(DisconnectedViewModel), nameof(MainWindowViewModel),
     ];
 
     private readonly ProgramContainer _program = new(standIn);
@@ -84,7 +82,7 @@ public sealed class StartupContainerTests(StandInServer standIn) : IDisposable
         Assert.Contains("boom", report["Report"]!.GetValue<string>());
     }
 
-    private static readonly string[] DesktopAssemblies = ["Presentation", "WindowsBase", "System.Xaml", "System.Diagnostics.PerformanceCounter"];
+    private static readonly string[] DesktopAssemblies = ["Presentation", "WindowsBase", "System.Xaml"];
 
     private static bool NeedsDesktopRuntime(Exception? ex)
     {

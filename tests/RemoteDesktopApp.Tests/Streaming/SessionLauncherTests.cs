@@ -1,3 +1,4 @@
+using System.Reflection;
 using CommunityToolkit.Mvvm.Messaging;
 using DcvWpf;
 using EUCRemoteDesktopLib.Models;
@@ -6,42 +7,26 @@ using EUCRemoteDesktopLib.Models.Responses;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Tests.Background;
 using RemoteDesktopApp.Tests.StandIn;
+using RemoteDesktopApp.Tests.Startup;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
-using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Localization;
 
 namespace RemoteDesktopApp.Tests.Streaming;
 
 /// <summary>
-/// The session launcher, built as AppBootstrap registers it (but for the process metrics), over the
-/// background services' temp app-data folder and the stand-in.
+/// The session launcher from the program's container (AppBootstrap.ConfigureServices) and the
+/// stand-in.
 /// </summary>
-[Collection(StandInCollection.Name)]
+[Collection(ProgramContainerCollection.Name)]
 public sealed class SessionLauncherTests(StandInServer standIn) : IDisposable
 {
-    private readonly BackgroundServices _s = new(standIn);
-
-    private DcvSessionLauncher NewLauncher()
-    {
-        var serviceFactory = new ServiceFactory(_s.Metrics);
-        var history = new SessionHistoryStore(_s.Logger, _s.AppData, 5);
-        var aperture = new ApertureClient(_s.Logger, ApertureEndpointConfig.Prod);
-        return new DcvSessionLauncher(
-            _s.Logger, _s.Logger, [], _s.Metrics, _s.Settings,
-            (ctx, regCode, regionKey) => new WorkSpacesHeartbeatComponent(
-                serviceFactory, _s.Endpoints, ctx, regCode, _s.Logger, regionKey, _s.Metrics, _s.Settings),
-            serviceFactory.CreateWorkspaceSelfService(_s.Logger, _s.Device, history),
-            _s.Endpoints, serviceFactory, LocalizationManager.Instance, _s.Device, aperture,
-            new ApertureFeedbackService(_s.Logger, aperture), _s.Store,
-            new OnDemandUploadOrchestrator(() => null, new LogUploaderLoggerBridge(_s.Logger), _s.Metrics),
-            _s.Paths, new NoProcessMetrics());
-    }
+    private readonly ProgramServices _s = new(standIn);
 
     /// <summary>
     /// Launch itself reads the main window (WPF, not on this machine), so the test takes the
-    /// steps it joins: the redirect's endpoints through ConvertEndpoints, then the SDK's start.
+    /// steps it joins: the redirect's endpoints through ConvertEndpoints and its token through
+    /// ResolveAuthToken (private), then the SDK's start.
     /// </summary>
     [Fact]
     public async Task ARedirectsEndpointsBecomeTheSessionEndpointsAndTheSessionStarts()
@@ -58,7 +43,10 @@ public sealed class SessionLauncherTests(StandInServer standIn) : IDisposable
         });
         var redirect = Assert.IsType<DcvAllocatedResourceResponse>(allocated.Response);
 
-        var endpoints = NewLauncher().ConvertEndpoints(redirect.ExtendedDCVEndpoints);
+        var launcher = _s.Get<DcvSessionLauncher>();
+        var endpoints = launcher.ConvertEndpoints(redirect.ExtendedDCVEndpoints);
+        var token = typeof(DcvSessionLauncher).GetMethod("ResolveAuthToken", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(launcher, [redirect, signIn.Authenticated]);
 
         Assert.Collection(endpoints,
             tcp => Assert.Equal((TransportType.WEBSOCKET, "127.0.0.1", (uint)standIn.TcpPort), (tcp.Transport, tcp.Hostname, tcp.Port)),
@@ -68,7 +56,7 @@ public sealed class SessionLauncherTests(StandInServer standIn) : IDisposable
         {
             Endpoints = endpoints,
             SessionID = redirect.DcvSessionId,
-            AuthenticationToken = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(redirect.AuthBlob)),
+            AuthenticationToken = (string)token!,
             DisconnectedCallback = (reason, _) => disconnected.TrySetResult(reason),
         }, CancellationToken.None);
         Assert.Equal(ConnectionFailureReason.None, started.ConnectionFailureReason);
@@ -87,30 +75,20 @@ public sealed class SessionLauncherTests(StandInServer standIn) : IDisposable
     public void TheSettingsTheSdkPersistsLandInTheSettingsFile()
     {
         var configuration = new SessionConfiguration { ScalingMode = "noscaling", FullscreenModePreference = "fullscreen-all", SelectedMonitorDeviceIds = "a;;b;" };
-        var type = typeof(DcvSessionLauncher).GetNestedType("SettingsPersistenceManager", System.Reflection.BindingFlags.NonPublic)!;
+        var type = typeof(DcvSessionLauncher).GetNestedType("SettingsPersistenceManager", BindingFlags.NonPublic)!;
         var manager = (IConfigurationPersistenceManager)Activator.CreateInstance(type, configuration, _s.Settings, _s.Logger)!;
 
         manager.SaveSetting("ScalingMode");
         manager.SaveSetting("FullscreenModePreference");
         manager.SaveSetting("SelectedMonitorDeviceIds");
 
-        BackgroundServices.WaitUntil(() => Reload().EnableHighDpi);
+        ProgramServices.WaitUntil(() => Reload().EnableHighDpi);
         var saved = Reload();
         Assert.Equal(FullscreenMode.FullscreenAllDisplays, saved.FullscreenMode);
         Assert.Equal(["a", "b"], saved.SelectedMonitorDeviceIds);
     }
 
-    private SettingsModel Reload() =>
-        new SettingsService(new JsonSettingsSerializer(), _s.Logger, new WeakReferenceMessenger(), Path.Combine(_s.AppData, "UserSettings.json")).Settings;
+    private SettingsModel Reload() => new SettingsService(new JsonSettingsSerializer(), _s.Logger, new WeakReferenceMessenger()).Settings;
 
     public void Dispose() => _s.Dispose();
-
-    /// <summary>ProcessMetrics reads Windows performance counters, which this machine lacks.</summary>
-    private sealed class NoProcessMetrics : IProcessMetrics
-    {
-        public float CpuPercent => 0;
-        public float MemoryMb => 0;
-        public float IdleCpuPercent => 0;
-        public void Dispose() { }
-    }
 }
