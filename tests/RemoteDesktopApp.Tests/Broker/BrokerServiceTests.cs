@@ -1,4 +1,3 @@
-using System.Net;
 using EUCRemoteDesktopLib.Models;
 using EUCRemoteDesktopLib.Models.Errors;
 using EUCRemoteDesktopLib.Models.Requests;
