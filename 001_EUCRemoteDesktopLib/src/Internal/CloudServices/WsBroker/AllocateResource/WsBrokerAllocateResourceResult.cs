@@ -103,9 +103,9 @@ internal class WsBrokerAllocateResourceResult
         set
         {
             _destinationEncryptionPublicKeyString = value;
-            // Unlike the endpoint setters this is not wrapped in a try, so a malformed or null key
-            // string throws while the response is being deserialized.
-            DestinationEncryptionPublicKey = JsonSerializer.Deserialize<WsBrokerDestinationEncryptionPublicKey>(value!);
+            // Unlike the endpoint setters this is not wrapped in a try, so a malformed key string
+            // throws while the response is being deserialized. A null key string leaves the key null.
+            DestinationEncryptionPublicKey = value is null ? null : JsonSerializer.Deserialize<WsBrokerDestinationEncryptionPublicKey>(value);
         }
     }
 
