@@ -28,7 +28,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker.Common
         /// <summary>
         /// Hides the base PKCECodeVerifier with a nullable version.
         /// </summary>
-        public string? PKCECodeVerifier { get; set; }
+        public new string? PKCECodeVerifier { get => base.PKCECodeVerifier; set => base.PKCECodeVerifier = value!; }
     }
 
     internal class WsBrokerReconnectAuthDetails : WsBrokerAuthDetails
