@@ -78,13 +78,16 @@ namespace EUCRemoteDesktopLib.Models.Photon
 
                 if (cloned.ExtendedDcvEndpoints != null)
                 {
-                    // Every endpoint gets a blank gateway token. The auth token inside
-                    // AdditionalEndpointAttributes is left in the copy.
+                    // Every endpoint gets a blank gateway token and a blank auth token inside
+                    // AdditionalEndpointAttributes.
                     foreach (var endpoint in cloned.ExtendedDcvEndpoints)
                     {
                         endpoint.GatewayAuthToken = "";
+                        endpoint.AdditionalEndpointAttributes?.AuthToken = "";
                     }
                 }
+
+                cloned.SessionEncryptionContext?.InlineKey = "";
 
                 return JsonConvert.Serialize(cloned);
             }
