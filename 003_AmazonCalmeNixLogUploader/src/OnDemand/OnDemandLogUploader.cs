@@ -191,16 +191,15 @@ public sealed class OnDemandLogUploader : IOnDemandLogUploader
                 continue;
             }
 
-            // Enumeration is lazy, so this try catches only errors that occur when it starts.
-            // Errors raised later while iterating subfolders are not caught here and leave the
-            // method.
+            // The enumeration is run to completion inside this try, so errors raised while
+            // iterating subfolders are caught here and the directory is skipped.
             IEnumerable<string> files;
             try
             {
                 files = Directory.EnumerateFiles(
                     dir.Path,
                     searchPattern: "*",
-                    searchOption: SearchOption.AllDirectories);
+                    searchOption: SearchOption.AllDirectories).ToList();
                 directoriesScanned++;
             }
             catch (Exception ex)
