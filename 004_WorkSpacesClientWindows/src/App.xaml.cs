@@ -54,7 +54,7 @@ namespace WorkSpacesClient.Windows {
 		/// Both early-exit paths run before any logging, container or window setup, so they leave
 		/// no window behind.
 		/// </summary>
-		public void App_Startup(object sender, StartupEventArgs e) {
+		public async void App_Startup(object sender, StartupEventArgs e) {
 			// Shortcut stamping request: stamp and exit without showing any window.
 			if (ShortcutAumidStamper.IsStampRequest(e.Args)) {
 				ShortcutAumidStamper.Run();
@@ -81,9 +81,9 @@ namespace WorkSpacesClient.Windows {
 			// The apartment state must be set before Start, otherwise SetApartmentState throws.
 			identity.SetApartmentState(ApartmentState.STA);
 			identity.Start();
-			// The task is not awaited, so App_Startup returns at the first incomplete await inside
-			// InternalStartup.
-			InternalStartup(sender, e.Args);
+			// The task is awaited, so App_Startup returns at the first incomplete await inside
+			// InternalStartup and its exceptions reach the dispatcher handler.
+			await InternalStartup(sender, e.Args);
 		}
 		protected virtual async Task InternalStartup(object sender, string[] args) {
 			// Handlers are attached before Initialize so crashes during container and settings
@@ -133,6 +133,7 @@ namespace WorkSpacesClient.Windows {
 									Metric.Flush();
 									System.Windows.Application.Current.Shutdown();
 								}
+								return;
 							}
 							break;
 						}
