@@ -48,9 +48,11 @@ namespace InSession.WSE {
 			for (int i = 0; i < handles.Length; ++i) {
 				handles[i] = (int) windowHandles[i];
 			}
+			IntPtr buffer = Marshal.AllocHGlobal(sizeof(int) * windowHandlesCount);
+			Marshal.Copy(handles, 0, buffer, windowHandlesCount);
 			return new WSEClientUIProperties() {
 				WindowHandlesCount = windowHandlesCount,
-				WindowHandles = Marshal.UnsafeAddrOfPinnedArrayElement(handles, 0)
+				WindowHandles = buffer
 			};
 		}
 	}
