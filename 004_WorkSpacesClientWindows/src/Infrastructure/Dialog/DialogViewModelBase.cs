@@ -26,8 +26,8 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
         protected virtual void OnLanguageChanged(object sender, PropertyChangedEventArgs e)
         {
             // Refreshes the title in the current language; a language change before
-            // SetDialogWindow would hit a null window.
-            _dialogWindow.SetTitle(DialogTitle);
+            // SetDialogWindow is skipped.
+            _dialogWindow?.SetTitle(DialogTitle);
         }
         /// <summary>
         /// Injected with the generic dialog view and on load
@@ -41,6 +41,9 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
         public virtual void SetDialogWindow(IDialogWindow window)
         {
             _dialogWindow = window;
+
+            LocalizationManager.PropertyChanged -= OnLanguageChanged;
+            LocalizationManager.PropertyChanged += OnLanguageChanged;
 
             if (window is DialogWindow fullWindow)
             {
@@ -59,6 +62,8 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
         /// <param name="e"></param>
         private void DialogWindow_Closed(object? sender, EventArgs e)
         {
+            LocalizationManager.PropertyChanged -= OnLanguageChanged;
+
             //alert the parent dialog service we are done
             if (OnDialogWindowClosed != null)
                 OnDialogWindowClosed.Invoke(sender, e);
