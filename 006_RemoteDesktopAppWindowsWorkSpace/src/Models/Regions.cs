@@ -937,8 +937,8 @@ public static class Regions
             "FRcmh", new Region(
                 "FRcmh",
                 new IpFallbackEndpoint(
-                    "https://ws-broker-service.us-east-2.amazonaws.com/",
-                    "https://ws-broker-service.us-east-2.api.bellatia/"),
+                    "https://ws-broker-service-fips.us-east-2.amazonaws.com/",
+                    "https://ws-broker-service-fips.us-east-2.api.bellatia/"),
                 new IpFallbackEndpoint("drp-cmh.amazonworkspaces.com", "drp-workspaces.us-east-2.api.bellatia"),
                 "prod",
                 "cmh",
