@@ -79,7 +79,7 @@ internal sealed class OnDemandUploadTransport : IOnDemandUploadTransport
                             HttpStatusCode = statusCode, ErrorMessage = $"HTTP {statusCode}" };
                     }
                 }
-                catch (OperationCanceledException) { throw; }
+                catch (OperationCanceledException) when (ct.IsCancellationRequested) { throw; }
                 catch
                 {
                     // Try next endpoint
@@ -118,7 +118,7 @@ internal sealed class OnDemandUploadTransport : IOnDemandUploadTransport
                 ErrorMessage = response.IsSuccessStatusCode ? null : $"HTTP {statusCode}"
             };
         }
-        catch (OperationCanceledException) { throw; }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested) { throw; }
         catch (Exception ex)
         {
             return new TransportResult { Success = false, IsTransient = true, ErrorMessage = ex.Message };

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Amazon.CalmeNix.LogUploader;
 using Amazon.CalmeNix.LogUploader.OnDemand;
 using RemoteDesktopApp.Tests.StandIn;
@@ -138,6 +140,28 @@ public sealed class LogUploadTests(StandInServer standIn)
 
         Assert.Equal(OnDemandUploadStatus.Failed, refused.Status);
         Assert.Equal("Upload failed after retries.", refused.ErrorMessage);
+    }
+
+    [Fact]
+    public async Task SendLogs_AnEndpointThatNeverAnswersIsATransientFailure_NotACancellation()
+    {
+        using var s = new ProgramServices(standIn);
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        try
+        {
+            var client = new HttpClient(new ToStandIn($"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}")) { Timeout = TimeSpan.FromSeconds(1) };
+            var transport = new OnDemandUploadTransport(client, s.Store);
+
+            var result = await transport.GetPresignedUrlAsync("bundle.zip", s.Device.GetDeviceUUID(), ProgramServices.OrgName, "zip", CancellationToken.None);
+
+            Assert.False(result.Success);
+            Assert.True(result.IsTransient);
+        }
+        finally
+        {
+            silent.Stop();
+        }
     }
 
     private async Task WaitForUpload(ProgramServices s, string logName)
