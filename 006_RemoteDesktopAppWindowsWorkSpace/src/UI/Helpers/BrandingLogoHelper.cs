@@ -24,7 +24,18 @@ internal static class BrandingLogoHelper
         {
             var bitmap = new System.Windows.Media.Imaging.BitmapImage();
             bitmap.BeginInit();
-            bitmap.UriSource = new Uri(logoUrl, UriKind.Absolute);
+            var uri = new Uri(logoUrl, UriKind.Absolute);
+            if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
+            {
+                // Download synchronously so a failing server surfaces as an exception here.
+                using var client = new System.Net.Http.HttpClient();
+                var bytes = client.GetByteArrayAsync(uri).GetAwaiter().GetResult();
+                bitmap.StreamSource = new System.IO.MemoryStream(bytes);
+            }
+            else
+            {
+                bitmap.UriSource = uri;
+            }
             // OnLoad reads the whole image during EndInit, so the stream is done before the bitmap
             // is frozen and handed on.
             bitmap.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
