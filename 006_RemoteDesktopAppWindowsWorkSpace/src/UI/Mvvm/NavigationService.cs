@@ -1,6 +1,7 @@
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
 
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 
@@ -32,12 +33,16 @@ public class NavigationService : INavigationService {
 
     private NavigationViewModelBase? _currentViewModel;
 
+    // Runs queued navigations one at a time, in the order they were requested.
+    private readonly SemaphoreSlim _navigationGate = new SemaphoreSlim(1, 1);
+
     public void NavigateTo(NavigationViewModelBase viewModel, Dictionary<string, object>? parameters = null, Action<NavigationViewModelBase>? onNavigated = null) {
         ThrowIf.Argument.IsNull(viewModel, nameof(viewModel));
 
         // Work is queued, so NavigateTo returns before the navigation happens, and failures appear
         // only in the log, never to the caller.
         _ = this._navigationWindow.Dispatcher.InvokeAsync(async () => {
+            await this._navigationGate.WaitAsync().ConfigureAwait(true);
             try {
                 var outgoingViewModel = this._currentViewModel;
                 var navParams = parameters ?? new Dictionary<string, object>();
@@ -71,6 +76,8 @@ public class NavigationService : INavigationService {
             } catch (Exception ex) {
                 this._logger.Error("Navigation failed: {ErrorMessage}", ex.Message);
                 this._logger.Debug("Navigation exception details: {Exception}", ex);
+            } finally {
+                this._navigationGate.Release();
             }
         });
     }
