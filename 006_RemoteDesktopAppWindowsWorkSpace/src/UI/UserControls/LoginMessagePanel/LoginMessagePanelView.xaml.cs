@@ -57,7 +57,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.UserControls.LoginMessa
         /// Navigating to this blank document clears the message without tearing down the WebView2
         /// environment.
         /// </summary>
-        private const string EmptyDocument = "<html><body></body></html>";
+        private const string EmptyDocument = "<html><body><div id=\"" + ContentWrapperId + "\"></div></body></html>";
 
         // Used by ResizeLoginMessagePanelToContentAsync to ensure the last body line is not clipped
         private const double HeightFudgePixels = 2;
