@@ -131,6 +131,16 @@ public partial class ConnectionProgressViewModel : NavigationViewModelBase, IRec
         // cancel clicks again.
         _isDeactivated = false;
         _cancelSignalled = false;
+        // Only a reused instance is unregistered here; its status and visibility start over, while
+        // a new instance keeps any status that arrived before this call.
+        if (!_messenger.IsRegistered<ConnectionStatusMessage>(this))
+        {
+            _messenger.Register<ConnectionStatusMessage>(this);
+            _lastStatusKey = "StartingWorkSpace";
+            ConnectionStatusText = ResolveStatusText(_lastStatusKey);
+            IsCancelVisible = true;
+            IsElapsedVisible = true;
+        }
         // The source is optional; without a "Cts" entry the Cancel button only logs a warning.
         if (parameters.TryGetValue("Cts", out var ctsObj)
             && ctsObj is CancellationTokenSource cts)
