@@ -130,7 +130,7 @@ public partial class LogsViewModel : ViewModelBase, IDisposable
         _orchestrator.StateChanged -= _stateChangedHandler;
         // Only a cooldown that is still running is cancelled; cancelling it means StartCooldown
         // never reaches its own ResetToIdle, so Dispose resets the orchestrator itself.
-        if (_cooldownCts is { IsCancellationRequested: false })
+        if (IsCooldownActive && _cooldownCts is { IsCancellationRequested: false })
         {
             _cooldownCts.Cancel();
             _cooldownCts.Dispose();
