@@ -165,6 +165,8 @@ public partial class WorkSpaceStatusViewModel : ViewModelBase, IDisposable
             if (elapsedMs > PollTimeoutMs)
             {
                 _logger.Error("[WorkSpaceStatus] Polling timed out after {TimeoutMs}ms", PollTimeoutMs);
+                HasError = true;
+                ErrorMessage = _localization.GetString("SELF_SERVICE_ACTION_FAILED");
                 IsPolling = false;
                 return;
             }
