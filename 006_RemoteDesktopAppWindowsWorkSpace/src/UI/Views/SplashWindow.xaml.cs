@@ -97,6 +97,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Views
             // Signals once the window exists (or creation failed); the caller waits on it.
             var ready = new ManualResetEventSlim(false);
             SplashWindow? window = null;
+            // 0 = pending, 1 = window claimed by the splash thread, 2 = caller stopped waiting.
+            int splashState = 0;
 
             var thread = new Thread(() =>
             {
@@ -105,6 +107,8 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Views
                     window = new SplashWindow();
                     // Theme is applied before Show so the first frame is already themed.
                     ThemeManager.ApplyToElement(window, AppTheme.System);
+                    if (Interlocked.CompareExchange(ref splashState, 1, 0) != 0)
+                        return;                  // caller already returned without a window
                     ready.Set();                 // unblock caller while we pump
                     window.Show();
                     Dispatcher.Run();             // this thread's dispatcher
@@ -125,8 +129,10 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Views
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
 
-            // The result is ignored; on timeout window may still be null and the handle gets null.
-            ready.Wait(TimeSpan.FromSeconds(InitTimeoutSeconds));
+            // On timeout, unless the thread has already claimed the window, it is told not to show one.
+            if (!ready.Wait(TimeSpan.FromSeconds(InitTimeoutSeconds))
+                && Interlocked.CompareExchange(ref splashState, 2, 0) == 0)
+                return new SplashHandle(null);
             return new SplashHandle(window);
         }
     }
