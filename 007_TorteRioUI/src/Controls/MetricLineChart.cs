@@ -702,8 +702,9 @@ public class MetricLineChart : FrameworkElement
             };
         }
 
-        // Second-based runs pick a step that keeps the tick count low; other runs step every 60 seconds.
-        double step = timeUnit == XAxisUnit.Second ? ChooseSecondStep(totalSeconds) : 60;
+        // Second-based runs pick a step that keeps the tick count low; minute runs step every 60 seconds
+        // and hour runs every 3600 seconds.
+        double step = timeUnit == XAxisUnit.Second ? ChooseSecondStep(totalSeconds) : timeUnit == XAxisUnit.Hour ? 3600 : 60;
 
         // The 0.001 tolerance keeps the final step when repeated addition lands just above an
         // exact multiple of totalSeconds.
