@@ -37,7 +37,7 @@ public static class MessageDialog
             {
                 Owner = owner
             };
-            window.Configure(title, message, kind, okText);
+            window.Configure(title, message, kind, string.IsNullOrEmpty(okText) ? "OK" : okText);
             window.ShowDialog();
             // Runs only after ShowDialog returns, so awaiting callers resume once the user closes
             // the window.
