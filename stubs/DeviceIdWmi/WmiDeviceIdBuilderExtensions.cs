@@ -1,5 +1,5 @@
 // Stand-in for the DeviceId package's Windows hardware components, which the served DeviceId
-// package no longer holds: the three builder calls 004's RoutingMetrics makes. Each adds a
+// package no longer holds: the three builder calls WorkSpacesClient.Windows's RoutingMetrics makes. Each adds a
 // component whose value is read through WMI when the id is built; off Windows the read throws.
 using System.Management;
 using DeviceId.Components;

@@ -1,6 +1,6 @@
 /*
- * Stand-in for the native telemetry library `peldatra_euc_clients_telemetry` that the 005 bindings
- * (005_AmazonCalmeNix/src/Generated/_UniFFILib.cs) load. Written from the bindings' calls: the
+ * Stand-in for the native telemetry library `peldatra_euc_clients_telemetry` that the Amazon.CalmeNix bindings
+ * (Amazon.CalmeNix/src/Generated/_UniFFILib.cs) load. Written from the bindings' calls: the
  * RustBuffer and call-status layout, strings as raw UTF-8 in a buffer, records and enums lowered
  * big-endian into a buffer (enums as ordinal + 1), objects as counted handles where every method
  * call consumes one reference. Loggers append "time level message" lines to
