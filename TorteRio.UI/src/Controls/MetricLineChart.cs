@@ -422,30 +422,30 @@ public class MetricLineChart : FrameworkElement
         // Index 0 is the oldest sample. Its seconds-ago value is Length - 1, which places it at
         // the left edge. The last index is 0 seconds ago, at the right edge.
         double Seconds(int i) => (samples.Length - 1 - i) * SecondsPerSample;
-        double Left(int i) => mapX(Seconds(i));
+        double SampleX(int i) => mapX(Seconds(i));
 
         var geometry = new StreamGeometry();
         using (var ctx = geometry.Open())
         {
             // Closed area from the oldest sample's baseline, along the samples, back to the newest baseline.
-            double firstX = mapX(0);
+            double newestX = mapX(0);
             // mapX(0) is the right edge (newest) and mapX(total) is the left edge (oldest). The
             // figure starts on the left baseline, runs through the samples, and closes back down
             // to the right baseline.
-            double lastX = mapX((samples.Length - 1) * SecondsPerSample);
+            double oldestX = mapX((samples.Length - 1) * SecondsPerSample);
 
-            ctx.BeginFigure(new Point(lastX, plotBottom), true, true);
+            ctx.BeginFigure(new Point(oldestX, plotBottom), true, true);
 
             var segmentPoints = new Point[samples.Length];
             for (int i = 0; i < samples.Length; i++)
             {
-                segmentPoints[i] = new Point(Left(i), mapY(samples[i]));
+                segmentPoints[i] = new Point(SampleX(i), mapY(samples[i]));
             }
             // The area's segments are unstroked so the fill has no outline. The visible line is a
             // separate geometry drawn on top.
             ctx.PolyLineTo(segmentPoints, isStroked: false, isSmoothJoin: false);
 
-            ctx.LineTo(new Point(firstX, plotBottom), isStroked: false, isSmoothJoin: false);
+            ctx.LineTo(new Point(newestX, plotBottom), isStroked: false, isSmoothJoin: false);
         }
 
         geometry.Freeze();
@@ -454,11 +454,11 @@ public class MetricLineChart : FrameworkElement
         var lineGeometry = new StreamGeometry();
         using (var ctx = lineGeometry.Open())
         {
-            ctx.BeginFigure(new Point(Left(0), mapY(samples[0])), isFilled: false, isClosed: false);
+            ctx.BeginFigure(new Point(SampleX(0), mapY(samples[0])), isFilled: false, isClosed: false);
             var segmentPoints = new Point[samples.Length - 1];
             for (int i = 1; i < samples.Length; i++)
             {
-                segmentPoints[i - 1] = new Point(Left(i), mapY(samples[i]));
+                segmentPoints[i - 1] = new Point(SampleX(i), mapY(samples[i]));
             }
 
             // Smooth joins plus round caps and joins on the pen keep sharp sample-to-sample
