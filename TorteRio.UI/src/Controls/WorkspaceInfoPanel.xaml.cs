@@ -119,12 +119,12 @@ namespace TorteRio.UI.Controls
                 var formattedDate = dataContext?.GetType().GetProperty("FormattedDate")?.GetValue(dataContext) as string ?? "";
                 // Gives the UTC offset such as "+02:00", not a zone name. It is taken at click
                 // time, not from the session.
-                var tzAbbr = DateTimeOffset.Now.ToString("zzz");
+                var utcOffset = DateTimeOffset.Now.ToString("zzz");
                 // For example, "<date> (+02:00)  <id>" with two spaces before the id. With no
                 // date, only the id is copied.
                 var sessionText = string.IsNullOrEmpty(formattedDate)
                     ? sessionId
-                    : $"{formattedDate} ({tzAbbr})  {sessionId}";
+                    : $"{formattedDate} ({utcOffset})  {sessionId}";
                 CopyToClipboardWithFeedback(btn, sessionText);
             }
         }
@@ -140,7 +140,7 @@ namespace TorteRio.UI.Controls
             var sessions = sessionsProp?.GetValue(dc) as System.Collections.IEnumerable;
             if (sessions != null)
             {
-                var tzAbbr = DateTimeOffset.Now.ToString("zzz");
+                var utcOffset = DateTimeOffset.Now.ToString("zzz");
                 var sb = new System.Text.StringBuilder();
                 foreach (var session in sessions)
                 {
@@ -159,7 +159,7 @@ namespace TorteRio.UI.Controls
                     if (!string.IsNullOrEmpty(sessionId))
                     {
                         if (sb.Length > 0) sb.AppendLine();
-                        sb.Append($"{formattedDate} ({tzAbbr})  {sessionId}");
+                        sb.Append($"{formattedDate} ({utcOffset})  {sessionId}");
                         if (isCurrent) sb.Append(CurrentSessionSuffix);
                     }
                 }
