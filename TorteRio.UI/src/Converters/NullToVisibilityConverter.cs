@@ -13,7 +13,7 @@ public sealed class NullToVisibilityConverter : IValueConverter
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
         // Whitespace-only strings count as content and stay visible.
-        var isNull = value == null || (value is string s0 && string.IsNullOrEmpty(s0));
+        var isNull = value == null || (value is string text && string.IsNullOrEmpty(text));
         return isNull ? Visibility.Collapsed : Visibility.Visible;
     }
 
