@@ -108,10 +108,10 @@ namespace WorkSpacesClient.Windows.UseCases.ClientExperiencePolicyUseCase
                 RefreshLinkState(result);
 
                 // Policy-mandated mismatch while running CLASSIC: show the dialog once per session.
-                bool linkVisible = !result.ShowExperienceLink;  // mutually exclusive with the link gate
+                bool linkHidden = !result.ShowExperienceLink;  // mutually exclusive with the link gate
                 // Prompts once when the link is hidden and the resolver wants an experience other
                 // than CLASSIC; later matching resolutions are ignored until the flag is reset.
-                if (linkVisible &&
+                if (linkHidden &&
                     result.Experience != RunningExperience &&
                     !_policyPromptShown)
                 {
@@ -126,7 +126,7 @@ namespace WorkSpacesClient.Windows.UseCases.ClientExperiencePolicyUseCase
                     // silentSwitch true is the policy path; a user click on the link uses false.
                     _menuRouter.NavigateToSwitchToNewUI(silentSwitch: true);
                 }
-                else if (!linkVisible || result.Experience == RunningExperience)
+                else if (!linkHidden || result.Experience == RunningExperience)
                 {
                     // Reset dedupe so a later resolution can re-prompt.
                     _policyPromptShown = false;
