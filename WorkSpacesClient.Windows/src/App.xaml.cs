@@ -74,13 +74,13 @@ namespace WorkSpacesClient.Windows {
 			TaskbarIdentity.Initialize();
 			// Pin migration runs off the UI thread. IsBackground keeps this thread from holding
 			// the process open at exit.
-			var identity = new Thread(ShortcutAumidStamper.MigrateTaskbarPins) {
+			var pinMigrationThread = new Thread(ShortcutAumidStamper.MigrateTaskbarPins) {
 				IsBackground = true,
 				Name = "TaskbarPinMigration"
 			};
 			// The apartment state must be set before Start, otherwise SetApartmentState throws.
-			identity.SetApartmentState(ApartmentState.STA);
-			identity.Start();
+			pinMigrationThread.SetApartmentState(ApartmentState.STA);
+			pinMigrationThread.Start();
 			// The task is awaited, so App_Startup returns at the first incomplete await inside
 			// InternalStartup and its exceptions reach the dispatcher handler.
 			await InternalStartup(sender, e.Args);
