@@ -59,9 +59,9 @@ public class StreamingSettingsViewModel : DialogViewModelBase<IStreamingSettings
         }
     }
 
-    public void ShowCurrentSettings(StreamingSettings getSettings)
+    public void ShowCurrentSettings(StreamingSettings settings)
     {
-        _currentSettings = getSettings;
+        _currentSettings = settings;
         // Sets the field directly so the loaded value does not go through the setter; both
         // notifications are raised by hand below.
         _isHighDpiMode = _currentSettings.IsHighDpiMode;
