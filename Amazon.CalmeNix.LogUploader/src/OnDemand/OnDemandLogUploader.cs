@@ -107,8 +107,7 @@ public sealed class OnDemandLogUploader : IOnDemandLogUploader
             // The size is read only after CreateZipAsync returns, when the archive has been
             // disposed and the central directory flushed. Reading it earlier would give a smaller
             // number.
-            var zipFileInfo = new FileInfo(tempZipPath);
-            var zipSize = zipFileInfo.Length;
+            var zipSize = new FileInfo(tempZipPath).Length;
 
             _logger.Info($"[OnDemand] Zip created: {uploadFileName} ({filesIncluded} files, {zipSize} bytes)");
 
