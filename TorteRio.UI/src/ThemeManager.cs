@@ -584,8 +584,7 @@ public static class ThemeManager
 
         if (isHighContrast)
         {
-            var hcDict = BuildHighContrastDictionary();
-            resources.MergedDictionaries.Add(hcDict);
+            resources.MergedDictionaries.Add(BuildHighContrastDictionary());
         }
         else
         {
@@ -736,8 +735,7 @@ public static class ThemeManager
 
         // Background effects — HC = no glow/blur
         Add("Brand.Background.Glow", Colors.Transparent);
-        var dimming = Color.FromArgb(128, 0, 0, 0);
-        Add("Brand.Overlay.Dimming", dimming);
+        Add("Brand.Overlay.Dimming", Color.FromArgb(128, 0, 0, 0));
 
         // Accents
         Add("Brand.Accent", accent);

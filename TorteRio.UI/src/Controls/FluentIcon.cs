@@ -168,8 +168,7 @@ public sealed class FluentIcon : Control
         }
 
         // Otherwise fall back to the regular geometry keyed by symbol name.
-        Geometry? regular = icon.TryFindResource(symbol) as Geometry;
         // Data becomes null when no Geometry matches, so an unknown symbol renders empty.
-        icon.Data = regular;
+        icon.Data = icon.TryFindResource(symbol) as Geometry;
     }
 }
