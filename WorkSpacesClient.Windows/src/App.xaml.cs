@@ -232,9 +232,8 @@ namespace WorkSpacesClient.Windows {
 			} catch {
 			}
 			Log.Debug("Killing the current Process");
-			Process currentProcess = Process.GetCurrentProcess();
 			// Kill ends the process at once, even if foreground threads are still running.
-			currentProcess.Kill();
+			Process.GetCurrentProcess().Kill();
 		}
 		/// <summary>
 		/// Initializes the application.

@@ -143,10 +143,9 @@ namespace WorkSpacesClient.Windows.Infrastructure
                 }
 
                 // Separate thread so Flush() never blocks the caller.
-                const bool isBackground = false;
                 // The thread is a foreground thread, so the process stays alive until the post
                 // finishes or its 5 second timeout expires.
-                var thread = new Thread(() => PostMetrics(snapshot)) { IsBackground = isBackground };
+                var thread = new Thread(() => PostMetrics(snapshot)) { IsBackground = false };
                 thread.Start();
             }
             catch { /* ignore */ }
@@ -254,8 +253,7 @@ namespace WorkSpacesClient.Windows.Infrastructure
                 var obj = JObject.Parse(json);
                 // A missing or non-string key gives null, and that null is handed to Resolve
                 // as-is.
-                var token = obj["LauncherHomeRegion"]?.Value<string>();
-                return LauncherRegionRegistry.Resolve(token);
+                return LauncherRegionRegistry.Resolve(obj["LauncherHomeRegion"]?.Value<string>());
             }
             catch
             {

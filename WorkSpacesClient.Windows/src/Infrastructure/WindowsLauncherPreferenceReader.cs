@@ -27,8 +27,7 @@ namespace WorkSpacesClient.Windows.Infrastructure
 
             // true maps to "UI_2026" and false to "CLASSIC"; a missing file or field yields null
             // so lower layers apply.
-            var experience = useNewUi.Value ? "UI_2026" : "CLASSIC";
-            return experience;
+            return useNewUi.Value ? "UI_2026" : "CLASSIC";
         }
 
         /// <summary>

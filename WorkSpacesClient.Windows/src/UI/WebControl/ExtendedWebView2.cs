@@ -113,10 +113,8 @@ namespace WorkSpacesClient.Windows.UI.WebControl
             {
                 try
                 {
-                    var environment = await CreateWebView2Environment(browserExeFolder, userDataFolder)
+                    _webViewEnv = await CreateWebView2Environment(browserExeFolder, userDataFolder)
                         .ConfigureAwait(true);
-                        
-                    _webViewEnv = environment;
                     
                     await EnsureCoreWebView2Async(_webViewEnv).ConfigureAwait(true);
 

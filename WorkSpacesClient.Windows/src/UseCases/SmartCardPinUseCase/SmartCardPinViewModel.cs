@@ -133,8 +133,7 @@ public class SmartCardPinViewModel : WindowsViewModelBase<ISmartCardPinPresenter
                 LogoPath = cobrandingDto.DeviceTypeWindows.LogoUrl;
             }else
             {
-                string defaultLogoPath = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets"), DEFAULT_LOGO_NAME);
-                LogoPath = defaultLogoPath;
+                LogoPath = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets"), DEFAULT_LOGO_NAME);
             }
 
             // Empty support values leave the earlier ones in place. This branch never sets a phone
