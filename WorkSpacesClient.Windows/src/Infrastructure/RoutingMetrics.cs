@@ -248,7 +248,7 @@ namespace WorkSpacesClient.Windows.Infrastructure
                 var fileInfo = new FileInfo(preferencePath);
                 // Files over 4 KB are treated as invalid and never parsed, which bounds the read
                 // and parse cost.
-                if (fileInfo.Length > 4096) return LauncherRegionRegistry.Default;
+                if (fileInfo.Length > WindowsLauncherPreferenceReader.MaxPreferenceFileSizeBytes) return LauncherRegionRegistry.Default;
                 var json = File.ReadAllText(preferencePath);
                 var obj = JObject.Parse(json);
                 // A missing or non-string key gives null, and that null is handed to Resolve
