@@ -13,7 +13,7 @@ namespace TorteRio.UI.Controls;
 /// </summary>
 internal static class CopyFeedbackHelper
 {
-    private const int FeedbackDurationMs = 1500;
+    internal const int FeedbackDurationMs = 1500;
 
     /// <summary>
     /// Sets the clipboard text and briefly flashes a checkmark inside the given button.

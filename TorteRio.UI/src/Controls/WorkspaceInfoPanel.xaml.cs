@@ -219,7 +219,7 @@ namespace TorteRio.UI.Controls
             btn.Content = panel;
             // The timer fires once: it restores the content, releases the button, then stops
             // itself.
-            var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(1500) };
+            var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(CopyFeedbackHelper.FeedbackDurationMs) };
             timer.Tick += (s, _) =>
             {
                 btn.Content = originalContent;
