@@ -97,7 +97,6 @@ internal class WsBrokerResponse
                 "OLD_HOST_VERSION" => ErrorCode.AllocateResourceOldHostVersion,
                 "FALLBACK_LOGIN_REQUIRED" => ErrorCode.AllocateResourceFallbackLoginRequired,
                 "POOL_INSUFFICIENT_CAPACITY_FAILURE" => ErrorCode.AllocateResourcePoolInsufficientCapacityFailure,
-                // JIRA: WSP-51403: New error SESSION_CLEANUP_INPROGRESS_FAILURE added
                 "SESSION_CLEANUP_INPROGRESS_FAILURE" => ErrorCode.AllocateResourcePoolSessionCleanupInprogressFailure,
                 _ => ErrorCode.AllocateResourceUnknown
             },
