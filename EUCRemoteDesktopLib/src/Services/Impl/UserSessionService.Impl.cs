@@ -142,7 +142,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
                 metricException = ex;
                 // A WorkspacesClientException keeps its own code; every other exception maps to
                 // UnExpectedError. The same mapping is used in every method below.
-                var errorCode = ex is WorkspacesClientException clientException ? (ErrorCode)clientException.ErrorCode : ErrorCode.UnExpectedError;
+                var errorCode = ex is WorkspacesClientException clientException ? clientException.ErrorCode : ErrorCode.UnExpectedError;
                 var response = new AllocateResourceResult(errorCode, ex);
                 _logger.Error($"Error while calling PrepareSession({request}): (errorCode: {errorCode}, errorMessage: {ex.Message})");
                 return response;
@@ -234,7 +234,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
             catch (Exception ex)
             {
                 scope.SetException(ex);
-                var errorCode = ex is WorkspacesClientException clientException ? (ErrorCode)clientException.ErrorCode : ErrorCode.UnExpectedError;
+                var errorCode = ex is WorkspacesClientException clientException ? clientException.ErrorCode : ErrorCode.UnExpectedError;
                 var response = new LaunchUserSessionResult(errorCode, ex);
                 _logger.Error($"Error while calling LaunchUserSession({request}): (errorCode: {errorCode}, errorMessage: {ex.Message})");
                 return response;
@@ -263,7 +263,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
             catch (Exception ex)
             {
                 scope.SetException(ex);
-                var errorCode = ex is WorkspacesClientException clientException ? (ErrorCode)clientException.ErrorCode : ErrorCode.UnExpectedError;
+                var errorCode = ex is WorkspacesClientException clientException ? clientException.ErrorCode : ErrorCode.UnExpectedError;
                 var response = new DescribeUserSessionResult(errorCode, ex);
                 _logger.Error($"Error while calling DescribeUserSession({request}): (errorCode: {errorCode}, errorMessage: {ex.Message})");
                 return response;
@@ -292,7 +292,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
             catch (Exception ex)
             {
                 scope.SetException(ex);
-                var errorCode = ex is WorkspacesClientException clientException ? (ErrorCode)clientException.ErrorCode : ErrorCode.UnExpectedError;
+                var errorCode = ex is WorkspacesClientException clientException ? clientException.ErrorCode : ErrorCode.UnExpectedError;
                 var response = new GetSessionsResult(errorCode, ex);
                 _logger.Error($"Error while calling GetSessions({request}): (errorCode: {errorCode}, errorMessage: {ex.Message})");
                 return response;
@@ -321,7 +321,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
             catch (Exception ex)
             {
                 scope.SetException(ex);
-                var errorCode = ex is WorkspacesClientException clientException ? (ErrorCode)clientException.ErrorCode : ErrorCode.UnExpectedError;
+                var errorCode = ex is WorkspacesClientException clientException ? clientException.ErrorCode : ErrorCode.UnExpectedError;
                 var response = new EndSessionResult(errorCode, ex);
                 _logger.Error($"Error while calling EndSession({request}): (errorCode: {errorCode}, errorMessage: {ex.Message})");
                 return response;
@@ -373,7 +373,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
             {
                 scope.SetException(ex);
                 var errorCode = ex is WorkspacesClientException clientException
-                    ? (ErrorCode)clientException.ErrorCode
+                    ? clientException.ErrorCode
                     : ErrorCode.UnExpectedError;
                 var response = new GetHeartbeatInfoResult(errorCode, ex);
 
@@ -412,7 +412,7 @@ namespace EUCRemoteDesktopLib.Services.Impl
             {
                 scope.SetException(ex);
                 var errorCode = ex is WorkspacesClientException clientException
-                    ? (ErrorCode)clientException.ErrorCode
+                    ? clientException.ErrorCode
                     : ErrorCode.UnExpectedError;
                 var response = new ReportHeartbeatResult(errorCode, ex);
 
