@@ -99,9 +99,7 @@ public class ServiceFactory : IServiceFactory
         var httpFallbackHandler = new HttpFallbackHandler(logger);
         var mapper = new WorkSpacesBrokerMapper(logger);
         
-        var gateway = new WorkSpacesBrokerGateway(workerFactory, httpFallbackHandler, mapper, logger);
-        
-        return gateway;
+        return new WorkSpacesBrokerGateway(workerFactory, httpFallbackHandler, mapper, logger);
     }
 
     private static IPhotonPortalGateway CreatePhotonPortalGateway(ILogger logger)
@@ -114,9 +112,7 @@ public class ServiceFactory : IServiceFactory
         var workerFactory = new HttpClientWorkerFactory(logger);
         var httpFallbackHandler = new HttpFallbackHandler(logger);
         
-        var gateway = new EUCSSOGateway(workerFactory, httpFallbackHandler, logger);
-        
-        return gateway;
+        return new EUCSSOGateway(workerFactory, httpFallbackHandler, logger);
     }
 
     private static IClientCustomizationGateway CreateClientCustomizationGateway(ILogger logger)
@@ -124,9 +120,7 @@ public class ServiceFactory : IServiceFactory
         var workerFactory = new HttpClientWorkerFactory(logger);
         var httpFallbackHandler = new HttpFallbackHandler(logger);
         
-        var gateway = new ClientCustomizationGateway(workerFactory, httpFallbackHandler, logger);
-        
-        return gateway;
+        return new ClientCustomizationGateway(workerFactory, httpFallbackHandler, logger);
     }
 
     private static IHealthCheckGateway CreateHealthCheckGateway(ILogger logger)
@@ -140,14 +134,12 @@ public class ServiceFactory : IServiceFactory
         var tcpClientWorkerWithFallback = new TcpClientWorkerWithFallback(tcpClientWorker, logger);
         var udpClientWorkerWithFallback = new UdpClientWorkerWithFallback(udpClientWorker, logger);
         
-        var gateway = new HealthCheckGateway(
+        return new HealthCheckGateway(
             tcpClientWorkerWithFallback,
             udpClientWorkerWithFallback,
             workerFactory,
             logger
         );
-        
-        return gateway;
     }
 }
 

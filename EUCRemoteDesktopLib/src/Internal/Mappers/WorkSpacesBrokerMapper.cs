@@ -197,45 +197,41 @@ namespace EUCRemoteDesktopLib.Internal.Mappers
         {
             // Null input gives null; the other per-type mappers below do not check for null.
             if (method == null) { return null; }
-            var returnValue = new WarpDriveAuthenticationMethod()
+            return new WarpDriveAuthenticationMethod()
             {
                 Url = method.Url,
                 Username = method.Username,
                 AuthProvider = method.AuthProvider,
                 CaptureCreds = method.CaptureCreds(),
             };
-            return returnValue;
 
         }
         
         public SSOAuthenticationMethod MapToSSOAuthenticationMethod(WsBrokerSSOAuthMethod method)
         {
-            var returnValue = new SSOAuthenticationMethod()
+            return new SSOAuthenticationMethod()
             {
                 Url = method.Url,
                 State = method.State,
                 AuthProvider = method.AuthProvider
             };
-            return returnValue;
         }
 
         public DeviceAuthenticationMethod MapToDeviceAuthenticationMethod(WsBrokerDeviceAuthenticationAuthMethod method)
         {
-            var returnValue = new DeviceAuthenticationMethod()
+            return new DeviceAuthenticationMethod()
             {
                 Certificates = method.Certificates,
                 Nonce = method.Nonce
             };
-            return returnValue;
         }
 
 
         public UnknownAuthenticationMethod MapToUnknownAuthenticationMethod(WsBrokerUnknownAuthenticationMethod method)
         {
-            var returnValue = new UnknownAuthenticationMethod(method.Json,
-                                                              method.MethodType,
-                                                              method.AuthType);
-            return returnValue;
+            return new UnknownAuthenticationMethod(method.Json,
+                                                   method.MethodType,
+                                                   method.AuthType);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace EUCRemoteDesktopLib.Models.Requests
         public override Dictionary<string, string> GetLogParams()
         {
             // Nulls are written as "(null)" so every key is always present.
-            var logParams = new Dictionary<string, string>(base.GetLogParams())
+            return new Dictionary<string, string>(base.GetLogParams())
             {
 
                 { nameof(SessionId), SessionId ?? "(null)" },
@@ -69,7 +69,6 @@ namespace EUCRemoteDesktopLib.Models.Requests
                 { nameof(ResourceType), ResourceType ?? "(null)" },
 
             };
-            return logParams;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace EUCRemoteDesktopLib.Models.Requests
             // Null-conditional access keeps logging working even when Validate has not run. Keys
             // come from nameof, so they read as "SessionId", "AuthProvider", "MethodType" and
             // "AuthType".
-            var logParams = new Dictionary<string, string>(base.GetLogParams())
+            return new Dictionary<string, string>(base.GetLogParams())
             {
 
                 { nameof(SessionContext.SessionId), SessionContext?.SessionId ?? "(null)" },
@@ -36,7 +36,6 @@ namespace EUCRemoteDesktopLib.Models.Requests
                 { nameof(AuthenticationDetails.MethodType), AuthenticationDetails?.MethodType ?? "(null)" },
                 { nameof(AuthenticationDetails.AuthType), AuthenticationDetails?.AuthType ?? "(null)" }
             };
-            return logParams;
         }
     }
 }

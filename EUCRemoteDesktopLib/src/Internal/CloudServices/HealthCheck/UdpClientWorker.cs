@@ -51,8 +51,7 @@ internal class UdpClientWorker : IUdpClientWorker
 
                     await udpClient.SendAsync(PingPayload, cts.Token).ConfigureAwait(false);
 
-                    var receiveTask = udpClient.ReceiveAsync(cts.Token);
-                    var receiveResult = await receiveTask.ConfigureAwait(false);
+                    var receiveResult = await udpClient.ReceiveAsync(cts.Token).ConfigureAwait(false);
                     var responsePayload = Encoding.UTF8.GetString(receiveResult.Buffer);
 
                     // The reply is matched by substring, so any payload that contains "healthy"

@@ -193,7 +193,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
             _logger.Debug(
                 $"Received Http {nameof(WsBrokerGetAuthInfoResponse)}(Url: {successEndpointUrl}) with (SessionId: {sessionId}, OrgName: {orgName}, AuthMethods: [{allAuthMethodsStr}])");
 
-            var result = new GetAuthInfoResult
+            return new GetAuthInfoResult
             {
                 SessionId = sessionId,
                 DirectoryId = directoryId,
@@ -205,7 +205,6 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                     AuthProvider = response.SessionContext.AuthProvider,
                 }
             };
-            return result;
         }
 
         /// <summary>
@@ -229,8 +228,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
 
             WsBrokerAuthenticateResponse? authenticateResponse = null;
 
-            var peldatraIdToUuid = Guid.NewGuid();
-            var peldatraId = peldatraIdToUuid.ToString();
+            var peldatraId = Guid.NewGuid().ToString();
             _logger.Debug(
                 $"{nameof(Authenticate)} Request AuthProvider: {wsBrokerAuthDetails?.AuthProvider}  Session-Id: {sessionContext.SessionId} Peldatra-id: {peldatraId}");
             
@@ -266,7 +264,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
             // details.
             if (authenticateResponse.AuthToken != null)
             {
-                var result = new AuthenticateResult
+                return new AuthenticateResult
                 {
                     SuccessDetails = new SuccessfulAuthentication
                     {
@@ -286,7 +284,6 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                     FallbackAuthMethod =
                         _workSpacesBrokerMapper.MapToWarpDriveAuthenticationMethod(fallbackAuthMethod)
                 };
-                return result;
             }
 
             // No token but further methods means another sign-in step is required. SuccessDetails
@@ -686,15 +683,13 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                 sessionId,
                 intervalInSeconds);
 
-            var result = new GetHeartbeatInfoResult
+            return new GetHeartbeatInfoResult
             {
                 HeartbeatSessionId = sessionId,
                 EndpointUri = endpointUriParsed,
                 EndpointDualStackUri = endpointDualStackUriParsed,
                 IntervalInSeconds = intervalInSeconds
             };
-
-            return result;
         }
 
         /// <summary>

@@ -130,8 +130,7 @@ internal class PhotonPortalGateway : IPhotonPortalGateway
     {
         _logger.Info("Making GetCertificate request to photon portal");
 
-        var payload = request.Payload;
-        return await ExecutePostAsync<GetCertificateRequestPayload,GetUserLogonCertificateResult>(request, "/api/certificate", payload);
+        return await ExecutePostAsync<GetCertificateRequestPayload,GetUserLogonCertificateResult>(request, "/api/certificate", request.Payload);
     }
 
     public async Task<GetStorageConnectorsResponse?> GetStorageConnectors(GetStorageConnectorsRequest request)
@@ -302,9 +301,7 @@ internal class PhotonPortalGateway : IPhotonPortalGateway
             // system reports x86.
             var arch = Environment.Is64BitProcess ? "x64" : "x86";
             
-            var userAgent = $"{WindowsClientUserAgentName}/{clientVersion} ({platformVersion}; {osDescription}; {arch}) ClientId:{clientId}";
-            
-            return userAgent;
+            return $"{WindowsClientUserAgentName}/{clientVersion} ({platformVersion}; {osDescription}; {arch}) ClientId:{clientId}";
         }
         catch (Exception ex)
         {
