@@ -27,7 +27,7 @@ internal class HttpClientWorkerWithFallback : IHttpClientWorkerWithFallback
     public async Task<HttpResponseMessage> GetResponse(List<GenericEndpoint> endpoints,
         IDictionary<string, string> query,
         OnComplete onComplete, IDictionary<string, string> requestHeaders = null,
-        List<WebCookie> cookies = null, uint timeoutInMilliSeconds = 10000, CancellationToken cancellationToken = default)
+        List<WebCookie> cookies = null, uint timeoutInMilliSeconds = IHttpClientWorker.ApiDefaultTimeoutInMilliSeconds, CancellationToken cancellationToken = default)
     {
         HttpResponseMessage result = null;
         // The lambda writes into the captured result, so the value returned is the one from the
@@ -46,7 +46,7 @@ internal class HttpClientWorkerWithFallback : IHttpClientWorkerWithFallback
         List<GenericEndpoint> endpoints,
         IDictionary<string, string> query,
         OnComplete onComplete, IDictionary<string, string> requestHeaders = null,
-        List<WebCookie> cookies = null, uint timeoutInMilliSeconds = 10000, CancellationToken cancellationToken = default)
+        List<WebCookie> cookies = null, uint timeoutInMilliSeconds = IHttpClientWorker.ApiDefaultTimeoutInMilliSeconds, CancellationToken cancellationToken = default)
         where TResponse : class
     {
         TResponse result = default;
@@ -76,7 +76,7 @@ internal class HttpClientWorkerWithFallback : IHttpClientWorkerWithFallback
 
     public async Task<TResponse> Post<TRequest, TResponse>(List<GenericEndpoint> endpoints,
         TRequest request, OnComplete onComplete, IDictionary<string, string> requestHeaders = null,
-        List<WebCookie> cookies = null, uint timeoutInMilliSeconds = 10000,
+        List<WebCookie> cookies = null, uint timeoutInMilliSeconds = IHttpClientWorker.ApiDefaultTimeoutInMilliSeconds,
         CancellationToken cancellationToken = default)
         where TResponse : class
         where TRequest : class
@@ -92,7 +92,7 @@ internal class HttpClientWorkerWithFallback : IHttpClientWorkerWithFallback
 
     public async Task<TResponse> Delete<TResponse>(List<GenericEndpoint> endpoints,
         OnComplete onComplete, IDictionary<string, string> requestHeaders = null,
-        List<WebCookie> cookies = null, object requestObject = null, uint timeoutInMilliSeconds = 10000,
+        List<WebCookie> cookies = null, object requestObject = null, uint timeoutInMilliSeconds = IHttpClientWorker.ApiDefaultTimeoutInMilliSeconds,
         CancellationToken cancellationToken = default)
         where TResponse : class
     {
@@ -107,7 +107,7 @@ internal class HttpClientWorkerWithFallback : IHttpClientWorkerWithFallback
 
     public async Task<HttpResponseMessage> Send(HttpMethod method, List<GenericEndpoint> endpoints, 
         OnComplete onComplete, IDictionary<string, string> requestHeaders = null,
-        List<WebCookie> cookies = null, object requestObject = null, uint timeoutInMilliSeconds = 10000,
+        List<WebCookie> cookies = null, object requestObject = null, uint timeoutInMilliSeconds = IHttpClientWorker.ApiDefaultTimeoutInMilliSeconds,
         CancellationToken cancellationToken = default)
     {
         HttpResponseMessage result = null;
@@ -122,7 +122,7 @@ internal class HttpClientWorkerWithFallback : IHttpClientWorkerWithFallback
     public async Task<HttpResponseMessage> PostLazy(
         List<GenericEndpoint> endpoints,
         string requestString, OnComplete onComplete, IDictionary<string, string> requestHeaders = null, List<WebCookie> cookies = null,
-        uint timeoutInMilliSeconds = 10000, CancellationToken cancellationToken = default)
+        uint timeoutInMilliSeconds = IHttpClientWorker.ApiDefaultTimeoutInMilliSeconds, CancellationToken cancellationToken = default)
     {
         HttpResponseMessage result = null;
         await OperateWithFallback(endpoints, async (endpoint) => 
