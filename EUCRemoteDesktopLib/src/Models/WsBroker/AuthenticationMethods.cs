@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using EUCRemoteDesktopLib.Internal.Entities;
 
 namespace EUCRemoteDesktopLib.Models.WsBroker
 {
@@ -51,7 +52,7 @@ namespace EUCRemoteDesktopLib.Models.WsBroker
         /// <summary>
         /// Under an ascending sort by Priority, as in GetAuthProvider, this sorts after SSO (3).
         /// </summary>
-        public override int Priority => 4;
+        public override int Priority => WsBrokerConstants.WarpDriveAuthenticationPriority;
         /// <summary>
         /// Defaults to true, so the entered username and password are captured unless this is
         /// turned off.
@@ -81,7 +82,7 @@ namespace EUCRemoteDesktopLib.Models.WsBroker
         /// <summary>
         /// Sorts ahead of WarpDrive (4) when methods are ordered by ascending Priority.
         /// </summary>
-        public override int Priority => 3;
+        public override int Priority => WsBrokerConstants.SSOAuthenticationPriority;
     }
 
     /// <summary>
@@ -105,7 +106,7 @@ namespace EUCRemoteDesktopLib.Models.WsBroker
         /// <summary>
         /// Lowest value, so it comes first in any ascending Priority sort.
         /// </summary>
-        public override int Priority => 0;
+        public override int Priority => WsBrokerConstants.DeviceAuthenticationPriority;
         public List<string> Certificates { get; set; } = new List<string>();
     }
 
@@ -124,7 +125,7 @@ namespace EUCRemoteDesktopLib.Models.WsBroker
         /// <summary>
         /// Sorts between the user reconnect token (1) and SSO (3).
         /// </summary>
-        public override int Priority => 2;
+        public override int Priority => WsBrokerConstants.ReauthenticateAuthenticationPriority;
     }
 
     /// <summary>
@@ -154,7 +155,7 @@ namespace EUCRemoteDesktopLib.Models.WsBroker
         /// <summary>
         /// Sorts after the device method (0) and before reauthenticate (2).
         /// </summary>
-        public override int Priority => 1;
+        public override int Priority => WsBrokerConstants.ReconnectAuthenticationPriority;
     }
 
     /// <summary>
