@@ -197,30 +197,30 @@ internal class PhotonPortalGateway : IPhotonPortalGateway
         }
          // Combining a base with a rooted path keeps only the scheme and host of the endpoint, so
          // any path on the first endpoint URL is dropped.
-         var uri2 = new Uri(uri, assignmentsRoute);
+         var assignmentsUri = new Uri(uri, assignmentsRoute);
 
-        var response = await httpClient.GetResponse(uri2, query: null, requestHeaders: headers, cookies: request.Cookies);
+        var response = await httpClient.GetResponse(assignmentsUri, query: null, requestHeaders: headers, cookies: request.Cookies);
         try
         {
             // A non-success status throws here, but the finally block still disposes the response.
             response.EnsureSuccessStatusCode();
             string content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
-            GetUserPoolAssignmentsResult response1 = new GetUserPoolAssignmentsResult();
+            GetUserPoolAssignmentsResult assignmentsResult = new GetUserPoolAssignmentsResult();
             // Assignments are parsed only when no stack name was sent; with a stack name the
             // result keeps its default assignment list and only the cookies are filled in.
             if (string.IsNullOrEmpty(request.StackName) && !string.IsNullOrEmpty(content))
             {
-                response1.Assignments = JsonConvert.Deserialize<List<UserPoolAssignment>>(content) ?? new List<UserPoolAssignment>();
+                assignmentsResult.Assignments = JsonConvert.Deserialize<List<UserPoolAssignment>>(content) ?? new List<UserPoolAssignment>();
             }
             // Cookies are read for the endpoint root, not the assignments route, so cookies set on
             // the base URI by this call are returned to the caller.
-            response1.Cookies = httpClient.GetCookies(uri);
+            assignmentsResult.Cookies = httpClient.GetCookies(uri);
             // Counts both lists, so the default assignments and the cookie collection must never
             // be null.
-            _logger.Info($"GetUserPoolAssignments: {response1.Assignments.Count} assignment(s), {response1.Cookies.Count} cookie(s)");
+            _logger.Info($"GetUserPoolAssignments: {assignmentsResult.Assignments.Count} assignment(s), {assignmentsResult.Cookies.Count} cookie(s)");
 
-            return response1;
+            return assignmentsResult;
         }
         finally
         {
