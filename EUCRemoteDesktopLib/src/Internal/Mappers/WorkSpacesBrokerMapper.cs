@@ -44,9 +44,9 @@ namespace EUCRemoteDesktopLib.Internal.Mappers
                 return MapToWsBrokerReauthenticateAuthDetails(reauthenticateAuthenticationDetails);
             }
 
-            if (dto is ReconnectAuthenticationDetails reauthenticationConnectAuthenticationDetails)
+            if (dto is ReconnectAuthenticationDetails reconnectAuthenticationDetails)
             {
-                return MapToWsBrokerReconnectAuthDetails(reauthenticationConnectAuthenticationDetails);
+                return MapToWsBrokerReconnectAuthDetails(reconnectAuthenticationDetails);
             }
 
             if (dto is WarpDriveAuthenticationDetails warpDriveAuthenticationDetails)
