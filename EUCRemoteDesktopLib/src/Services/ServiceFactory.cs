@@ -54,9 +54,9 @@ public class ServiceFactory : IServiceFactory
         var actualLogger = logger ?? LogManager.GetNullLogger();
         var wsBrokerGateway = CreateWorkSpacesBrokerGateway(actualLogger);
         var photonPortalGateway = CreatePhotonPortalGateway(actualLogger);
-        var eucsSSOGateway = CreateEUCSSOGateway(actualLogger);
+        var eucSsoGateway = CreateEUCSSOGateway(actualLogger);
 
-        return new UserSessionServiceImpl(wsBrokerGateway, photonPortalGateway, eucsSSOGateway, actualLogger, _metrics);
+        return new UserSessionServiceImpl(wsBrokerGateway, photonPortalGateway, eucSsoGateway, actualLogger, _metrics);
     }
 
     public CustomizationService CreateCustomizationService(ILogger? logger = null)
