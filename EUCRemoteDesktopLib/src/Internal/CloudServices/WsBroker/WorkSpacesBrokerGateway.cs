@@ -523,7 +523,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
             // The PENDING_RETRY check has to run before the SUCCESS_REDIRECT check below. A
             // pending response is a normal outcome that tells the caller to wait and call again,
             // and it would otherwise be rejected as a server failure.
-            if(ShouldRetryallocateResource(fullResponse, out retryTime))
+            if(ShouldRetryAllocateResource(fullResponse, out retryTime))
             {
                 return new AllocateResourceResult() { 
                     Response = new AllocateResourceResponse(retry: true, retryTime), 
@@ -555,7 +555,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
         /// <param name="retryTime">The wait time (in seconds) before attempting the retry, if reported by the server. Otherwise we default to a preset value.</param>
         /// <returns>True if resource allocation should be retried, otherwise false.</returns>
         /// <exception cref="NullReferenceException">Thrown when ActionResult is null.</exception>
-        private bool ShouldRetryallocateResource(WsBrokerAllocateResourceResponse response, out int retryTime)
+        private bool ShouldRetryAllocateResource(WsBrokerAllocateResourceResponse response, out int retryTime)
         {
             retryTime = 0;
             if (response.ActionResult == null)
