@@ -19,25 +19,25 @@ namespace EUCRemoteDesktopLib.Services
 
         Task<WorkspaceSelfServiceResult> Reboot(WorkspaceRebootRequest rebootRequest);
 
-        Task<WorkspaceSelfServiceResult> Rebuild(WorkspaceRebuildRequest rebootRequest);
+        Task<WorkspaceSelfServiceResult> Rebuild(WorkspaceRebuildRequest request);
 
-        Task<WorkspaceSelfServiceResult> SwitchRunningMode(WorkspaceSwitchRunningModeRequest rebootRequest);
+        Task<WorkspaceSelfServiceResult> SwitchRunningMode(WorkspaceSwitchRunningModeRequest request);
 
         /// <summary>
         /// Upgrade and downgrade take the same request type; the direction comes from which method
         /// is called.
         /// </summary>
-        Task<WorkspaceSelfServiceResult> UpgradeComputeType(WorkspaceChangeComputeTypeRequest rebootRequest);
+        Task<WorkspaceSelfServiceResult> UpgradeComputeType(WorkspaceChangeComputeTypeRequest request);
 
-        Task<WorkspaceSelfServiceResult> DowngradeComputeType(WorkspaceChangeComputeTypeRequest rebootRequest);
+        Task<WorkspaceSelfServiceResult> DowngradeComputeType(WorkspaceChangeComputeTypeRequest request);
 
         /// <summary>
         /// Root and user volume increases share one request type; the method chosen picks the
         /// volume.
         /// </summary>
-        Task<WorkspaceSelfServiceResult> IncreaseRootVolumeSize(WorkspaceIncreaseVolumeSizeRequest rebootRequest);
+        Task<WorkspaceSelfServiceResult> IncreaseRootVolumeSize(WorkspaceIncreaseVolumeSizeRequest request);
 
-        Task<WorkspaceSelfServiceResult> IncreaseUserVolumeSize(WorkspaceIncreaseVolumeSizeRequest rebootRequest);
+        Task<WorkspaceSelfServiceResult> IncreaseUserVolumeSize(WorkspaceIncreaseVolumeSizeRequest request);
 
     }
 
