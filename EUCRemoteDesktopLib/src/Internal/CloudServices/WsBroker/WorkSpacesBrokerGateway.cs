@@ -193,7 +193,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
             _logger.Debug(
                 $"Received Http {nameof(WsBrokerGetAuthInfoResponse)}(Url: {successEndpointUrl}) with (SessionId: {sessionId}, OrgName: {orgName}, AuthMethods: [{allAuthMethodsStr}])");
 
-            var result = new GetAuthInfoResult
+            return new GetAuthInfoResult
             {
                 SessionId = sessionId,
                 DirectoryId = directoryId,
@@ -205,7 +205,6 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                     AuthProvider = response.SessionContext.AuthProvider,
                 }
             };
-            return result;
         }
 
         /// <summary>
@@ -229,8 +228,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
 
             WsBrokerAuthenticateResponse? authenticateResponse = null;
 
-            var peldatraIdToUuid = Guid.NewGuid();
-            var peldatraId = peldatraIdToUuid.ToString();
+            var peldatraId = Guid.NewGuid().ToString();
             _logger.Debug(
                 $"{nameof(Authenticate)} Request AuthProvider: {wsBrokerAuthDetails?.AuthProvider}  Session-Id: {sessionContext.SessionId} Peldatra-id: {peldatraId}");
             
@@ -266,7 +264,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
             // details.
             if (authenticateResponse.AuthToken != null)
             {
-                var result = new AuthenticateResult
+                return new AuthenticateResult
                 {
                     SuccessDetails = new SuccessfulAuthentication
                     {
@@ -286,7 +284,6 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                     FallbackAuthMethod =
                         _workSpacesBrokerMapper.MapToWarpDriveAuthenticationMethod(fallbackAuthMethod)
                 };
-                return result;
             }
 
             // No token but further methods means another sign-in step is required. SuccessDetails
@@ -526,7 +523,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
             // The PENDING_RETRY check has to run before the SUCCESS_REDIRECT check below. A
             // pending response is a normal outcome that tells the caller to wait and call again,
             // and it would otherwise be rejected as a server failure.
-            if(ShouldRetryallocateResource(fullResponse, out retryTime))
+            if(ShouldRetryAllocateResource(fullResponse, out retryTime))
             {
                 return new AllocateResourceResult() { 
                     Response = new AllocateResourceResponse(retry: true, retryTime), 
@@ -558,7 +555,7 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
         /// <param name="retryTime">The wait time (in seconds) before attempting the retry, if reported by the server. Otherwise we default to a preset value.</param>
         /// <returns>True if resource allocation should be retried, otherwise false.</returns>
         /// <exception cref="NullReferenceException">Thrown when ActionResult is null.</exception>
-        private bool ShouldRetryallocateResource(WsBrokerAllocateResourceResponse response, out int retryTime)
+        private bool ShouldRetryAllocateResource(WsBrokerAllocateResourceResponse response, out int retryTime)
         {
             retryTime = 0;
             if (response.ActionResult == null)
@@ -686,15 +683,13 @@ namespace EUCRemoteDesktopLib.Internal.CloudServices.WsBroker
                 sessionId,
                 intervalInSeconds);
 
-            var result = new GetHeartbeatInfoResult
+            return new GetHeartbeatInfoResult
             {
                 HeartbeatSessionId = sessionId,
                 EndpointUri = endpointUriParsed,
                 EndpointDualStackUri = endpointDualStackUriParsed,
                 IntervalInSeconds = intervalInSeconds
             };
-
-            return result;
         }
 
         /// <summary>
