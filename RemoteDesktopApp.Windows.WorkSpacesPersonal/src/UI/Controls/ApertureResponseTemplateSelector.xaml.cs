@@ -7,7 +7,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Controls
 {
     /// <summary>
     /// Selects a <see cref="DataTemplate"/> for a <see cref="QuestionViewModel"/> based on the
-    /// runtime <see cref="Response"/> variant. Per FR-010, the question intake form renderer
+    /// runtime <see cref="Response"/> variant. The question intake form renderer
     /// dispatches every parser-supported <see cref="ResponseType"/> to a distinct visual
     /// element type — no fallback to a generic "unsupported" placeholder is permitted.
     /// </summary>
