@@ -77,7 +77,7 @@ public partial class AddWorkspaceViewModel : ObservableObject
         // through PropertyChangedEventManager rather than holding a strong
         // event reference so this VM is not kept alive by the singleton manager.
         PropertyChangedEventManager.AddHandler(
-            (INotifyPropertyChanged)_localization,
+            _localization,
             OnLocalizationChanged,
             string.Empty);
     }

@@ -79,7 +79,7 @@ public partial class ConnectionProgressViewModel : NavigationViewModelBase, IRec
         _connectionStatusText = _localization.GetString("CONNECTION_SETTING_UP");
         _messenger.Register<ConnectionStatusMessage>(this);
         PropertyChangedEventManager.AddHandler(
-            (INotifyPropertyChanged)_localization,
+            _localization,
             OnLocalizationChanged,
             string.Empty);
     }

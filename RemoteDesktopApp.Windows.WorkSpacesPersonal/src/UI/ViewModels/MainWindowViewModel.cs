@@ -2187,7 +2187,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
             {
                 IsPreferencesOpen     = false;
                 _preferencesWindow    = null;
-                ((IDisposable)vm)?.Dispose();
+                vm?.Dispose();
             };
 
             _preferencesWindow = win;

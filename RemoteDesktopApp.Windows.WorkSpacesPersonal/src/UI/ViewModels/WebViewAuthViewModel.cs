@@ -264,7 +264,7 @@ public partial class WebViewAuthViewModel : NavigationViewModelBase, IDisposable
         // Weak event handler so a language switch can never keep this VM alive
         // after it is replaced.
         PropertyChangedEventManager.AddHandler(
-            (INotifyPropertyChanged)_localization, OnLocalizationChanged, string.Empty);
+            _localization, OnLocalizationChanged, string.Empty);
     }
 
     private void OnLocalizationChanged(object sender, PropertyChangedEventArgs e)
@@ -719,7 +719,7 @@ public partial class WebViewAuthViewModel : NavigationViewModelBase, IDisposable
         // Set first so that a localization event racing with disposal does nothing.
         _disposed = true;
         PropertyChangedEventManager.RemoveHandler(
-            (INotifyPropertyChanged)_localization, OnLocalizationChanged, string.Empty);
+            _localization, OnLocalizationChanged, string.Empty);
         StopLoadingTimer();
 
         // StyleLoader may hold this client, so it must not be used after Dispose.

@@ -90,7 +90,7 @@ public partial class ConnectionsViewModel : ViewModelBase
         // singleton's lifetime to the ViewModel and avoids the heap leak that ViewModel
         // instance-per-settings-open would otherwise produce.
         System.ComponentModel.PropertyChangedEventManager.AddHandler(
-            (System.ComponentModel.INotifyPropertyChanged)_localization,
+            _localization,
             OnLocalizationChanged,
             string.Empty);
     }

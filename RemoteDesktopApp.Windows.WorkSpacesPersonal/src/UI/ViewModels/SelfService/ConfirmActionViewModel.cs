@@ -168,7 +168,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.SelfService
 
             // A weak event subscription is used so the singleton localization manager does not
             // keep this view model alive after the dialog closes.
-            PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)_localization, OnLocalizationChanged, string.Empty);
+            PropertyChangedEventManager.AddHandler(_localization, OnLocalizationChanged, string.Empty);
         }
 
         private void OnLocalizationChanged(object? sender, PropertyChangedEventArgs e)
