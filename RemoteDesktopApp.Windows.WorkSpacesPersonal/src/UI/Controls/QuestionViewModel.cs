@@ -336,8 +336,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Controls
 
         private void AddOption(string label, string value, bool isRadio)
         {
-            var toggle = new OptionToggleViewModel(label, value, isRadio, this);
-            Options.Add(toggle);
+            Options.Add(new OptionToggleViewModel(label, value, isRadio, this));
         }
 
         internal void OnOptionToggled(OptionToggleViewModel toggled, bool isRadio)

@@ -74,10 +74,9 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
             // Cleared before computing the status, so a later Started message can switch the
             // indicator back to in progress.
             _holdInProgress = false;
-            var result = message.Result;
             // Brush and text are computed on the receiving thread; only the property assignments
             // go through the dispatcher.
-            var (brush, tooltip) = ComputeStatus(result);
+            var (brush, tooltip) = ComputeStatus(message.Result);
 
             DispatchToUi(() =>
             {

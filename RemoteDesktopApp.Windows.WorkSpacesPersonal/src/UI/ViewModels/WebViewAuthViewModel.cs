@@ -645,12 +645,10 @@ public partial class WebViewAuthViewModel : NavigationViewModelBase, IDisposable
             // and hide the "Not you?" button.
             if (_usernameIsReadonly)
             {
-                string readonlyScript = WebViewScriptInjector.BuildUsernameReadonlyScript();
-                scripts.Add(readonlyScript);
+                scripts.Add(WebViewScriptInjector.BuildUsernameReadonlyScript());
                 _logger.Info("[WebViewAuth] Queued username readonly injection (broker-supplied identity)");
 
-                string notYouHiddenScript = WebViewScriptInjector.BuildNotYouButtonHiddenScript();
-                scripts.Add(notYouHiddenScript);
+                scripts.Add(WebViewScriptInjector.BuildNotYouButtonHiddenScript());
                 _logger.Info("[WebViewAuth] Queued not-you button hide injection (broker-supplied identity)");
             }
             // Cleared after queuing so that a reload does not refill the field or reapply the
@@ -946,8 +944,7 @@ public partial class WebViewAuthViewModel : NavigationViewModelBase, IDisposable
             // Check if the login UI has rendered
             if (HasPageFullyLoaded(html))
             {
-                long elapsedMs = localStopwatch.ElapsedMilliseconds;
-                EmitPageLoadSuccess(elapsedMs);
+                EmitPageLoadSuccess(localStopwatch.ElapsedMilliseconds);
                 return;
             }
         }

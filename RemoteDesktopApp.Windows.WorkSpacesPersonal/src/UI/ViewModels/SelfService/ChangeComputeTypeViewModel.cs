@@ -315,8 +315,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels.SelfService
 
             // Strings with no '-' are returned whole, e.g. "STANDARD" gives "STANDARD". With
             // "PERFORMANCE-GRITTY" only "PERFORMANCE" is kept.
-            var splitValues = computeTypeFullString.Split('-');
-            return splitValues[0];
+            return computeTypeFullString.Split('-')[0];
         }
 
         /// <summary>

@@ -95,10 +95,9 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Views.Preferences
                 // (e.g. user switched from High Contrast Black to High Contrast White, both of
                 // which report IsHighContrast=true). Without this, the window would keep the
                 // colors it was associated with at open time.
-                bool isInHC = currentHC;
                 // Colour changes only count while in HC; outside HC the surface colours are fixed
                 // per theme, so a system colour change has nothing to re-apply.
-                bool hcColorChanged = isInHC
+                bool hcColorChanged = currentHC
                     && (currentHcWindowColor != _lastKnownHcWindowColor
                         || currentHcWindowTextColor != _lastKnownHcWindowTextColor);
 
