@@ -7,6 +7,7 @@ using CommunityToolkit.Mvvm.Input;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore.Entities;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Constants;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Localization;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
@@ -23,7 +24,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels;
 /// </summary>
 public partial class AddWorkspaceViewModel : ObservableObject
 {
-    private const int MaxSavedWorkspaces = 50;
+    private const int MaxSavedWorkspaces = ApplicationConstants.MaxSavedRegistrations;
 
     private readonly IRegistrationStore _store;
     private readonly IRegistrationValidator _validator;

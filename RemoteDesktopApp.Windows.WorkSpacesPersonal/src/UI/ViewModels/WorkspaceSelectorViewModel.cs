@@ -10,6 +10,7 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices.RegistrationStore.Entities;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Constants;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Telemetry;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Dialogs;
@@ -212,12 +213,12 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
             // The count is read from the store, not from Workspaces, so the band reflects the
             // store even if a reload fails partway.
             int count = _store.GetRegistrationList().Count;
-            int max = 50;
+            int max = ApplicationConstants.MaxSavedRegistrations;
             // The counter appears from 47 registrations on, three below the cap of 50. For
             // example, 48 shows the counter text with 48 and 50, and 50 also sets the at-cap
             // message. The counter band stays visible at the cap; IsCounterOnlyVisible is what
             // hides it there.
-            if (count >= 47)
+            if (count >= ApplicationConstants.SavedRegistrationsCounterThreshold)
             {
                 CounterText = FormatCounterText(count, max);
                 IsCounterVisible = true;
