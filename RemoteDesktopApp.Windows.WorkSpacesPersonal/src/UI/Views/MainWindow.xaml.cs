@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Constants;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Mvvm;
 
 namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.Views;
@@ -57,8 +58,8 @@ public partial class MainWindow : Window, INavigationWindow
         var workArea = SystemParameters.WorkArea;
 
         // Clamp window size so it never exceeds the current monitor's work area
-        var clampedWidth  = Math.Min(880, workArea.Width);
-        var clampedHeight = Math.Min(740, workArea.Height);
+        var clampedWidth  = Math.Min(ApplicationConstants.MainWindowDesignWidth, workArea.Width);
+        var clampedHeight = Math.Min(ApplicationConstants.MainWindowDesignHeight, workArea.Height);
 
         // A tolerance of 1 avoids resizing over sub-pixel differences; e.g. on a 1366x728 work
         // area the height becomes 728 and the window is re-centred.
