@@ -2046,24 +2046,24 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.UI.ViewModels
                 _apertureClient,
                 _feedbackService,
                 _feedbackContextProvider);
-            var source = new FeedbackPopupWindow(vm);
+            var popup = new FeedbackPopupWindow(vm);
 
             if (_navigationWindow is Window owner)
             {
-                source.Owner = owner;
-                source.EnableCenterOnOwner();
+                popup.Owner = owner;
+                popup.EnableCenterOnOwner();
             }
 
             // Clears the reference and returns focus to the main window when the popup closes.
-            source.Closed += (_, _) =>
+            popup.Closed += (_, _) =>
             {
                 _feedbackPopup = null;
                 // Reactivate the main window after the popup closes.
                 (_navigationWindow as Window)?.Activate();
             };
-            _feedbackPopup = source;
-            SharedWindowTracker.Instance.Register<FeedbackPopupWindow>(source);
-            source.Show();
+            _feedbackPopup = popup;
+            SharedWindowTracker.Instance.Register<FeedbackPopupWindow>(popup);
+            popup.Show();
         }
 
         [RelayCommand]
