@@ -136,7 +136,7 @@ public static class AppBootstrap
             var appLogger = sp.GetRequiredService<Amazon.CalmeNix.ILogger>();
             var dcvLogger = TelemetryHelper.GetDcvLogger();
             var cmd = sp.GetRequiredService<CommandLineOptions>();
-            var d = sp.GetRequiredService<IDeviceIdentity>();
+            var deviceIdentity = sp.GetRequiredService<IDeviceIdentity>();
             var serviceFactory = sp.GetRequiredService<EUCRemoteDesktopLib.Services.IServiceFactory>();
             var historyStore = sp.GetRequiredService<SessionHistoryStore>();
             return new DcvSessionLauncher(
@@ -154,11 +154,11 @@ public static class AppBootstrap
                     regionKey,
                     sp.GetRequiredService<IMetricsSink>(),
                     sp.GetRequiredService<ISettingsService>()),
-                serviceFactory.CreateWorkspaceSelfService(appLogger, d, historyStore),
+                serviceFactory.CreateWorkspaceSelfService(appLogger, deviceIdentity, historyStore),
                 sp.GetRequiredService<IEndpointBuilder>(),
                 serviceFactory,
                 sp.GetRequiredService<ILocalizationManager>(),
-                d,
+                deviceIdentity,
                 sp.GetRequiredService<IApertureClient>(),
                 sp.GetRequiredService<IFeedbackService>(),
                 sp.GetRequiredService<IRegistrationStore>(),

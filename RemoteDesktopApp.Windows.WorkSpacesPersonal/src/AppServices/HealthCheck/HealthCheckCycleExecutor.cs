@@ -297,11 +297,11 @@ internal sealed class HealthCheckCycleExecutor : IHealthCheckCycleExecutor
                 Port = HealthCheckPort,
                 TimeoutMillis = 5000,
             };
-            var lsmResult = await _healthCheckService.CheckUdpConnectivity(request).WaitAsync(ct).ConfigureAwait(false);
-            var result = MapResult(lsmResult);
+            var udpResult = await _healthCheckService.CheckUdpConnectivity(request).WaitAsync(ct).ConfigureAwait(false);
+            var result = MapResult(udpResult);
             // The round-trip time is reported as 0 whenever UDP is not healthy, so a 0 in results
             // and progress messages means "no measurement" as well as any genuinely instant reply.
-            var rtt = result.IsHealthy ? lsmResult.RoundTripTimeMillis : 0;
+            var rtt = result.IsHealthy ? udpResult.RoundTripTimeMillis : 0;
             return (result, rtt);
         }
         catch (OperationCanceledException) { throw; }
