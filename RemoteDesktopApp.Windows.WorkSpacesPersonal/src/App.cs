@@ -276,7 +276,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal
                 }
             });
 
-            var metricsHelper = _serviceProvider.GetRequiredService<Telemetry.MetricsSessionState>();
+            var metricsSessionState = _serviceProvider.GetRequiredService<Telemetry.MetricsSessionState>();
 
             // Determine current region for metrics
             var regRepo = _serviceProvider.GetRequiredService<IRegistrationStore>();
@@ -286,11 +286,11 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal
                 && Regions.All.TryGetValue(currentReg.RegionKey, out var reg))
             {
                 appRegion = reg;
-                metricsHelper.Region = $"{reg.Realm}.{reg.EndpointRegion}";
+                metricsSessionState.Region = $"{reg.Realm}.{reg.EndpointRegion}";
             }
             else
             {
-                metricsHelper.Region = $"{appRegion.Realm}.{appRegion.EndpointRegion}";
+                metricsSessionState.Region = $"{appRegion.Realm}.{appRegion.EndpointRegion}";
             }
 
             // Record Application.Launch metric immediately (before any async/exit paths).

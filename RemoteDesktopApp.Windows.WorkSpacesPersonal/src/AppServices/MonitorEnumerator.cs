@@ -128,18 +128,18 @@ public class MonitorEnumerator : IMonitorEnumerator
 
         // Clamp scale so the widest monitor's rendered box stays within
         // MinBoxWidth (70px) and MaxBoxWidth (110px).
-        var maxPrimaryWidth = rawScreens.Max(s => (double)s.Bounds.Width);
+        var maxMonitorWidth = rawScreens.Max(s => (double)s.Bounds.Width);
         // This clamp overrides the fit-to-canvas scale, so a wide multi-monitor layout can
         // overflow 400x250. In the example 1920 * 0.104 = 200 is above 110, so scale becomes
         // 110/1920, about 0.0573, and the total is about 220 px wide.
-        var boxWidth = maxPrimaryWidth * scale;
+        var boxWidth = maxMonitorWidth * scale;
         if (boxWidth > MaxBoxWidth)
         {
-            scale = MaxBoxWidth / maxPrimaryWidth;
+            scale = MaxBoxWidth / maxMonitorWidth;
         }
         else if (boxWidth < MinBoxWidth)
         {
-            scale = MinBoxWidth / maxPrimaryWidth;
+            scale = MinBoxWidth / maxMonitorWidth;
         }
 
         // -- Windows Display Numbering ----------------------------------------

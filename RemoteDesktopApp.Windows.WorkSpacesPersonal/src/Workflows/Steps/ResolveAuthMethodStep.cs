@@ -55,19 +55,19 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
             }
 
             // Pick the highest-priority method, skipping reconnect-only methods
-            var actionableMethod = authInfoResult.NextAuthenticationMethods
+            var actionableMethods = authInfoResult.NextAuthenticationMethods
                 .Where(m => m is not ReconnectAuthenticationMethod)
                 .OrderBy(m => m.Priority)
                 .ToList();
 
-            if (actionableMethod.Count == 0)
+            if (actionableMethods.Count == 0)
             {
                 _logger.Info("[ResolveAuthMethod] Only ReconnectAuthenticationMethod returned — no actionable methods");
                 context.Set("LastError", "No supported authentication methods available");
                 return Task.FromResult(StepResult.Failure("Failed"));
             }
 
-            var selectedMethod = actionableMethod.First();
+            var selectedMethod = actionableMethods.First();
             // Set before the type check, so a failing run still leaves the unsupported method in
             // the context.
             context.Set("SelectedAuthMethod", selectedMethod);
