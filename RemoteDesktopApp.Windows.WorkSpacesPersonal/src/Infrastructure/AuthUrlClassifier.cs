@@ -139,8 +139,7 @@ public static class AuthUrlClassifier
 
         try
         {
-            var uri = new Uri(url);
-            return uri.Host;
+            return new Uri(url).Host;
         }
         catch
         {

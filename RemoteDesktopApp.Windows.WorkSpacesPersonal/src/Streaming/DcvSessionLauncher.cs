@@ -881,8 +881,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
             if (dcvResponse.AuthBlob != null)
             {
                 _logger.Info("[DcvSessionLauncher] Using AllocateResource AuthBlob (LoginType={LoginType})", dcvResponse.LoginType);
-                var json = dcvResponse.AuthBlob;
-                return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(json));
+                return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(dcvResponse.AuthBlob));
             }
 
             var authBlob = authenticateResult.SuccessDetails?.AuthBlob;

@@ -383,15 +383,13 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
 
             var clientVersion = ConfigurationManager.AppSettings["ProductVersion"] ?? "0.0.0";
 
-            var request = new GetHeartbeatInfoRequest
+            return new GetHeartbeatInfoRequest
             {
                 SessionContext = _sessionContext,
                 ClientVersion = clientVersion,
                 EndpointUrls = brokerEndpoints,
                 ProxySettings = _settingsService?.GetConnectionSettings() ?? ProxySettings.SystemProxy
             };
-
-            return request;
         }
 
         /// <summary>
@@ -420,7 +418,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
         /// </summary>
         private ReportHeartbeatRequest BuildReportHeartbeatRequest()
         {
-            var request = new ReportHeartbeatRequest
+            return new ReportHeartbeatRequest
             {
                 HeartbeatSessionId = _heartbeatSessionId,
                 SessionToken = Volatile.Read(ref _sessionToken),
@@ -428,8 +426,6 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
                 ProxySettings = _proxySettings ?? ProxySettings.SystemProxy,
                 ClientVersion = _clientVersion ?? "0.0.0"
             };
-
-            return request;
         }
 
         /// <summary>

@@ -169,9 +169,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
             // This is the last point at which cancellation is checked; the Authenticate call is
             // not given the token and runs to completion.
             ct.ThrowIfCancellationRequested();
-            var result = await authenticationService.Authenticate(request).ConfigureAwait(false);
-
-            return result;
+            return await authenticationService.Authenticate(request).ConfigureAwait(false);
         }
 
         /// <summary>

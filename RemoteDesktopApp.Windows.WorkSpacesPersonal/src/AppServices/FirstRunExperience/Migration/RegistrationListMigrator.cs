@@ -172,7 +172,7 @@ public class RegistrationListMigrator : IRegistrationListMigrator
             rows[i].Color = WorkspacePalette.Pick(i);
         }
 
-        var envelope = new RegistrationListEnvelope
+        return new RegistrationListEnvelope
         {
             SchemaVersion = 1,
             DefaultRegistrationCode = classicSettings?.CurrentRegistration?.RegistrationCode,
@@ -180,8 +180,6 @@ public class RegistrationListMigrator : IRegistrationListMigrator
             Registrations = rows,
             NextColorIndex = rows.Count % WorkspacePalette.Colors.Count,
         };
-
-        return envelope;
     }
 
     private static List<RegistrationCodePersistenceEntity> MapClassicRows(List<ClassicRegistrationCodePersistenceEntity>? classicList)
