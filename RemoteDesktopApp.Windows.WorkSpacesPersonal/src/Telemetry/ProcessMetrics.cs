@@ -57,7 +57,7 @@ internal sealed class ProcessMetrics : IProcessMetrics, IDisposable
 
     /// <summary>Private bytes in megabytes, rounded to one decimal place.</summary>
     public float MemoryMb => ReadCounter(_memCounter, ref _memErrorCount,
-        v => (float)Math.Round(v / (float)MbSize, 1));
+        v => (float)Math.Round(v / MbSize, 1));
 
     /// <summary>System-wide idle CPU percentage (0–100, higher = less load).</summary>
     public float IdleCpuPercent => ReadCounter(_idleCpuCounter, ref _idleCpuErrorCount);
