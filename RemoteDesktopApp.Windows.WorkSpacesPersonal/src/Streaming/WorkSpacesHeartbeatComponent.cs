@@ -6,6 +6,7 @@ using EUCRemoteDesktopLib.Models.Responses;
 using EUCRemoteDesktopLib.Models.WsBroker;
 using EUCRemoteDesktopLib.Services;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.AppServices;
+using RemoteDesktopApp.Windows.WorkSpacesPersonal.Constants;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Helpers;
 using RemoteDesktopApp.Windows.WorkSpacesPersonal.Models;
 using System.Configuration;
@@ -266,7 +267,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
 
             // Example: IntervalInSeconds 60 gives 60000ms; 0 or below gives the 300000ms default.
             // The long multiply avoids int overflow for large intervals.
-            var timerIntervalMs = _intervalSeconds > 0 ? _intervalSeconds * 1000L : 300000L;
+            var timerIntervalMs = _intervalSeconds > 0 ? _intervalSeconds * 1000L : HeartbeatConstants.DefaultHeartbeatIntervalMs;
             // The timer is one-shot (period Infinite); each tick must call RearmTimer or
             // heartbeats stop.
             _timer = _timerFactory(OnHeartbeatTimerTick, null, timerIntervalMs);
@@ -487,7 +488,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
                     // Backoff doubles per attempt: attempt 1 waits 1000ms, 2 waits 2000ms, 3 waits
                     // 4000ms, 4 waits 8000ms; the fifth attempt has no delay after it, so the
                     // longest run waits 15s in total.
-                    var delayMs = 1000 * (int)Math.Pow(2, attempt - 1);
+                    var delayMs = HeartbeatConstants.InitialRetryDelayMs * (int)Math.Pow(2, attempt - 1);
                     _logger.Info(
                         "[HeartbeatComponent] Heartbeat {OperationName} failed with retriable error (HTTP {HttpStatusCode}), attempt {Attempt} of {MaxRetryAttempts}, retrying in {DelayMs}ms",
                         operationName, lastResult.HttpStatusCode, attempt, MaxRetryAttempts, delayMs);
@@ -560,7 +561,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Streaming
         private long GetCurrentIntervalMs()
         {
             var seconds = Volatile.Read(ref _intervalSeconds);
-            return seconds > 0 ? seconds * 1000L : 300000L;
+            return seconds > 0 ? seconds * 1000L : HeartbeatConstants.DefaultHeartbeatIntervalMs;
         }
 
         /// <summary>
