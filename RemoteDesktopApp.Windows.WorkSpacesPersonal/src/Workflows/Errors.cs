@@ -56,20 +56,20 @@ public static class WorkflowErrors
             or ErrorCode.MainSessionIsAlreadyKnown => WorkflowErrorCategory.InvalidRegistrationCode,
 
         ErrorCode.AuthInfoPlatformDenied => WorkflowErrorCategory.PlatformNotAuthorized,
-        (ErrorCode)1005 => WorkflowErrorCategory.ServiceUnavailable,
+        ErrorCode.AuthInfoServiceUnavailable => WorkflowErrorCategory.ServiceUnavailable,
         ErrorCode.CloudCredentialsExpiredNoRetry => WorkflowErrorCategory.AuthenticationFailed,
 
-        (ErrorCode)6004 or (ErrorCode)6012 => WorkflowErrorCategory.AuthorizationFailed,
+        ErrorCode.AuthAccessDenied or ErrorCode.AuthUnauthorizedRequest => WorkflowErrorCategory.AuthorizationFailed,
 
-        (ErrorCode)6002 or (ErrorCode)6007 or (ErrorCode)6008
-            or (ErrorCode)6009 or (ErrorCode)6010 => WorkflowErrorCategory.AuthorizationFailed,
+        ErrorCode.AuthDeviceAuthFailure or ErrorCode.AuthNoDeviceCertificateFound or ErrorCode.AuthDeviceCertificateChainCannotBeBuilt
+            or ErrorCode.AuthDeviceCannotSignNonceWithCert or ErrorCode.AuthNoSigningCertificateFound => WorkflowErrorCategory.AuthorizationFailed,
 
-        (ErrorCode)6003 => WorkflowErrorCategory.ServiceUnavailable,
+        ErrorCode.AuthServiceUnavailable => WorkflowErrorCategory.ServiceUnavailable,
 
         ErrorCode.GetResourceUnavailableError or ErrorCode.WorkspaceStopped or ErrorCode.WorkspaceRestoreFailed =>
             WorkflowErrorCategory.WorkspaceUnavailable,
 
-        (ErrorCode)7004 => WorkflowErrorCategory.UnresponsiveWorkspace,
+        ErrorCode.GetResourceUnhealthyError => WorkflowErrorCategory.UnresponsiveWorkspace,
 
         ErrorCode.ClampConnectionTimedout or ErrorCode.GtwTimedOut => WorkflowErrorCategory.WorkspaceMaintenance,
 
