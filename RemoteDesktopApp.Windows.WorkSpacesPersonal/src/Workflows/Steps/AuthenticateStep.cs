@@ -83,7 +83,7 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
 
             // 4. Call Authenticate API
             var result = await CallAuthenticateAsync(
-                authDetails, authInfoResult, previousSessionContext ?? null, endpointUrls, ct)
+                authDetails, authInfoResult, previousSessionContext, endpointUrls, ct)
                 .ConfigureAwait(false);
 
             // 5. Process result
