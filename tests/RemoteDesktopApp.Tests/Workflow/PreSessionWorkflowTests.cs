@@ -161,6 +161,20 @@ public class PreSessionWorkflowTests
         Assert.Equal(WorkflowErrorCategory.Connectivity, context.Get<WorkflowError>("WorkflowError").Category);
     }
 
+    /// <summary>A fresh sign-in that is handed a code goes on with that code, not to registration.</summary>
+    [Fact]
+    public async Task FreshSignInWithASuppliedCodeGoesOnWithThatCode()
+    {
+        using var session = new PreSession(_standIn, "alice", "Passw0rd!");
+        var context = new WorkflowContext();
+        context.Set("ForceFreshSignIn", true);
+        context.Set("RegistrationCode", "SLtest+STANDIN1");
+
+        var result = await new CheckSavedRegistrationStep(session.Program.Get<IRegistrationStore>()).ExecuteAsync(context, CancellationToken.None);
+
+        Assert.Equal("Succeeded", result.Trigger);
+    }
+
     /// <summary>The step as the workflow builds it.</summary>
     private static GetAuthInfoStep GetAuthInfo(PreSession session)
     {

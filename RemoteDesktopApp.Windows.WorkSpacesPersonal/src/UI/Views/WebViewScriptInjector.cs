@@ -1507,6 +1507,7 @@ internal static class WebViewScriptInjector
                 var allElements = document.querySelectorAll('body *');
                 for (var i = 0; i < allElements.length; i++) {{
                     var el = allElements[i];
+                    if (el.closest('#ws-client-error-banner')) continue;
                     var text = el.textContent || '';
                     var childCount = el.querySelectorAll('*').length;
                     
@@ -1533,7 +1534,7 @@ internal static class WebViewScriptInjector
                     if (txt.indexOf('Request ID:') >= 0 || txt.match(/^\s*Time:/)) {{
                         // Hide the parent element
                         var parent = node.parentElement;
-                        if (parent && parent.id !== 'ws-client-error-banner') {{
+                        if (parent && !parent.closest('#ws-client-error-banner')) {{
                             parent.setAttribute('data-ws-hide', 'true');
                             parent.style.setProperty('display', 'none', 'important');
                             // Also check grandparent if parent is very small (just a text wrapper)
@@ -1928,6 +1929,7 @@ internal static class WebViewScriptInjector
                 var allElements = document.querySelectorAll('body *');
                 for (var i = 0; i < allElements.length; i++) {{
                     var el = allElements[i];
+                    if (el.closest('#ws-client-error-banner')) continue;
                     var text = el.textContent || '';
                     var childCount = el.querySelectorAll('*').length;
                     
@@ -1950,7 +1952,7 @@ internal static class WebViewScriptInjector
                     var txt = node.textContent || '';
                     if (txt.indexOf('Request ID:') >= 0 || txt.match(/^\s*Time:/)) {{
                         var parent = node.parentElement;
-                        if (parent && parent.id !== 'ws-client-error-banner') {{
+                        if (parent && !parent.closest('#ws-client-error-banner')) {{
                             parent.setAttribute('data-ws-hide', 'true');
                             parent.style.setProperty('display', 'none', 'important');
                             if (parent.parentElement && parent.childNodes.length === 1) {{

@@ -29,18 +29,18 @@ namespace RemoteDesktopApp.Windows.WorkSpacesPersonal.Workflows.Steps
         /// <inheritdoc />
         public Task<StepResult> ExecuteAsync(IWorkflowContext context, CancellationToken ct)
         {
-            // A forced fresh sign-in bypasses the saved registration.
-            if (context.TryGet<object>("ForceFreshSignIn", out _))
-            {
-                return Task.FromResult(StepResult.Failure("Failed"));
-            }
-
             // If a registration code was already set (e.g. after RegisterDevice),
             // skip the saved registration — the caller already knows which code to use.
             if (context.TryGet<string>("RegistrationCode", out var existingCode) &&
                 !string.IsNullOrWhiteSpace(existingCode))
             {
                 return Task.FromResult(StepResult.Success("Succeeded"));
+            }
+
+            // A forced fresh sign-in bypasses the saved registration.
+            if (context.TryGet<object>("ForceFreshSignIn", out _))
+            {
+                return Task.FromResult(StepResult.Failure("Failed"));
             }
 
             // No saved registrations → go to Registration UI
